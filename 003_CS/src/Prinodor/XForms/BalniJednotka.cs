@@ -1,0 +1,37 @@
+using Prinodor.Data.Shared.Documents;
+using System;
+
+namespace TorteFen
+{
+    public class BalniJednotka
+    {
+        public BalniJednotka(int id, double mnozstvi, string vlozil = null, DateTime? vlozeno = null, int idRadku = -1)
+        {
+            oznaceni = new IdIdsPair(id: id, ids: null);
+            this.mnozstvi = mnozstvi;
+            this.vlozil = vlozil;
+            this.vlozeno = !vlozeno.HasValue ? DateTime.MinValue : vlozeno.Value;
+            this.idRadku = idRadku;
+        }
+        public BalniJednotka(string ids, double mnozstvi, string vlozil = null, DateTime? vlozeno = null, int idRadku = -1)
+        {
+            oznaceni = new IdIdsPair(id: -1, ids: ids);
+            this.mnozstvi = mnozstvi;
+            this.vlozil = vlozil;
+            this.vlozeno = !vlozeno.HasValue ? DateTime.MinValue : vlozeno.Value;
+            this.idRadku = idRadku;
+        }
+
+        public BalniJednotka() { }
+
+        public IdIdsPair oznaceni;
+        public int idRadku;
+        public double mnozstvi;
+        public string vlozil;
+        public DateTime vlozeno;
+        /// <summary>
+        /// Příznak, že jde o novou balící jednotku
+        /// </summary>
+        public bool nova = false;
+    }
+}

@@ -1,0 +1,9 @@
+using CommunityToolkit.Mvvm.Messaging.Messages;
+
+namespace TorteFen
+{
+    public class BarcodeMessage : ValueChangedMessage<string>
+    {
+        public BarcodeMessage(string r) : base(r) { }
+    }
+}

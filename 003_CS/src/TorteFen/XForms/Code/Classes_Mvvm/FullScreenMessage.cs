@@ -1,0 +1,9 @@
+using CommunityToolkit.Mvvm.Messaging.Messages;
+
+namespace TorteFen
+{
+    public class FullScreenMessage : ValueChangedMessage<bool>
+    {
+        public FullScreenMessage(bool r) : base(r) { }
+    }
+}

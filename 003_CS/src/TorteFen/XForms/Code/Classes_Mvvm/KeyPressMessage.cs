@@ -1,0 +1,9 @@
+using CommunityToolkit.Mvvm.Messaging.Messages;
+
+namespace TorteFen
+{
+    public class KeyPressMessage : ValueChangedMessage<char>
+    {
+        public KeyPressMessage(char r) : base(r) { }
+    }
+}

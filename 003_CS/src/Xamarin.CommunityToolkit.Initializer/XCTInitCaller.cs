@@ -1,0 +1,7 @@
+namespace Xamarin.CommunityToolkit.Initializer
+{
+	internal sealed class XCTInitCaller
+	{
+		public void CallInit() => Xamarin.CommunityToolkit.Helpers.XCT.Init();
+	}
+}

@@ -1,0 +1,8 @@
+namespace TorteFen
+{
+    public class IdentifikaceDokladu
+    {
+        public int id;
+        public string cislo;
+    }
+}

@@ -1,0 +1,6 @@
+class Dummy
+{
+  public Dummy ()
+  {
+  }
+}

@@ -1,0 +1,8 @@
+using System;
+
+public class ConfigDontStoreAttribute : Attribute
+{
+    public ConfigDontStoreAttribute()
+    {
+    }
+}
