@@ -268,11 +268,11 @@ namespace TorteFen
             {
                 foreach (DataRow row in dtTmp.Rows)
                     lst.Add(new Stitek(
-                        id: row["ID"].ParseAsInt(-1),
-                        ids: row["IDS"].ToStringDef(""),
-                        nazev: row["SText"].ToStringDef(""),
-                        barva: row["Color"].ToStringDef(null),
-                        relFirma: row["RelAg"].ParseAsInt(-1)
+                        AId: row["ID"].ParseAsInt(-1),
+                        AIds: row["IDS"].ToStringDef(""),
+                        ANazev: row["SText"].ToStringDef(""),
+                        AColor: row["Color"].ToStringDef(null),
+                        AAgenda: row["RelAg"].ParseAsInt(-1)
                         ));
             }
             return lst;

@@ -2487,7 +2487,7 @@ namespace TorteFen {
                 sb.Append("<typ:VATSecondReduced>" + eetInfo.D3.ToPohodaXML("F4") + "</typ:VATSecondReduced>");
                 sb.Append("<typ:establishment>" + eetInfo.provozovna.ToXML(0) + "</typ:establishment>");
                 sb.Append("<typ:cashDevice>" + eetInfo.pokladna.ToXML(0) + "</typ:cashDevice>");
-                sb.Append("<typ:mode>" + ((eetInfo.rezimEET == TorteFen.EETSupport.EETRezimTrzby.Zjednoduseny) ? "simplifield" : "current") + "</typ:mode>");
+                sb.Append("<typ:mode>" + ((eetInfo.rezimEET == EETSupport.EETRezimTrzby.Zjednoduseny) ? "simplifield" : "current") + "</typ:mode>");
                 sb.Append("<typ:VATIdOfPayer>" + eetInfo.DICpoplatnika.ToXML(0) + "</typ:VATIdOfPayer>");
                 if (Tools.valS(eetInfo.DICpoverujiciho)) sb.Append("<typ:VATIdOfAuthPayer>" + eetInfo.DICpoverujiciho + "</typ:VATIdOfAuthPayer>");
                 sb.Append("</typ:detailEET>");

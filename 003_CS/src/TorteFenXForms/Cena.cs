@@ -42,22 +42,22 @@ namespace TorteFen
         {
         }
 
-        public Cena(double price, int sazbaDPH, double procentaDPH, bool sDPH, double sleva, int idCiziMena, string cenaIDS, double infoCena, double infoCenaSDPH, string infoSazbaDPH, String infoKodCM, bool jeIndividualniCena) {
-            this.jednotkovaCena = price;
+        public Cena(double jednotkovaCena, int sazbaDPH, double procentaDPH, bool sDPH, double sleva, int idCiziMena, string infoCenovaSkupina, double infoCena, double infoCenaSDPH, string infoSazbaDPH, String infoKodCM, bool sjednotitMeny) {
+            this.jednotkovaCena = jednotkovaCena;
             this.sazbaDPH = sazbaDPH;
             this.procentaDPH = procentaDPH;
             this.sDPH = sDPH;
             this.sleva = sleva;
             this.idCiziMena = idCiziMena;
-            this.cenaIDS = cenaIDS;
+            this.cenaIDS = infoCenovaSkupina;
             this.infoCena = infoCena;
             this.infoCenaSDPH = infoCenaSDPH;
             this.infoSazbaDPH = infoSazbaDPH;
             this.infoKodCM = infoKodCM;
-            this.jeIndividualniCena = jeIndividualniCena;
+            this.jeIndividualniCena = sjednotitMeny;
         }
 
-        public Cena(double price, int sazbaDPH, double procentaDPH, bool sDPH, double sleva) {
+        public Cena(double price, int sazbaDPH, double procentaDPH, bool sDPH = false, double sleva = 0) {
             this.jednotkovaCena = price;
             this.sazbaDPH = sazbaDPH;
             this.procentaDPH = procentaDPH;

@@ -1,4 +1,3 @@
-using Prinodor.Data.Shared.Documents;
 using System;
 
 namespace TorteFen
@@ -7,7 +6,7 @@ namespace TorteFen
     {
         public BalniJednotka(int id, double mnozstvi, string vlozil = null, DateTime? vlozeno = null, int idRadku = -1)
         {
-            oznaceni = new IdIdsPair(id: id, ids: null);
+            oznaceni = new IdIdsPair(ID: id, IDS: null);
             this.mnozstvi = mnozstvi;
             this.vlozil = vlozil;
             this.vlozeno = !vlozeno.HasValue ? DateTime.MinValue : vlozeno.Value;
@@ -15,7 +14,7 @@ namespace TorteFen
         }
         public BalniJednotka(string ids, double mnozstvi, string vlozil = null, DateTime? vlozeno = null, int idRadku = -1)
         {
-            oznaceni = new IdIdsPair(id: -1, ids: ids);
+            oznaceni = new IdIdsPair(ID: -1, IDS: ids);
             this.mnozstvi = mnozstvi;
             this.vlozil = vlozil;
             this.vlozeno = !vlozeno.HasValue ? DateTime.MinValue : vlozeno.Value;

@@ -1,4 +1,3 @@
-using Prinodor.Data.Shared.Documents;
 using System;
 using System.Collections.Generic;
 using System.Linq;

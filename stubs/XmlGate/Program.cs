@@ -1,0 +1,1 @@
+namespace Placeholder { static class Program { static void Main() { } } }
