@@ -674,17 +674,12 @@ namespace TorteFen
             // https://stackoverflow.com/a/18893443
             // 
             // Original: Single character delimiter: http://regexlib.com/REDetails.aspx?regexp_id=31 
-            Regex csvSplit = new Regex("(?:^|,)(\"(?:[^\"]+|\"\")*\"|[^,]*)", RegexOptions.Compiled);
+            Regex csvSplit = new Regex("(?<=^|,)(\"(?:[^\"]+|\"\")*\"|[^,]*)", RegexOptions.Compiled);
             List<string> list = new List<string>();
             string curr = null;
             foreach (Match match in csvSplit.Matches(input))
             {
                 curr = match.Value;
-                if (curr.Length == 0)
-                {
-                    list.Add("");
-                }
-
                 list.Add(curr.TrimStart(',').Trim('"'));
             }
             return list.ToArray();
@@ -772,6 +767,7 @@ namespace TorteFen
         
         public static double RoundAwayFromZero(double startValue, int digits)
         {
+            if (startValue < 0) return -RoundAwayFromZero(-startValue, digits); // záporná čísla zrcadlově, jinak by Floor půlky posunul k nule
 
 
             startValue = startValue * (Math.Pow(10, digits + 1));
@@ -1248,7 +1244,7 @@ namespace TorteFen
             //                       ico | 4 'user','H:\Obchodnicek.mdb'
 
             //// nacti cely soubor a prevedeme na binarni
-            byte[] BinaryData = System.Text.Encoding.Default.GetBytes(Data);
+            byte[] BinaryData = System.Text.Encoding.GetEncoding(1250).GetBytes(Data); // Encoding.Default je v .NET vždy UTF-8, data jsou text ve windows-1250
 
             //// odeber prvnich 10 bytu
             byte[] FileData = new byte[BinaryData.Length - 10];

@@ -36,6 +36,7 @@ namespace TorteFen
             if (reader.TokenType == JsonToken.Null) return null;
             var args = objectType.GetGenericArguments();
             var result = (System.Collections.IDictionary)Activator.CreateInstance(objectType);
+            reader.DateParseHandling = DateParseHandling.None;
             foreach (var p in JObject.Load(reader).Properties())
             {
                 object key = args[0] == typeof(string) ? p.Name : Convert.ChangeType(p.Name, args[0], System.Globalization.CultureInfo.InvariantCulture);

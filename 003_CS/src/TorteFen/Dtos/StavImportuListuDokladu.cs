@@ -130,14 +130,14 @@ namespace TorteFen
                         {
                             try
                             {
-                                System.Xml.XmlNode subChildNode2 = node.FirstChild.SelectSingleNode("//rdc:importDetails", xnsm);
+                                System.Xml.XmlNode subChildNode2 = node.FirstChild.SelectSingleNode("rdc:importDetails", xnsm);
                                 if (subChildNode2?.HasChildNodes ?? false)
                                 {
                                     foreach (System.Xml.XmlNode subChildNode3 in subChildNode2.ChildNodes)
                                     {
-                                        if (subChildNode3.SelectSingleNode("//rdc:state", xnsm).InnerText.ToLower() != "ok")
+                                        if (subChildNode3.SelectSingleNode("rdc:state", xnsm).InnerText.ToLower() != "ok")
                                         {
-                                            itemResult.exception = subChildNode3.SelectSingleNode("//rdc:note", xnsm).InnerText + System.Environment.NewLine;
+                                            itemResult.exception = subChildNode3.SelectSingleNode("rdc:note", xnsm).InnerText + System.Environment.NewLine;
                                         }
                                     }
                                 }
