@@ -2474,7 +2474,7 @@ namespace TorteFen {
                 sb.Append(" <typ:dateOfSale>" + eetInfo.dateOfSale.ToString("yyyy-MM-dd'T'HH:mm:sszzz") + "</typ:dateOfSale>");
                 sb.Append(" <typ:dateOfSend>" + eetInfo.dateOfSend.ToString("yyyy-MM-dd'T'HH:mm:sszzz") + "</typ:dateOfSend>");
                 sb.Append(" <typ:dateOfAcceptance>" + eetInfo.dateOfAcceptance.ToString("yyyy-MM-dd'T'HH:mm:sszzz") + "</typ:dateOfAcceptance>");
-                sb.Append("<typ:price>" + (eetInfo.Z0 + eetInfo.Z1 + eetInfo.D2 + eetInfo.Z2 + eetInfo.D2 + eetInfo.Z3 + eetInfo.D3).ToPohodaXML("F4") + "</typ:price>");
+                sb.Append("<typ:price>" + (eetInfo.Z0 + eetInfo.Z1 + eetInfo.D1 + eetInfo.Z2 + eetInfo.D2 + eetInfo.Z3 + eetInfo.D3).ToPohodaXML("F4") + "</typ:price>");
                 if (Tools.valS(eetInfo.BKP)) sb.Append("<typ:BKP>" + eetInfo.BKP.ToXML(0) + "</typ:BKP>");
                 if (Tools.valS(eetInfo.PKP)) sb.Append("<typ:PKP>" + eetInfo.PKP.ToXML(0) + "</typ:PKP>");
                 if (Tools.valS(eetInfo.FIK)) sb.Append("<typ:FIK>" + eetInfo.FIK.ToXML(0) + "</typ:FIK>");

@@ -60,11 +60,9 @@ namespace TorteFen
                     if (cert.HasPrivateKey)
                     {
                         Data.Certifikat = cert;
-                        RSAParameters rsaParam = (cert.PrivateKey as RSACryptoServiceProvider).ExportParameters(true);
+                        RSAParameters rsaParam = cert.GetRSAPrivateKey().ExportParameters(true);
 
-                        CspParameters cspParam = new CspParameters();
-                        cspParam.ProviderName = "Microsoft Enhanced RSA and AES Cryptographic Provider";
-                        Data.Klic = new RSACryptoServiceProvider(cspParam);
+                        Data.Klic = new RSACryptoServiceProvider();
                         Data.Klic.ImportParameters(rsaParam);
                     }
                 }
