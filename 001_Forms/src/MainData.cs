@@ -121,7 +121,7 @@ public partial class MainData: BaseLogin {
                          r["MJ"].ToStringDef(),
                          0,
                          0,
-                         ido: null,
+                         AKodSarze: null,
                          false,
                          r["VPrObalPocet"].ParseAsInt(0),
                          r["IDS"].ToStringDef());
@@ -182,7 +182,7 @@ public partial class MainData: BaseLogin {
         if (!ASilet) {
           App.Conf.DoLogInfo(nameof(PotvrditSarzi), "Šarže potvrzena");
         }
-        AItem.Surovina = new Zasoba(dtZasoba.Rows[0]["ID"].ParseAsInt(-1), dtZasoba.Rows[0]["Nazev"].ToStringDef(), dtZasoba.Rows[0]["MJ"].ToStringDef(), dtZasoba.Rows[0]["StavVC"].ToDoubleAndroid(), 0, vCislo: AItem.SurovinaSarze);
+        AItem.Surovina = new Zasoba(dtZasoba.Rows[0]["ID"].ParseAsInt(-1), dtZasoba.Rows[0]["Nazev"].ToStringDef(), dtZasoba.Rows[0]["MJ"].ToStringDef(), dtZasoba.Rows[0]["StavVC"].ToDoubleAndroid(), 0, AVCislo: AItem.SurovinaSarze);
       }
       return sMsg;
     } finally {

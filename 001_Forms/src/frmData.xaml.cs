@@ -3,12 +3,8 @@ using Xamarin.Forms.Xaml;
 using CommunityToolkit.Mvvm.Input;
 
 using WelviNex;
-using TorteFen.Dialogs;
 
-using Quatevia.Data;
 using TorteFen;
-using TorteFen.Rest;
-using TorteFen.Model;
 
 #nullable enable
 

@@ -11,6 +11,20 @@ namespace GarbeBex.Forms
 	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class frmData : ContentPage
 	{
+		private sealed partial class PaletaTemplates
+		{
+			internal sealed partial class PaletaRowTemplate
+			{
+				/// <summary> Nadřazené prvky, v jejichž zdrojích se hledají zdroje šablony. </summary>
+				internal object[] parentValues = new object[0];
+			}
+		}
+
+		private object CreatePolozkaView()
+		{
+			return new PaletaTemplates.PaletaRowTemplate { parentValues = new object[] { this } }.LoadDataTemplate();
+		}
+
 		private DataTemplate CreatePaletaTemplate()
 		{
 			return new DataTemplate(CreatePaletaView);

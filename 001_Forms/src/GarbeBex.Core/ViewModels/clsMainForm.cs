@@ -60,7 +60,7 @@ namespace GarbeBex
                     //pokud nemám údaje, upozorním
                     if (!App.IsConfigLoaded)
                     {
-                        await MessageBoxEx.Show(FPage, "Nepodařilo se načíst nastavení aplikace, prosím zkontrolujte oprávnění, popř. kontaktujte technickou podporu.", "Chyba", iIsWaitTask: false);
+                        await MessageBoxEx.Show(FPage, "Nepodařilo se načíst nastavení aplikace, prosím zkontrolujte oprávnění, popř. kontaktujte technickou podporu.", "Chyba", MessageBoxButtons.OK);
                         Environment.Exit(0);
                         return;
                     }
@@ -162,7 +162,7 @@ namespace GarbeBex
                                     i.Produkt = new WelviNex.Zasoba(r["RefSKz"].ParseAsInt(-1), r["SText"].ToStringDef(""), r["MJ"].ToStringDef(""), 0, 0, null, false, r["VPrObalPocet"].ParseAsInt(-1), r["Kod"].ToStringDef(""), null, r["VPrMnozSur"].ToDoubleAndroid(), r["VPrIdsObal"].ToStringDef(""));
                                 }
                                 else
-                                    SeznamObjednavek.Add(new Objednavka(r["ID"].ParseAsInt(-1), r["PolID"].ParseAsInt(-1), r["Cislo"].ToStringDef(""), new WelviNex.Adresa(r["RefAD"].ParseAsInt(-1), r["Firma"].ToStringDef(""), r["Jmeno"].ToStringDef(""), r["Ulice"].ToStringDef(""), r["Obec"].ToStringDef("")), new Zasoba(r["RefSKz"].ParseAsInt(-1), r["SText"].ToStringDef(""), r["MJ"].ToStringDef(""), 0, 0, null, false, r["VPrObalPocet"].ParseAsInt(-1), r["Kod"].ToStringDef(""), null, r["VPrMnozSur"].ToDoubleAndroid(), r["VPrIdsObal"].ToStringDef("")), r["Mnozstvi"].ParseAsInt(0), r["Vyrobeno"].ParseAsInt(0)));
+                                    SeznamObjednavek.Add(new Objednavka(r["ID"].ParseAsInt(-1), r["PolID"].ParseAsInt(-1), r["Cislo"].ToStringDef(""), new Adresa(r["RefAD"].ParseAsInt(-1), r["Firma"].ToStringDef(""), r["Jmeno"].ToStringDef(""), r["Ulice"].ToStringDef(""), r["Obec"].ToStringDef("")), new Zasoba(r["RefSKz"].ParseAsInt(-1), r["SText"].ToStringDef(""), r["MJ"].ToStringDef(""), 0, 0, null, false, r["VPrObalPocet"].ParseAsInt(-1), r["Kod"].ToStringDef(""), null, r["VPrMnozSur"].ToDoubleAndroid(), r["VPrIdsObal"].ToStringDef("")), r["Mnozstvi"].ParseAsInt(0), r["Vyrobeno"].ParseAsInt(0)));
                             }
                         }
                         else
@@ -231,7 +231,11 @@ namespace GarbeBex
 
 		#endregion
 
-		public MainForm(ContentPage APage) : base(APage) { }
+		public MainForm(ContentPage APage) : base(APage)
+		{
+			FTimer = new System.Timers.Timer(60 * 1000);
+			FTimer.Elapsed += (s, e) => Device.BeginInvokeOnMainThread(async () => await LoadData());
+		}
 
 		public void Dispose()
         {

@@ -1,4 +1,3 @@
-using GarbeBex.Models;
 using TorteFen;
 using Plugin.NFC;
 using Xamarin.CommunityToolkit.Behaviors;
@@ -22,6 +21,7 @@ namespace GarbeBex.Forms
         public frmData(Objednavka AObjednavka)
         {
             InitializeComponent();
+            cvPalety.ItemTemplate = CreatePaletaTemplate();
 
             FormData = new MainData(this, AObjednavka);
             FormData.LoadObalyCommand.Execute(null);

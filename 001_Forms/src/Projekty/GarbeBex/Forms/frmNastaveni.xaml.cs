@@ -64,7 +64,7 @@ namespace GarbeBex.Forms
 					xSel = Array.IndexOf(xList.Select(x => (x.Name)).ToArray(), BarcodeBtName);
 
 				var xModal = await MessageBoxEx.Select(this, xList, "Vyberte čtečku", xSel);
-				if (xModal.Item1 == DialogResult.Ok)
+				if (xModal.Item1 == DialogResult.OK)
 					BarcodeBtName = xModal.Item2.Name;
 			}
 			catch (Exception ex)
