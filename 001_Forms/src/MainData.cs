@@ -201,7 +201,7 @@ public partial class MainData: BaseLogin {
       var sMsg = "";
       if (AItem.ObalSarze.ToStringDef() == "") {
         sMsg = "Šarže obalu nezadána!";
-      } else if ((await App.Conf.Pohoda.SqlToOneAsync($"select count(*) from {App.SET_Jednotka(TypFarmy.CENT)}.dbo.SKzVC where (RefAg = {Obal.RefSKz}) and (VCislo = '{SqlText(AItem.ObalSarze)}')")).ParseAsInt(-1) == 0) {
+      } else if ((await App.Conf.Pohoda.SqlToOneAsync($"select count(*) from {App.SET_Jednotka(TypFarmy.CENT)}.dbo.SKzVC where (RefAg = (select ID from {App.SET_Jednotka(TypFarmy.CENT)}.dbo.SKz where IDS = '{SqlText(Obal.Kod)}')) and (VCislo = '{SqlText(AItem.ObalSarze)}')")).ParseAsInt(-1) == 0) {
         sMsg = "Šarže obalu nebyla v Pohodě nalezena!";
       }
       if (sMsg != "") {

@@ -45,6 +45,9 @@ namespace Plugin.NFC
         public static bool IsSupported { get; set; } = true;
         public static INFC Current => reader;
 
+        /// <summary>What the Android head calls at start; nothing to prepare here.</summary>
+        public static void Init() { }
+
         /// <summary>True while someone listens for tags (between StartListening and StopListening).</summary>
         public static bool IsListening => reader.Listening;
 

@@ -217,8 +217,7 @@ namespace GarbeBex
             alnenexDataTable oTab = new alnenexDataTable(App.Conf.Pohoda);
             if (await oTab.DBLoadSQLAsync($@"select top 1 VPrPaleta, Mnozstvi
   from {App.SET_Jednotka(TypFarmy.CENT)}.dbo.SKPPpol
-  where (RelAgID = 12)
-    and (RefPol = {AObjednavka.IDpol}) 
+  where (VPrIdObjPol = {AObjednavka.IDpol}) 
   order by VPrPaleta desc ") && oTab.Rows.Count == 1)
             {
                 AObjednavka.PosledniPaleta = oTab.Rows[0]["VPrPaleta"].ParseAsInt(0);
