@@ -1,7 +1,7 @@
 // Stand-in for POHODA's XML import behind XMLgate (tasks XML and POHODADOKLAD): each dataPackItem is written into its
-// tables (receipt → SKPP/SKPPpol, issue → SKPV/SKPVpol, production → SKMV/SKMVpol with the production list), numbered
-// from sCRady, and answered with a responsePack / StavImportuDokladu computed from what was written. Parking (ODLOZIT)
-// writes VTbPLUSOD/VTbPLUSODpol, fulfilling (VYRIDIT) closes a fully delivered order.
+// tables (header with partner and ship-to address; receipt → SKPP/SKPPpol, issue → SKPV/SKPVpol, production → SKMV/SKMVpol
+// with the production list), numbered from sCRady, and answered with a responsePack / StavImportuDokladu computed from
+// what was written. Parking (ODLOZIT) writes VTbPLUSOD/VTbPLUSODpol, fulfilling (VYRIDIT) closes a fully delivered order.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -86,11 +86,14 @@ namespace XmlGate
             HashSet<string> sloupce = SqlDatabaze.SloupceTabulky(con, tabulka), sloupcePol = SqlDatabaze.SloupceTabulky(con, tabulka + "pol");
             XmlElement hlav = Dite(agenda, nazev + "Header");
             XmlElement adresa = Dite(Dite(hlav, "partnerIdentity"), "address");
+            XmlElement dodaci = Dite(Dite(hlav, "partnerIdentity"), "shipToAddress");
             var h = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase)
             {
                 ["Datum"] = Text(hlav, "date"), ["SText"] = Text(hlav, "text"), ["Pozn"] = Text(hlav, "note"), ["PoznInt"] = Text(hlav, "intNote"),
                 ["RefAD"] = Text(Dite(hlav, "partnerIdentity"), "id"), ["Firma"] = Text(adresa, "company"), ["Jmeno"] = Text(adresa, "name"),
-                ["Ulice"] = Text(adresa, "street"), ["Obec"] = Text(adresa, "city"), ["PSC"] = Text(adresa, "zip"), ["RelTpVyr"] = 1
+                ["Ulice"] = Text(adresa, "street"), ["Obec"] = Text(adresa, "city"), ["PSC"] = Text(adresa, "zip"), ["RelTpVyr"] = 1,
+                ["Firma2"] = Text(dodaci, "company"), ["Jmeno2"] = Text(dodaci, "name"), ["Ulice2"] = Text(dodaci, "street"), ["Obec2"] = Text(dodaci, "city"),
+                ["PSC2"] = Text(dodaci, "zip")
             };
             Parametry(hlav, h, sloupce, v, xpath + "/" + hlav?.Name);
             if (!Cislo(con, hlav, info, h, v, xpath + "/" + hlav?.Name)) return;

@@ -110,12 +110,13 @@ namespace XmlGate
         private static string Kolace(string sql) =>
             Regex.Replace(sql, @"\bcreate\s+table\s[^;]*", t => Regex.Replace(t.Value, @"\b(n?varchar|n?char|n?text)\b(\s*\(\s*(\d+|max)\s*\))?", "$0 COLLATE NOCASE", cOpt), cOpt);
 
-        /// <summary>T-SQL → SQLite: db.dbo.t, ISNULL, INFORMATION_SCHEMA.COLUMNS, OFFSET/FETCH, TOP n, OUTPUT INSERTED, UPDATE … SET t.sloupec, CREATE TABLE.</summary>
+        /// <summary>T-SQL → SQLite: db.dbo.t, ISNULL, číslo slepené s klíčovým slovem (1AND), INFORMATION_SCHEMA.COLUMNS, OFFSET/FETCH, TOP n, OUTPUT INSERTED, UPDATE … SET t.sloupec, CREATE TABLE.</summary>
         public static string Prepis(string sql, string hlavni)
         {
             sql = Regex.Replace(sql, @"(\[?)(\w+)(\]?)\.(\[dbo\]|dbo)\.", m =>
                 (string.Equals(m.Groups[2].Value, hlavni, StringComparison.OrdinalIgnoreCase) ? "main" : m.Groups[1].Value + m.Groups[2].Value + m.Groups[3].Value) + ".", cOpt);
             sql = Regex.Replace(sql, @"\bisnull\s*\(", "ifnull(", cOpt);
+            sql = Regex.Replace(sql, @"(?<![\w.])(\d+)(?=(and|or|order|group|union)\b)", "$1 ", cOpt);
             sql = Regex.Replace(sql, @"\binformation_schema\.columns\b", "(select m.name collate nocase as TABLE_NAME, c.name collate nocase as COLUMN_NAME, lower(substr(c.type, 1, instr(c.type || '(', '(') - 1)) " +
                 "as DATA_TYPE from sqlite_master m join pragma_table_info(m.name) c where m.type = 'table')", cOpt);
             sql = Regex.Replace(sql, @"\boffset\s*\(?\s*(\d+)\s*\)?\s*rows\s+fetch\s+(next|first)\s*\(?\s*(\d+)\s*\)?\s*rows\s+only", "LIMIT $3 OFFSET $1", cOpt);

@@ -849,7 +849,9 @@ namespace TorteFen
             {
                 try
                 {
-                    return xGC.odesliDoklad(doklad, secToWaitForExit, killAfter, checkDuplicity, user, pass, dbName);
+                    StavImportuDokladu stav = xGC.odesliDoklad(doklad, secToWaitForExit, killAfter, checkDuplicity, user, pass, dbName);
+                    doklad.IDdokladu = stav.dokladID;
+                    return stav;
                 }
                 catch (Exception ex)
                 {
@@ -917,8 +919,8 @@ namespace TorteFen
             {
                 var relPol = jeKontrolaZdrojoveho ? row.PolIDorig : row.PolIDnew;
 
-                sqlUpdate($"INSERT INTO VTbRFIDpol (RefAg, VPrRelOP, VPrRelAgId, VPrRefPol, VPrDatum, VPrDialog) SELECT VTbRFID.ID, {RelOP},{relAgId},{relPol}, GETDATE() FROM VTbRFID WHERE VTbRFID.VPrTID IN ({Tools.getCommaList(row.TIDs.Where(x => x.Value).Select(y => y.Key).ToList(), true, false, ',')},1) AND VTbRFID.VPrNeplatny=0");
-                sqlUpdate($"INSERT INTO VTbRFIDpol (RefAg, VPrRelOP, VPrRelAgId, VPrRefPol, VPrDatum, VPrDialog) SELECT VTbRFID.ID, {RelOP},{relAgId},{relPol}, GETDATE() FROM VTbRFID WHERE VTbRFID.VPrTID IN ({Tools.getCommaList(row.TIDs.Where(x => !x.Value).Select(y => y.Key).ToList(), false, false, ',')},1) AND VTbRFID.VPrNeplatny=0");
+                sqlUpdate($"INSERT INTO VTbRFIDpol (RefAg, VPrRelOP, VPrRelAgId, VPrRefPol, VPrDatum) SELECT VTbRFID.ID, {RelOP},{relAgId},{relPol}, GETDATE() FROM VTbRFID WHERE VTbRFID.VPrTID IN ({Tools.getCommaList(row.TIDs.Where(x => x.Value).Select(y => y.Key).ToList(), true, false, ',')},1) AND VTbRFID.VPrNeplatny=0");
+                sqlUpdate($"INSERT INTO VTbRFIDpol (RefAg, VPrRelOP, VPrRelAgId, VPrRefPol, VPrDatum) SELECT VTbRFID.ID, {RelOP},{relAgId},{relPol}, GETDATE() FROM VTbRFID WHERE VTbRFID.VPrTID IN ({Tools.getCommaList(row.TIDs.Where(x => !x.Value).Select(y => y.Key).ToList(), false, false, ',')},1) AND VTbRFID.VPrNeplatny=0");
 
                 if (RelOP == 1)
                     sqlUpdate($"UPDATE VTbRFID SET VPrSklad=SKz.RefSklad, VPrID=SKz.ID FROM SKz WHERE SKz.ID={row.SKzID} AND VTbRFID.VPrTID IN ({Tools.getCommaList(row.TIDs.Keys.ToList(), true, false, ',')})  AND VTbRFID.VPrNeplatny=0");
@@ -3121,7 +3123,7 @@ namespace TorteFen
                 RelAgID = (int)CiselnikyRelAg.CiselnikAdresar;
                 setDir = jeSlovak ? "Adresár\\Adresár" : "Adresář\\Adresář";
                 nameTab = "AD";
-                getNames = $"SELECT IC, Cislo, Firma, Jmeno FROM AD WHERE ID={idZaznamu}";
+                getNames = $"SELECT ICO, Cislo, Firma, Jmeno FROM AD WHERE ID={idZaznamu}";
             }
 
             string dirPart = sqlToOne($"SELECT Dir FROM DocDirs WHERE RelAgId={RelAgID} AND RelID={idZaznamu}");
@@ -3180,7 +3182,7 @@ namespace TorteFen
                 RelAgID = (int)CiselnikyRelAg.CiselnikAdresar;
                 setDir = jeSlovak ? "Adresár\\Adresár" : "Adresář\\Adresář";
                 nameTab = "AD";
-                getNames = $"SELECT IC, Cislo, Firma, Jmeno FROM AD WHERE ID={idZaznamu}";
+                getNames = $"SELECT ICO, Cislo, Firma, Jmeno FROM AD WHERE ID={idZaznamu}";
             }
 
             string dirPart = sqlToOne($"SELECT Dir FROM DocDirs WHERE RelAgId={RelAgID} AND RelID={idZaznamu}");
