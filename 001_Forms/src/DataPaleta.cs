@@ -15,6 +15,7 @@ public partial class DataPaleta : ObservableObject {
   internal MainData FParent;
 
   [ObservableProperty]
+  [NotifyPropertyChangedFor(nameof(LimitNaPalete), nameof(PrekrocenoMnozNaPalete))]
   int cislo;
 
   [ObservableProperty]
@@ -27,12 +28,13 @@ public partial class DataPaleta : ObservableObject {
 
   public DataPaleta(MainData parent, int cislo, int mnozstvi) {
     FParent = parent;
-    Cislo = cislo;
+    // číslování palet objednávky pokračuje za poslední uloženou paletou
+    Cislo = System.Math.Max(cislo, (parent?.Objednavka?.PosledniPaleta ?? 0) + 1);
     AddPolozka(mnozstvi);
   }
 
-  /// <summary> Maximální množství na paletě (počet obalů výrobku). </summary>
-  public int LimitNaPalete => FParent?.LimitNaPalete ?? 0;
+  /// <summary> Maximální množství na paletě (počet obalů výrobku); u dorovnávané poslední palety objednávky jen to, co na ní chybí. </summary>
+  public int LimitNaPalete => (FParent?.LimitNaPalete ?? 0) - (Cislo == FParent?.Objednavka?.PosledniPaleta ? FParent.Objednavka.MnozstviNaPosledniPalete : 0);
   public int SumNaPalete => Polozky.Sum(x => x.Mnozstvi);
   /// <summary> Vyrobeno = množství řádků se zadanou šarží suroviny. </summary>
   public int Vyrobeno => Polozky.Where(x => x.IsChanged).Sum(x => x.Mnozstvi);
@@ -49,6 +51,7 @@ public partial class DataPaleta : ObservableObject {
     foreach (var oItem in Polozky) {
       oItem.DoPropertyChanged(nameof(DataPaletaItem.CisloPalety));
     }
+    FParent?.DoPropertyChanged(nameof(MainData.ZobrazitDorovnani));
   }
 
   /// <summary> Změna řádku: přepočet součtů palety a předání změny formuláři. </summary>
@@ -67,7 +70,7 @@ public partial class DataPaletaItem : ObservableObject {
 
   [ObservableProperty]
   [NotifyPropertyChangedFor(nameof(IsChanged))]
-  string surovinaSarze;
+  string surovinaSarze = "";
 
   [ObservableProperty]
   string obalSarze;
@@ -141,7 +144,7 @@ public partial class DataPaletaItem : ObservableObject {
   /// <summary> Vymaže zadané šarže řádku. </summary>
   [RelayCommand]
   void Clear() {
-    ObalSarze = null;
-    SurovinaSarze = null;
+    ObalSarze = "";
+    SurovinaSarze = "";
   }
 }

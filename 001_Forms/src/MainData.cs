@@ -391,7 +391,7 @@ public partial class MainData: BaseLogin {
               }
               var oPolZbozi = NovaPolozka(Objednavka.Produkt.RefSKz,
                 oItem.Sum(y => y.Mnozstvi), oItem.Key.VCislo, oItem.Key.PracovnikJmeno, oItem.Key.MistrJmeno, Obal.Popis, oItem.Key.ObalSarze, iPal);
-              oPolZbozi.volitelneParametry = [new VolitelnyParametr("VPrIdObjPol", DatovyTyp.Numerace.GetPohodaXML(true), Objednavka.IDpol.ToString())];
+              oPolZbozi.volitelneParametry.Add(new VolitelnyParametr("VPrIdObjPol", DatovyTyp.Numerace.GetPohodaXML(true), Objednavka.IDpol.ToString()));
               oDoklad.polozky.Add(oPolZbozi);
             }
           }

@@ -22,7 +22,7 @@ namespace GarbeBex.Forms
 
 		private object CreatePolozkaView()
 		{
-			return new PaletaTemplates.PaletaRowTemplate { parentValues = new object[] { this } }.LoadDataTemplate();
+			return new PaletaTemplates.PaletaRowTemplate { parentValues = new object[] { cvPalety, Content, this } }.LoadDataTemplate();
 		}
 
 		private DataTemplate CreatePaletaTemplate()
