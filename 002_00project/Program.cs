@@ -15,7 +15,16 @@ namespace GarbeBex.Droid
             Xamarin.Forms.Forms.Init();
             Xamarin.CommunityToolkit.Helpers.XCT.Init();
             Plugin.NFC.CrossNFC.Init();
-            Xamarin.Forms.Platform.TextScreen.Run(() => new App(), Console.In, Console.Out);
+            // --backup <url>: the backup server that "send logs" uses (on this machine the backup server stand-in)
+            var i = Array.IndexOf(args, "--backup");
+            var backup = i >= 0 && i + 1 < args.Length ? args[i + 1] : null;
+            Xamarin.Forms.Platform.TextScreen.Run(() =>
+            {
+                var app = new App();
+                if (backup != null)
+                    App.Conf.BackupAdresa = backup;
+                return app;
+            }, Console.In, Console.Out);
         }
     }
 }

@@ -81,7 +81,7 @@ namespace TorteFen
         {
             get
             {
-                var key = XGateAdresa + ":" + XGatePort;
+                var key = XGateAdresa + ":" + XGatePort + ":" + Logovani;
                 if (FPohoda == null || FPohodaKey != key)
                 {
                     FPohoda = new PohodaDB(new NastaveniPohody { typDB = 3, serverIP = XGateAdresa, serverPort = XGatePort }, Logger);
