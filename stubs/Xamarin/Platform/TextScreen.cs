@@ -40,6 +40,8 @@ namespace Xamarin.Forms.Platform
         readonly SynchronizationContext oldMainThread;
         readonly ConcurrentQueue<string> toasts = new ConcurrentQueue<string>();
         string lastScreen;
+        object waitTop;                  // the popup / alert on top when last seen settled, and
+        int waitOps;                     // the app's async work then waiting for it (a command holds two async voids)
 
         public TextScreen(TextWriter output)
         {
@@ -142,14 +144,18 @@ namespace Xamarin.Forms.Platform
         }
 
         /// <summary>Runs queued work until nothing new comes for a short while and the app's async work waits only
-        /// for the user (no more running async void methods than open popups and alerts), or patience runs out.</summary>
+        /// for the user (no more running async void methods than open popups and alerts, or than were waiting for the
+        /// popup / alert on top when it was first seen quiet), or patience runs out.</summary>
         void Settle(int patienceMs)
         {
             var idle = Stopwatch.StartNew();
             while (true)
             {
                 if (RunSafe(QuietMs)) { idle.Restart(); continue; }
-                if (loop.PendingOperations <= Application.Overlays.Count || idle.ElapsedMilliseconds >= patienceMs) return;
+                int pending = loop.PendingOperations;
+                var top = Application.Overlays.LastOrDefault();
+                if (top != waitTop) { waitTop = top; waitOps = pending; }
+                if (pending <= Application.Overlays.Count || (top != null && pending <= waitOps) || idle.ElapsedMilliseconds >= patienceMs) return;
             }
         }
 
