@@ -75,12 +75,12 @@ namespace GarbeBex.Forms
 
 		private void btnPasswordShow_Pressed(object sender, EventArgs e)
 		{
-			HidePassword = true;
+			HidePassword = false;
 		}
 
 		private void btnPasswordShow_Released(object sender, EventArgs e)
 		{
-			HidePassword = false;
+			HidePassword = true;
 		}
 
 		private void lblSwitch_Tapped(object sender, EventArgs e)
