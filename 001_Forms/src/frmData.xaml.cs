@@ -10,7 +10,6 @@ using TorteFen;
 
 namespace GarbeBex.Forms
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class frmData : ContentPage
     {
     }

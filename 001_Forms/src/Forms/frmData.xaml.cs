@@ -8,7 +8,6 @@ using TorteFen;
 
 namespace GarbeBex.Forms
 {
-	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class frmData : ContentPage
 	{
 		private sealed partial class PaletaTemplates
