@@ -38,15 +38,15 @@ namespace XmlGate
                 Zalozit();
         }
 
-        /// <summary>Nová datová složka: firma.sql (schéma firmy) + &lt;db&gt;.sql pro každou databázi, ostatní soubory Demo se kopírují.</summary>
+        /// <summary>Nová datová složka: firma.sql (schéma firmy) a zasoby.sql (společné zásoby) + &lt;db&gt;.sql pro každou databázi, ostatní soubory Demo se kopírují.</summary>
         private void Zalozit()
         {
             Assembly asm = typeof(SqlDatabaze).Assembly;
-            string schema = Zdroj("firma.sql");
+            string schema = Zdroj("firma.sql") + Zdroj("zasoby.sql");
             foreach (string res in asm.GetManifestResourceNames().Where(x => x.StartsWith("Demo/")))
             {
                 string nazev = res.Substring(5);
-                if (nazev == "firma.sql") continue;
+                if (nazev == "firma.sql" || nazev == "zasoby.sql") continue;
                 if (!nazev.EndsWith(".sql"))
                 {
                     File.WriteAllText(Path.Combine(Slozka, nazev), Zdroj(nazev));
