@@ -254,6 +254,8 @@ namespace GarbeBex.Tests
             Assert.True(p.uploadFile(soubor, "images/GB_CENT/1/1.jpg", false));
             Assert.True(p.uploadFile(soubor, "images/GB_CENT/1/2.jpg", false));
             Assert.Equal((2, 0), (p.GetSKzImageCount(1), p.GetSKzImageCount(2)));
+            Assert.Equal(data, (byte[])p.GetSKzImage(1, 1, 100, 100)?.Tag);
+            Assert.Null(p.GetSKzImage(1, 2, 100, 100));
         }
 
         [Fact]

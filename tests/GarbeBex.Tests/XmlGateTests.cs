@@ -32,19 +32,32 @@ namespace GarbeBex.Tests
             Assert.Equal(3, t.Rows.Count);
             t.SQLTableName = "VTbPLUSUSR";
             t.SQLTablePKAutoincDB = true;
-            DataRow r = t.NewRow();
-            r["VPrJmeno"] = "Zkušební Uživatel";
-            r["VPrHeslo"] = "4444";
-            t.Rows.Add(r);
+            Func<string, string, DataRow> novy = (jmeno, heslo) =>
+            {
+                DataRow n = t.NewRow();
+                n["VPrJmeno"] = jmeno;
+                n["VPrHeslo"] = heslo;
+                t.Rows.Add(n);
+                return n;
+            };
+            DataRow r = novy("Zkušební Uživatel", "4444"), s = novy("Smazaný Uživatel", "5555");
             Assert.True(t.DBSaveTable());
-            int id = r["ID"].ParseAsInt(-1);
+            int id = r["ID"].ParseAsInt(-1), idS = s["ID"].ParseAsInt(-1);
             Assert.Equal("Zkušební Uživatel", p.sqlToOne($"select VPrJmeno from VTbPLUSUSR where ID = {id}"));
+            // úprava, nový řádek a smazání v jednom uložení
             r["VPrNFC"] = "4567890123";
+            DataRow n = novy("Nový Uživatel", "6666");
+            s.Delete();
             Assert.True(t.DBSaveTable());
             Assert.Equal("4444", p.sqlToOne("select VPrHeslo from VTbPLUSUSR where VPrNFC = 4567890123"));
+            int idN = n["ID"].ParseAsInt(-1);
+            Assert.Equal("6666", p.sqlToOne($"select VPrHeslo from VTbPLUSUSR where ID = {idN}"));
+            Assert.Equal("0", p.sqlToOne($"select count(*) from VTbPLUSUSR where ID = {idS}"));
+            Assert.Equal(DataRowState.Unchanged, r.RowState);
             r.Delete();
+            n.Delete();
             Assert.True(t.DBSaveTable());
-            Assert.Equal("0", p.sqlToOne($"select count(*) from VTbPLUSUSR where ID = {id}"));
+            Assert.Equal("0", p.sqlToOne($"select count(*) from VTbPLUSUSR where ID in ({id}, {idN})"));
 
             // klient se šifrováním (klíč brány)
             Assert.Equal("3", new XMLgateClient("127.0.0.1", F.Port, true, XmlGateFixture.Klic).GetValueString("select count(*) from VTbPLUSUSR"));

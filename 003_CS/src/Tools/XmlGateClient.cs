@@ -914,7 +914,9 @@ namespace TorteFen
             XmlDocument docs = new XmlDocument();
             docs.XmlResolver = null;
             docs.LoadXml(command);
-            return null;
+            XmlNode nodes = docs.DocumentElement;
+            if ((nodes.Attributes["STATE"] == null) || (nodes.Attributes["STATE"].Value != "OK")) return null;
+            return new MyBitmap { Tag = Encoding.GetEncoding(437).GetBytes(Tools.Decompress(nodes.InnerText)) };
         }
 
         public struct MyBitmap

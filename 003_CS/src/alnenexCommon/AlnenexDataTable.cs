@@ -184,7 +184,7 @@ public class alnenexDataTable: DataTable
         if (iId > 0)
         {
           // workaroud
-          var rr = Rows.OfType<DataRow>().FirstOrDefault (x => (x[PrimaryKey[0]].ParseAsLong () == iId) && (x != ARow));
+          var rr = Rows.OfType<DataRow>().FirstOrDefault (x => (x.RowState != DataRowState.Deleted) && (x[PrimaryKey[0]].ParseAsLong () == iId) && (x != ARow));
           if (rr != null)
             rr[PrimaryKey[0]] = -iId;
           // workaroud
