@@ -19,6 +19,7 @@ namespace XmlGate
     {
         public string Id;
         public XmlElement Agenda;
+        public TypDokladu Typ;
         public int DokladID = -1;
         public string Cislo;
         public List<ImportDetail> Detaily = new List<ImportDetail>();
@@ -33,6 +34,9 @@ namespace XmlGate
         /// <summary>Zdrojové agendy vazby položky (typ:sourceAgenda) → RelAgID.</summary>
         private static readonly Dictionary<string, int> cZdroje = new Dictionary<string, int>
         { ["receivedOrder"] = 11, ["issuedOrder"] = 12, ["issuedInvoice"] = 2, ["receivedInvoice"] = 3, ["issuedOffer"] = 92, ["productRequirements"] = 245 };
+        /// <summary>Sazby DPH položky (typ:rateVAT) → RelSzDPH.</summary>
+        private static readonly Dictionary<string, int> cSazby = new Dictionary<string, int>
+        { ["none"] = 0, ["low"] = 1, ["high"] = 2, ["third"] = 3, ["historyLow"] = 101, ["historyHigh"] = 102, ["historyThird"] = 103 };
 
         private readonly SqlDatabaze db;
 
@@ -118,16 +122,21 @@ namespace XmlGate
             }
             v.DokladID = (int)id;
             v.Cislo = h["Cislo"] as string;
+            v.Typ = info.typDokladu;
         }
 
-        /// <summary>Položka dokladu: zásoba podle id/ids (neexistuje = chyba), šarže do SKzVC, vazba na zdrojovou položku, parametry.</summary>
+        /// <summary>Položka dokladu: zásoba podle id/ids (neexistuje = chyba), šarže do SKzVC, vazba na zdrojovou položku, cena (v cizí měně do CmJedn),
+        /// sazba DPH, cena s DPH, sleva, parametry.</summary>
         private Dictionary<string, object> Polozka(SqliteConnection con, XmlElement el, long refAg, HashSet<string> sloupce, VysledekImportu v, string xpath, int znamenko)
         {
             double mnozstvi = Text(el, "quantity").ParseAsDouble(0);
+            XmlElement cena = Dite(el, "homeCurrency") ?? Dite(el, "foreignCurrency");
             var p = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase)
             {
                 ["RefAg"] = refAg, ["Mnozstvi"] = mnozstvi, ["MJ"] = Text(el, "unit"), ["Pozn"] = Text(el, "note"),
-                ["SText"] = Text(el, "text"), ["Kod"] = Text(el, "code")
+                ["SText"] = Text(el, "text"), ["Kod"] = Text(el, "code"), [cena?.LocalName == "foreignCurrency" ? "CmJedn" : "KcJedn"] = Text(cena, "unitPrice"),
+                ["RelSzDPH"] = cSazby.GetValueOrDefault(Text(el, "rateVAT") ?? ""), ["SDPH"] = Text(el, "payVAT").ParseAsBool(false) ? 1 : 0,
+                ["Sleva"] = Text(el, "discountPercentage")
             };
             XmlElement sklad = Dite(el, "stockItem"), zasoba = Dite(sklad, "stockItem");
             if (zasoba != null)
@@ -225,13 +234,13 @@ namespace XmlGate
         private static void Detail(VysledekImportu v, string stav, int errno, string poznamka, string xpath) =>
             v.Detaily.Add(new ImportDetail { state = stav, errno = errno, note = poznamka, XPath = xpath });
 
-        private static XmlElement Dite(XmlNode n, string jmeno) => Deti(n, jmeno).FirstOrDefault();
+        internal static XmlElement Dite(XmlNode n, string jmeno) => Deti(n, jmeno).FirstOrDefault();
 
-        private static IEnumerable<XmlElement> Deti(XmlNode n, string jmeno) =>
+        internal static IEnumerable<XmlElement> Deti(XmlNode n, string jmeno) =>
             n == null ? Enumerable.Empty<XmlElement>() : n.ChildNodes.OfType<XmlElement>().Where(x => x.LocalName == jmeno);
 
         /// <summary>Text dítěte (podle lokálního jména); prázdný nebo chybějící = null.</summary>
-        private static string Text(XmlNode n, string jmeno)
+        internal static string Text(XmlNode n, string jmeno)
         {
             string t = Dite(n, jmeno)?.InnerText.Trim();
             return string.IsNullOrEmpty(t) ? null : t;

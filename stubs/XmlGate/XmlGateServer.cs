@@ -191,7 +191,7 @@ namespace XmlGate
         /// <summary>Úloha XML: import dataPacku, odpověď responsePack (nebo hodnota XPATH z něj).</summary>
         private string Xml(XmlElement r, string dataPack)
         {
-            string pack = PohodaImport.ResponsePack(new PohodaImport(Db).Importuj(dataPack, r.GetAttribute("DATABASE"), false), DateTime.Now.Ticks.ToString());
+            string pack = PohodaImport.ResponsePack(Importuj(dataPack, r.GetAttribute("DATABASE"), false), DateTime.Now.Ticks.ToString());
             string xpath = r.GetAttribute("XPATH");
             if (xpath != "")
             {
@@ -203,6 +203,22 @@ namespace XmlGate
                 pack = doc.SelectSingleNode(xpath, nsm)?.InnerText ?? "";
             }
             return Odpoved(pack.CompressToBase64());
+        }
+
+        /// <summary>Import dataPacku; po něm tisk s dokladem (prn:print): každá sestava nového záznamu na tiskárnu (jako PRINT_FAST), nebo do souboru PDF.</summary>
+        private List<VysledekImportu> Importuj(string dataPack, string databaze, bool zastavitPriChybe)
+        {
+            List<VysledekImportu> vysledky = new PohodaImport(Db).Importuj(dataPack, databaze, zastavitPriChybe);
+            foreach (VysledekImportu v in vysledky.Where(x => !x.Chyba))
+                foreach (XmlElement t in PohodaImport.Deti(PohodaImport.Dite(v.Agenda, "print"), "printerSettings"))
+                {
+                    string sestava = PohodaImport.Text(PohodaImport.Dite(t, "report"), "id"), pdf = PohodaImport.Text(PohodaImport.Dite(t, "pdf"), "fileName");
+                    if (pdf != null)
+                        File.WriteAllBytes(pdf, Pdf(v.Typ.ToString(), sestava, v.DokladID.ToString()));
+                    else
+                        Tisk(PohodaImport.Text(t, "printer"), v.Typ.ToString(), v.DokladID.ToString(), sestava, PohodaImport.Text(PohodaImport.Dite(t, "parameters"), "copy"));
+                }
+            return vysledky;
         }
 
         /// <summary>Úloha POHODADOKLAD: ODESLAT (getDocument včetně pdPredImportem → import), VYRIDIT, ODLOZIT.</summary>
@@ -222,7 +238,7 @@ namespace XmlGate
             else
                 try
                 {
-                    stav = PohodaImport.Stav(import.Importuj(doklad.getDocument(r.GetAttribute("APPNAME")), db, true));
+                    stav = PohodaImport.Stav(Importuj(doklad.getDocument(r.GetAttribute("APPNAME")), db, true));
                 }
                 catch (Exception e)
                 {

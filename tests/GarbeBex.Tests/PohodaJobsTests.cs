@@ -101,6 +101,14 @@ namespace GarbeBex.Tests
             Assert.Equal(new[] { 120.0, 160.0 }, d.polozky.Select(x => x.mnozstvi));
             Assert.Equal("Týdenní objednávka", d.textDokladu);
 
+            // adresa odběratele 1 (s doplňkovými informacemi; na adrese dodací adresa není) a jeho dodací adresa z ADdodaci
+            var ad = new PohodaDoklad();
+            ad.NactiHlavicku(p, "AD", 1, true);
+            ad.NactiDodaciAdresu(p, 1);
+            Assert.Equal("1|22222222|Potraviny Hruška s.r.o.|Dlouhá 12|-1|1|Potraviny Hruška - prodejna Smíchov|Karel Hruška|15000|+420 222 111 222",
+                string.Join("|", ad.fakturacniAdresa.id, ad.fakturacniAdresa.ico, ad.fakturacniAdresa.firma, ad.fakturacniAdresa.ulice, ad.zakazka.ID,
+                    ad.dodaciAdresa.id, ad.dodaciAdresa.firma, ad.dodaciAdresa.jmeno, ad.dodaciAdresa.psc, ad.dodaciAdresa.tel));
+
             // dva doklady v jednom dataPacku; datum po konci účetního roku (SKONFIG.DatRokDo) zapíše přelom uživatele do sPrelom
             var doklady = new[] { 1, 2 }.Select(i =>
             {
@@ -146,11 +154,13 @@ namespace GarbeBex.Tests
                 pol.mnozstvi = 10;
                 pol.balniListy.Add(new BalniListPol { Oznaceni = "B1", Mnozstvi = 10 });
                 pol.TIDs["E200000" + z.SKzID] = true;
+                pol.cena = new Cena(100, 2, 21, true, 5);
                 vyd.polozky.Add(pol);
             }
             StavImportuDokladu s = p.odesliDoklad(vyd);
             Assert.Equal((StavImportu.Ok, "VP" + Rok + "0001"), (s.stav, s.dokladCislo));
-            string[,] radky = p.sqlToArray($"select ID from SKPVpol where RefAg = {s.dokladID} order by ID");
+            string[,] radky = p.sqlToArray($"select ID, KcJedn, Sleva, RelSzDPH, SDPH from SKPVpol where RefAg = {s.dokladID} order by ID");
+            Assert.Equal("100|5|2|True", string.Join("|", Enumerable.Range(1, 4).Select(i => radky[0, i])));
             p.UlozBalniListy(false, vyd, "Jan Novák", s.dokladCislo, false);
             // hlavička balíku: doklady, dodací adresa výdejky (z objednávky), netto 10 × 25 kg + 10 × 10 kg = 350 (brutto nezadané = netto)
             Assert.Equal($"B1|Jan Novák|Výdejka dle obj.|VP{Rok}0001|Potraviny Hruška - prodejna Smíchov|Nádražní 8|350|350",
@@ -281,6 +291,17 @@ namespace GarbeBex.Tests
             Assert.StartsWith("%PDF-1.", obsah);
             Assert.EndsWith("%%EOF\n", obsah);
             Assert.Contains("(Agenda Vydejka, sestava 15, zaznam 7)", obsah);
+
+            // příjemka odeslaná s tiskem: po importu sestava 30 nového záznamu na tiskárnu, sestava 31 do souboru PDF
+            var pri = new PohodaDoklad { typDokladu = TypDokladu.Prijemka, cisloDokladu = "TISK1" };
+            pri.polozky.Add(new PolozkaDokladu(5, 10, null, null, null));
+            pri.tisk.Add(new TiskInfo { idSestavy = 30, nazevTiskarny = "Tiskárna etiket", pocetKopii = 2 });
+            pri.tisk.Add(new TiskInfo { idSestavy = 31, cestaPDF = Path.Combine(temp, "prijemka.pdf") });
+            StavImportuDokladu s = p.odesliDoklad(pri);
+            Assert.Equal(StavImportu.Ok, s.stav);
+            Assert.Contains($"printer=Tiskárna etiket|agenda=Prijemka|record={s.dokladID}|report=30|copies=2|",
+                Directory.GetFiles(Path.Combine(F.DataFolder, "prints"), "*.txt").Select(x => File.ReadAllText(x).Replace('\n', '|')));
+            Assert.Contains($"(Agenda Prijemka, sestava 31, zaznam {s.dokladID})", File.ReadAllText(Path.Combine(temp, "prijemka.pdf"), Encoding.Latin1));
         }
 
         [Fact]

@@ -11,6 +11,8 @@ insert into AD (ID, ICO, Firma, Jmeno, Ulice, PSC, Obec) values
   (2, '33333333', 'Jídelna U Kaštanu', 'Petr Kaštan', 'Kaštanová 5', '60200', 'Brno'),
   (3, '44444444', 'Bistro Zelená', 'Eva Zelená', 'Horní náměstí 3', '77900', 'Olomouc'),
   (4, '55555555', 'Velkoobchod Řepa a.s.', 'Tomáš Řepa', 'Nádražní 40', '70200', 'Ostrava');
+-- dodací adresa odběratele 1 (prodejna)
+insert into ADdodaci (ID, RefAg, Firma2, Jmeno2, Ulice2, PSC2, Obec2, Tel2) values (1, 1, 'Potraviny Hruška - prodejna Smíchov', 'Karel Hruška', 'Nádražní 8', '15000', 'Praha 5', '+420 222 111 222');
 
 -- zásoby (stejná ID a kódy ve všech třech firmách) jsou v zasoby.sql
 insert into SKzVC (RefAg, VCislo, DatExp, StavVC, IDS, Nazev) values

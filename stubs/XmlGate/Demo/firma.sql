@@ -25,9 +25,14 @@ create table sZAK (ID integer primary key, Cislo varchar(20));
 create table DocDirs (ID integer primary key, Dir varchar(255), RelAgID int, RelID int);
 
 -- adresář
-create table AD (ID integer primary key, ICO varchar(15), DIC varchar(18), Firma varchar(255), Jmeno varchar(32), Ulice varchar(64), PSC varchar(15),
-  Obec varchar(45), RefZeme int, Tel varchar(40), Email varchar(98), RefStr int, RefCin int, RelForUh int, Skupina varchar(20),
+-- (RefAD = nadřízená adresa; Firma2 … Email2 = dodací adresa na adrese, další dodací adresy v ADdodaci)
+create table AD (ID integer primary key, ICO varchar(15), DIC varchar(18), ICDPH varchar(18), Firma varchar(255), Jmeno varchar(32), Utvar varchar(32),
+  Ulice varchar(64), PSC varchar(15), Obec varchar(45), RefZeme int, Tel varchar(40), Fax varchar(40), GSM varchar(40), Email varchar(98),
+  Firma2 varchar(255), Jmeno2 varchar(32), Utvar2 varchar(32), Ulice2 varchar(64), PSC2 varchar(15), Obec2 varchar(45), RefZeme2 int, Tel2 varchar(40),
+  Email2 varchar(98), RefAD int, RefStr int, RefCin int, CisloZak varchar(20), RefCM int, RelForUh int, Skupina varchar(20),
   Cislo varchar(20), CenyIDS varchar(20), RelSzDPHskz int);
+create table ADdodaci (ID integer primary key, RefAg int, Firma2 varchar(255), Jmeno2 varchar(32), Utvar2 varchar(32), Ulice2 varchar(64), PSC2 varchar(15),
+  Obec2 varchar(45), RefZeme2 int, Tel2 varchar(40), Email2 varchar(98));
 -- individuální ceny a slevy odběratele (RelAgID 9999 = sleva na vše, 22 = na skupinu zásob, 20 = na zásobu)
 create table adcn (ID integer primary key, RefAg int, RelAgID int, RefPol int, Sleva float, Cena float, SDPH bit default 0, RefCM int);
 
