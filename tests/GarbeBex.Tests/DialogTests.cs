@@ -47,6 +47,16 @@ namespace GarbeBex.Tests
                 screen.Execute("tap " + tlacitkoOk);
                 Assert.Equal(new object[] { DialogResult.OK, "L-123" }, vysledek);
                 Assert.DoesNotContain(Application.Overlays, x => x is BasePopup);
+
+                // povinný je jen výběr ze seznamu: bez výběru se dialog nezavře
+                vysledek = null;
+                screen.Invoke(async () => vysledek = await MessageBoxEx.ConstructQuery(page, conf, "Obal")
+                    .AddControl(null, null, -1, 1, true).AsComboBox(new[] { "Krabice", "Paleta" }).ShowDialog());
+                screen.Execute("tap " + tlacitkoOk);
+                Assert.Null(vysledek);
+                screen.Execute("pick ComboBox1 Paleta");
+                screen.Execute("tap " + tlacitkoOk);
+                Assert.Equal(new object[] { DialogResult.OK, 1 }, vysledek);
             }
         }
 
@@ -69,6 +79,14 @@ namespace GarbeBex.Tests
                 screen.Execute("type Edit1 tajne");
                 screen.Execute("tap " + Strings.btn_ok.ToUpper());
                 Assert.True(ok, vystup.ToString());
+
+                // povinné heslo: nové neprázdné heslo se uloží bez dotazu na zrušení
+                Tuple<bool, string> zmena = null;
+                screen.Invoke(async () => zmena = await MessageBoxEx.ChangePassword(page, conf, "", true));
+                screen.Execute("type Edit2 nove");
+                screen.Execute("type Edit3 nove");
+                screen.Execute("tap " + Strings.btn_ok.ToUpper());
+                Assert.Equal(Tuple.Create(true, "nove".Encrypt()), zmena);
             }
         }
     }

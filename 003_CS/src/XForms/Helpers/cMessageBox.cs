@@ -443,7 +443,7 @@ namespace TorteFen
             private ParamFormHelper AddParamControl(ParamControl AControl)
             {
                 FParamControls.Add(AControl);
-                if (AControl.Required && AControl.ControlType.IsInSetOfValues(ParamControlType.Edit))
+                if (AControl.Required && AControl.CanBeRequired)
                     FHasRequiredFields = true;
                 return this;
             }
@@ -735,7 +735,7 @@ namespace TorteFen
                         return FResults.ToArray();
                     }
                     else if (oResult.Item1.IsInSetOfValues(new DialogResult[] { FDialogButtons == MessageBoxButtons.YesNoCancel ? DialogResult.No : DialogResult.Cancel,
-                                                                                DialogResult.No, DialogResult.Abort }))
+                                                                                DialogResult.Cancel, DialogResult.No, DialogResult.Abort }))
                         return null;
                     else if (oResult.Item1 != DialogResult.None)
                         return FResults.ToArray();
@@ -746,7 +746,7 @@ namespace TorteFen
         public static ParamFormHelper ConstructQuery(Page APage, BaseConfig AConfig, string ATitle=null, bool ACancelable=false, Size? ADialogSize=null) =>
             new ParamFormHelper(APage, AConfig, ATitle ?? Resources.Strings.dlg_input_data, ACancelable, ADialogSize);
 
-        public static async Task<bool> CheckPassword(Page APage, BaseConfig AConfig, string AEncryptedPswd=null, bool AAllowDefaultPswd=true)
+        public static async Task<bool> CheckPassword(Page APage, BaseConfig AConfig, string AEncryptedPswd=null, bool AAllowDefaultPswd=false)
         {
             object[] oResult = await new ParamFormHelper(APage, AConfig, Resources.Strings.dlg_password, false)
                 .AddControl("key", null, -1, 1, false, null, null, TextAlignment.Start, TextAlignment.Center)
@@ -784,11 +784,11 @@ namespace TorteFen
                     string sOldPsw = ((string)oResult[1]).ToStringDef("").Encrypt().ToStringDef("");
                     string sNewPsw = ((string)oResult[2]).ToStringDef("").Encrypt().ToStringDef("");
                     string sCheckPsw = ((string)oResult[3]).ToStringDef("").Encrypt().ToStringDef("");
-                    if (sOldPsw != ((string)AEncryptedOldPsw).ToStringDef("") && sOldPsw != DEFAULT_PSWD)
+                    if (sOldPsw != ((string)AEncryptedOldPsw).ToStringDef("") && (sOldPsw != DEFAULT_PSWD || ((string)AEncryptedOldPsw).ToStringDef("") != ""))
                         AConfig.DoLogError("ChangePassword", Resources.Strings.err_pswd_wrong, null, LogMessageType.Toast);
                     else if (sNewPsw != sCheckPsw)
                         AConfig.DoLogError("ChangePassword", Resources.Strings.err_pswd_mismatch, null, LogMessageType.Toast);
-                    else if (ARequired && (sNewPsw=="" || (await AConfig.DoLogQuestion("ChangePassword", Resources.Strings.qu_pswd_clear, MessageBoxButtons.YesNo)!=DialogResult.Yes)))
+                    else if (sNewPsw=="" && (ARequired || (await AConfig.DoLogQuestion("ChangePassword", Resources.Strings.qu_pswd_clear, MessageBoxButtons.YesNo)!=DialogResult.Yes)))
                         AConfig.DoLogError("ChangePassword", Resources.Strings.err_pswd_empty, null, LogMessageType.Toast);
                     else
                         return Tuple.Create(true, sNewPsw);
