@@ -50,6 +50,14 @@ namespace GarbeBex.Tests
             Assert.Equal(4, server.Prijato.Count);
             Assert.EndsWith("b.log", server.Prijato[3]);
             Assert.Equal("druhý, změněný", Ulozeny("b.log"));
+
+            // podsložka adresáře zálohovaného do cílové složky "zaloha" leží v zaloha/sub
+            Directory.CreateDirectory(Path.Combine(dir, "data", "sub"));
+            File.WriteAllText(Path.Combine(dir, "data", "sub", "c.txt"), "třetí");
+            var podslozka = new cBackup("12345678", "GarbeBex", null, url);
+            podslozka.AddFileOrDir(Path.Combine(dir, "data"), "*.txt", "zaloha");
+            Assert.Equal("", podslozka.Backup());
+            Assert.EndsWith(Path.Combine("GarbeBex", "zaloha", "sub", "c.txt"), server.Prijato.Last());
             Directory.Delete(dir, true);
         }
 
@@ -57,13 +65,15 @@ namespace GarbeBex.Tests
         [Fact]
         public void BackupZip_ArrivesOverFtp()
         {
-            string dir = NovaSlozka(), logs = Path.Combine(dir, "logs");
+            string dir = NovaSlozka(), logs = Path.Combine(dir, "logs"), conf = Path.Combine(dir, "config.xml");
             File.WriteAllText(Path.Combine(logs, "a.log"), "první");
             File.WriteAllText(Path.Combine(logs, "b.log"), "druhý");
+            File.WriteAllText(conf, "<cConfiguration><XGateAdresa>127.0.0.1</XGateAdresa><_HesloNastaveni>tajne</_HesloNastaveni></cConfiguration>");
             string ftp = Environment.GetEnvironmentVariable("GARBEBEX_FTP") ?? "127.0.0.1:21";
             string program = "GarbeBexTest" + Guid.NewGuid().ToString("N").Substring(0, 8);
             var zaloha = new cBackup(program, ftp, "anonymous", "test@garbebex", "upload", -1, true);
             zaloha.AddFileOrDir(logs, "*.log");
+            zaloha.AddMainConfiguration(conf);
 
             Assert.Equal("", zaloha.BackupZip());
 
@@ -81,6 +91,9 @@ namespace GarbeBex.Tests
             foreach (var (soubor, text) in new[] { ("a.log", "první"), ("b.log", "druhý") })
                 using (var r = new StreamReader(zip.GetEntry(Path.Combine(logs, soubor)).Open()))
                     Assert.Equal(text, r.ReadToEnd());
+            string nastaveni = new StreamReader(zip.GetEntry(conf).Open()).ReadToEnd();
+            Assert.Contains("<XGateAdresa>127.0.0.1</XGateAdresa>", nastaveni);
+            Assert.DoesNotContain("tajne", nastaveni);
             Directory.Delete(dir, true);
         }
     }

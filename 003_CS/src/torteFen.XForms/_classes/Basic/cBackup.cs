@@ -133,7 +133,11 @@ namespace TorteFen
                                     RemovePasswords(Doc.ChildNodes);
                                     File.FileContent = System.Text.Encoding.UTF8.GetBytes(Doc.SerializeToXmlString(System.Text.Encoding.UTF8));
                                 }
-                                catch { }
+                                catch (Exception ex)
+                                {
+                                    Log?.logEvent(2, "Odeslání souborů", File.FullPath, ex);
+                                    return ex.GetFullReport();
+                                }
 
                             }
                             else
@@ -210,7 +214,18 @@ namespace TorteFen
 
                         foreach (cBackupFile f in Data.Files)
                         {
-                            zip.CreateEntryFromFile(f.FullPath, f.FullPath);
+                            if (f.RemovePasswords)
+                            {
+                                XmlDocument Doc = new XmlDocument();
+                                Doc.XmlResolver = null;
+                                Doc.Load(f.FullPath);
+                                RemovePasswords(Doc.ChildNodes);
+                                byte[] aContent = System.Text.Encoding.UTF8.GetBytes(Doc.SerializeToXmlString(System.Text.Encoding.UTF8));
+                                using (Stream oEntry = zip.CreateEntry(f.FullPath).Open())
+                                    oEntry.Write(aContent, 0, aContent.Length);
+                            }
+                            else
+                                zip.CreateEntryFromFile(f.FullPath, f.FullPath);
 
                         }
                     }
@@ -238,7 +253,7 @@ namespace TorteFen
 
                     if (FTP_Login.Trim() != "" || FTP_Password.Trim() != "")
                         request.Credentials = new NetworkCredential(FTP_Login, FTP_Password);
-                    Stream ftpStream = request.GetRequestStream();
+                    using Stream ftpStream = request.GetRequestStream();
                     ftpStream.Write(Data.Files[0].FileContent, 0, Data.Files[0].FileContent.Length);
                     ftpStream.Flush();
                     ftpStream.Close();
@@ -355,7 +370,7 @@ namespace TorteFen
                     var filesListDirs = System.IO.Directory.GetDirectories(AFile);
                     foreach (var directory in filesListDirs)
                     {
-                        AddFileOrDir(directory, AMask, ADirectory == "" ? directory : ADirectory + "\\" + directory, ARecursive);
+                        AddFileOrDir(directory, AMask, ADirectory == "" ? directory : ADirectory + "\\" + Path.GetFileName(directory), ARecursive);
                     }
                 }
 
