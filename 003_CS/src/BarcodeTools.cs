@@ -457,7 +457,7 @@ namespace TorteFen
                         string Tstr = zzz;
                         while (Tstr.Length > 0)
                         {
-                            if (Tstr.Contains(")") && !ignoreBadExp)
+                            if (Tstr.Contains(")"))
                             {
                                 Tstr = Tstr.Replace(")", "").Replace("(", "");
                             }
@@ -557,12 +557,12 @@ namespace TorteFen
 
                     if (data.Contains(interniOddelovac))
                     {
-                        info.netto = double.Parse(data.Substring(0, data.IndexOf(interniOddelovac, 1)).Replace('.', ','));
+                        info.netto = double.Parse(data.Substring(0, data.IndexOf(interniOddelovac, 1)).Replace(',', '.'), clonedInvariantCulture);
                         data = data.Substring(data.IndexOf(interniOddelovac) + 1);
                     }
                     else
                     {
-                        info.netto = double.Parse(data.Replace('.', ','));
+                        info.netto = double.Parse(data.Replace(',', '.'), clonedInvariantCulture);
                         data = string.Empty;
                     }
 
@@ -1193,7 +1193,7 @@ namespace TorteFen
                 return true;
             }
             // +$999+150301129Q0021
-            else if (seq.StartsWith("$$"))
+            else if (seq.StartsWith("$$") && !seq.StartsWith("$$+"))
             {
                 if (!DateTime.TryParseExact(seq.Substring(2, 4), "MMyy", System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out info.expiration))
                     return false;

@@ -18,6 +18,10 @@ namespace GarbeBex.Tests
             Assert.Equal("L2501", gs1.batch);
             Assert.Equal("260200", gs1.expRead);
             Assert.Equal(new DateTime(2026, 2, 28), gs1.expiration);
+            // závorkový zápis s ignoreBadExp: závorky nesmí zůstat v pevných polích
+            var zav = bt.parseGS1128("(01)08594001234561(10)L2501", ignoreBadExp: true);
+            Assert.Equal("8594001234561", zav.GTIN);
+            Assert.Equal("L2501", zav.batch);
 
             // HIBC spojený: +LIC/produkt/MJ 5, /$$3 YYMMDD + šarže, kontrolní znak mod 43 (součet 271 % 43 = 13 = 'D')
             var hibc = bt.parseHIBC("+A123BJC5/$$3260630L2501D");
@@ -28,6 +32,10 @@ namespace GarbeBex.Tests
             Assert.Equal("L2501", hibc.batch);
             Assert.Equal(1, hibc.count);
             Assert.Null(bt.parseHIBC("+A123BJC5/$$3260630L2501E")); // špatný kontrolní znak
+            // sekundární /$$+3 YYMMDD + sériové číslo (součet 317 % 43 = 16 = 'G')
+            var hibcSer = bt.parseHIBC("+A123BJC5/$$+3260630S123G");
+            Assert.Equal(new DateTime(2026, 6, 30), hibcSer.expiration);
+            Assert.Equal("S123", hibcSer.serial);
 
             // vážený EAN-13: 2 + 80123 (zboží) + 0 + 01250 g + kontrolní číslice 8
             const string ean = "2801230012508";
@@ -37,6 +45,22 @@ namespace GarbeBex.Tests
             Assert.Equal(TypKodu.VazenyEAN13, vazeny.typKodu);
             Assert.Equal("280123xH", vazeny.GTIN);
             Assert.Equal(1.25, vazeny.netto, 6);
+
+            // interní kód s desetinným množstvím (tečka i čárka) pod kulturou s desetinnou tečkou i pod češtinou
+            var kultura = System.Globalization.CultureInfo.CurrentCulture;
+            try
+            {
+                foreach (var k in new[] { "en-US", "cs-CZ" })
+                {
+                    System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo(k);
+                    Assert.Equal(1.5, bt.parseInternalCode("#8594001234561#1.5#L2501", "#").netto, 6);
+                    Assert.Equal(2.25, bt.parseInternalCode("#8594001234561#2,25", "#").count, 6);
+                }
+            }
+            finally
+            {
+                System.Globalization.CultureInfo.CurrentCulture = kultura;
+            }
         }
     }
 }

@@ -33,7 +33,7 @@ namespace TorteFen
 
             try
             {
-                this.Qty = double.Parse(Qty.Replace('.', ','));
+                this.Qty = double.Parse(Qty.Replace(',', '.'), System.Globalization.CultureInfo.InvariantCulture);
             }
             catch
             {
