@@ -240,6 +240,12 @@ namespace GarbeBex.Tests
             Assert.True(p.downloadFile("prenos/data.bin", false, zpet));
             Assert.Equal(data, File.ReadAllBytes(zpet));
             Assert.Null(p.listFiles("neni", false));
+            // velký soubor: odpověď o mnoha stech čtení ze socketu
+            byte[] velky = new byte[20 << 20];
+            new Random(1).NextBytes(velky);
+            File.WriteAllBytes(Path.Combine(F.DataFolder, "prenos", "velky.bin"), velky);
+            Assert.True(p.downloadFile("prenos/velky.bin", false, zpet));
+            Assert.Equal(velky, File.ReadAllBytes(zpet));
 
             // přílohy objednávky 1: složka agendy / řada / číslo dokladu, zapsaná jednou do DocDirs
             Assert.True(p.UlozDokument("OBJ", 1, "objednavka.pdf", data));
@@ -288,6 +294,7 @@ namespace GarbeBex.Tests
             string pdf = p.generujDokladDoPDF("Vydejka", 15, 7);
             string obsah = File.ReadAllText(pdf, Encoding.Latin1);
             File.Delete(pdf);
+            Assert.False(File.Exists(Path.ChangeExtension(pdf, null))); // žádný prázdný dočasný soubor navíc
             Assert.StartsWith("%PDF-1.", obsah);
             Assert.EndsWith("%%EOF\n", obsah);
             Assert.Contains("(Agenda Vydejka, sestava 15, zaznam 7)", obsah);

@@ -111,6 +111,22 @@ namespace GarbeBex.Tests
             Assert.Null(PrihlasenyUzivatelEx.OveritUzivatelePohoda(F.Pohoda, "1234"));
             Assert.Equal("Karel Dvořák", PrihlasenyUzivatelEx.OveritUzivatelePohoda(F.Pohoda, "3456789012", true)?.celeJmeno);
             Assert.Null(PrihlasenyUzivatelEx.OveritUzivatelePohoda(F.Pohoda, "1234567899", true));
+
+            // jméno a heslo s uvozovkami a & (v atributech požadavku jako entity)
+            F.Pohoda.sqlUpdate("insert into GB_sys.dbo.USR (IDS, SText, Heslo, PIN, Role) values ('O\"Brien', 'Pat O\"Brien', 'a&b\"c', '', '1')");
+            var c = new XMLgateClient("127.0.0.1", F.Port, false, null);
+            Assert.True(c.testUserLogin("O\"Brien", "a&b\"c"));
+            Assert.Equal("Pat O\"Brien", c.overUzivatele("O\"Brien", "a&b\"c", "")?.celeJmeno);
+            // primární klíč ze dvou sloupců
+            Assert.Equal(new[] { "ID", "Cislo" }, c.getSqlToTable("select ID, Cislo from OBJ", "ID;Cislo").PrimaryKey.Select(x => x.ColumnName));
+            Assert.True(c.getSqlToTable("select ID, Cislo from OBJ", out DataTable t, "ID;Cislo"));
+            // nedostupný server: neúspěch, ne výjimka
+            var l = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            l.Start();
+            var mimo = new XMLgateClient("127.0.0.1", ((System.Net.IPEndPoint)l.LocalEndpoint).Port, false, null);
+            l.Stop();
+            Assert.False(mimo.testUserLogin("novak", "novak"));
+            Assert.Null(mimo.getSKzImage(1, 0, 100, 100));
         }
 
         [Fact]

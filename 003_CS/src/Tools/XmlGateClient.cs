@@ -82,7 +82,7 @@ namespace TorteFen
                 if (encrypt)
                     command = Tools.Encrypt(command, key);
 
-                Socket tcpClient = new Socket(serverIP.AddressFamily, SocketType.Stream, ProtocolType.Tcp);
+                using Socket tcpClient = new Socket(serverIP.AddressFamily, SocketType.Stream, ProtocolType.Tcp);
 
                 IAsyncResult iar = tcpClient.BeginConnect(serverIP, serverPort, null, null);
                 iar.AsyncWaitHandle.WaitOne(5000, true);
@@ -101,7 +101,7 @@ namespace TorteFen
                 while (!sb.ToString().Trim().EndsWith("</RESPONSE>") && waitCounter++ < 100)
                 {
                     bytes = tcpClient.Receive(buffer);
-                    if (bytes == 0) Thread.Sleep(10);
+                    if (bytes == 0) Thread.Sleep(10); else waitCounter = 0;
                     sb.Append(System.Text.Encoding.GetEncoding(1250).GetString(buffer, 0, bytes));
                 }
                 tcpClient.Shutdown(SocketShutdown.Both);
@@ -335,7 +335,7 @@ namespace TorteFen
                     string[] cond = PrimaryKey.Split(new char[] { ';' });
                     if (cond.Length > 0)
                     {
-                        DataColumn[] keys = new DataColumn[cond.Length + 1];
+                        DataColumn[] keys = new DataColumn[cond.Length];
                         int i = 0;
                         foreach (string x in cond)
                         {
@@ -386,7 +386,7 @@ namespace TorteFen
                         string[] cond = PrimaryKey.Split(new char[] { ';' });
                         if (cond.Length > 0)
                         {
-                            DataColumn[] keys = new DataColumn[cond.Length + 1];
+                            DataColumn[] keys = new DataColumn[cond.Length];
                             int i = 0;
                             foreach (string x in cond)
                             {
@@ -522,8 +522,8 @@ namespace TorteFen
             }
             if ((user != null) && (user != ""))
             {
-                sb.Append(" USER=\"" + user + "\"");
-                sb.Append(" PASS=\"" + pass + "\"");
+                sb.Append(" USER=\"" + SecurityElement.Escape(user) + "\"");
+                sb.Append(" PASS=\"" + SecurityElement.Escape(pass) + "\"");
             }
             if ((xpath != null) && (xpath != ""))
                 sb.Append(" XPATH=\"" + xpath + "\"");
@@ -532,6 +532,7 @@ namespace TorteFen
             sb.AppendLine("</REQUEST>");
             string command = sb.ToString();
             command = getResponse(command);
+            if (command == null) return "";
             XmlDocument doc = new XmlDocument();
             doc.XmlResolver = null;
             doc.LoadXml(command);
@@ -551,8 +552,8 @@ namespace TorteFen
                 sb.Append(" APPNAME=\"" + applicationName + "\"");
                 if (Tools.valS(user))
                 {
-                    sb.Append(" USER=\"" + user + "\"");
-                    sb.Append(" PASS=\"" + pass + "\"");
+                    sb.Append(" USER=\"" + SecurityElement.Escape(user) + "\"");
+                    sb.Append(" PASS=\"" + SecurityElement.Escape(pass) + "\"");
                 }
                 if (Tools.valS(dbName))
                     sb.Append(" DATABASE=\"" + dbName + "\"");
@@ -641,6 +642,7 @@ namespace TorteFen
             }
             string command = sb.ToString();
             command = getResponse(command);
+            if (command == null) return false;
             XmlDocument docs = new XmlDocument();
             docs.XmlResolver = null;
             docs.LoadXml(command);
@@ -665,12 +667,13 @@ namespace TorteFen
             {
                 sb.Append(" DATABASE=\"" + databaseName + "\"");
             }
-            sb.Append(" USER=\"" + user + "\"");
-            sb.Append(" PASS=\"" + pass + "\"");
+            sb.Append(" USER=\"" + SecurityElement.Escape(user) + "\"");
+            sb.Append(" PASS=\"" + SecurityElement.Escape(pass) + "\"");
             sb.AppendLine(" >");
             sb.AppendLine("</REQUEST>");
             string command = sb.ToString();
             command = getResponse(command);
+            if (command == null) return false;
             XmlDocument docs = new XmlDocument();
             docs.XmlResolver = null;
             docs.LoadXml(command);
@@ -696,6 +699,7 @@ namespace TorteFen
             sb.AppendLine("</REQUEST>");
             string command = sb.ToString();
             command = getResponse(command);
+            if (command == null) return false;
             XmlDocument docs = new XmlDocument();
             docs.XmlResolver = null;
             docs.LoadXml(command);
@@ -723,12 +727,13 @@ namespace TorteFen
                 sb.Append(" DATABASE=\"" + dbName + "\"");
             else
                 sb.Append(" DATABASE=\"" + databaseName + "\"");
-            sb.Append(" USER=\"" + user + "\"");
-            sb.Append(" PASS=\"" + pass + "\"");
+            sb.Append(" USER=\"" + SecurityElement.Escape(user) + "\"");
+            sb.Append(" PASS=\"" + SecurityElement.Escape(pass) + "\"");
             sb.AppendLine(" >");
             sb.AppendLine("</REQUEST>");
             string command = sb.ToString();
             command = getResponse(command);
+            if (command == null) return false;
             XmlDocument docs = new XmlDocument();
             docs.XmlResolver = null;
             docs.LoadXml(command);
@@ -758,7 +763,7 @@ namespace TorteFen
                 sb.Append(" DATABASE=\"" + databaseName + "\"");
             if (secToWaitForExit > 0)
                 sb.Append(" MAXWAIT=\"" + secToWaitForExit.ToString() + "\"");
-            sb.Append(" USER=\"" + user + "\"");
+            sb.Append(" USER=\"" + SecurityElement.Escape(user) + "\"");
             sb.Append(" PASS=\"" + Tools.Encrypt(pass) + "\"");
             sb.Append(" PIN=\"" + Tools.Encrypt(pin) + "\"");
             sb.Append(" POTREBNEROLE=\"" + Tools.getCommaList(potrebneRole) + "\"");
@@ -767,6 +772,7 @@ namespace TorteFen
             sb.AppendLine("</REQUEST>");
             string command = sb.ToString();
             command = getResponse(command);
+            if (command == null) return null;
             XmlDocument docs = new XmlDocument();
             docs.XmlResolver = null;
             docs.LoadXml(command);
@@ -793,8 +799,8 @@ namespace TorteFen
                 xml.Append(" APPNAME=\"" + applicationName + "\"");
             if (Tools.valS(user))
             {
-                xml.Append(" USER=\"" + user + "\"");
-                xml.Append(" PASS=\"" + pass + "\"");
+                xml.Append(" USER=\"" + SecurityElement.Escape(user) + "\"");
+                xml.Append(" PASS=\"" + SecurityElement.Escape(pass) + "\"");
             }
             if ((ic != null) && (ic != ""))
                 xml.Append(" IC=\"" + ic + "\"");
@@ -833,8 +839,8 @@ namespace TorteFen
                 xml.Append(" APPNAME=\"" + applicationName + "\"");
             if (Tools.valS(user))
             {
-                xml.Append(" USER=\"" + user + "\"");
-                xml.Append(" PASS=\"" + pass + "\"");
+                xml.Append(" USER=\"" + SecurityElement.Escape(user) + "\"");
+                xml.Append(" PASS=\"" + SecurityElement.Escape(pass) + "\"");
             }
             if ((ic != null) && (ic != ""))
                 xml.Append(" IC=\"" + ic + "\"");
@@ -911,6 +917,7 @@ namespace TorteFen
             sb.AppendLine("</REQUEST>");
             string command = sb.ToString();
             command = getResponse(command);
+            if (command == null) return null;
             XmlDocument docs = new XmlDocument();
             docs.XmlResolver = null;
             docs.LoadXml(command);
@@ -944,8 +951,8 @@ namespace TorteFen
             }
             if (user != "")
             {
-                sb.Append(" USER=\"" + user + "\"");
-                sb.Append(" PASS=\"" + pass + "\"");
+                sb.Append(" USER=\"" + SecurityElement.Escape(user) + "\"");
+                sb.Append(" PASS=\"" + SecurityElement.Escape(pass) + "\"");
             }
             if ((ic != null) && (ic != ""))
                 sb.Append(" IC=\"" + ic + "\"");
@@ -956,12 +963,13 @@ namespace TorteFen
             sb.AppendLine("</REQUEST>");
             string command = sb.ToString();
             command = getResponse(command);
+            if (command == null) return null;
             XmlDocument doc = new XmlDocument();
             doc.XmlResolver = null;
             doc.LoadXml(command);
             XmlNode node = doc.GetElementsByTagName("RESPONSE")[0];
             command = Tools.Decompress(node.InnerText);
-            string PDFfile = System.IO.Path.GetTempFileName() + ".pdf";
+            string PDFfile = System.IO.Path.Combine(System.IO.Path.GetTempPath(), System.IO.Path.GetRandomFileName() + ".pdf");
             System.IO.File.WriteAllText(PDFfile, Tools.Decompress(node.InnerText), Encoding.GetEncoding(437));
             return PDFfile;
         }
@@ -1006,6 +1014,7 @@ namespace TorteFen
             sb.AppendLine("</REQUEST>");
             string command = sb.ToString();
             command = getResponse(command);
+            if (command == null) return null;
             XmlDocument doc = new XmlDocument();
             doc.XmlResolver = null;
             doc.LoadXml(command);
