@@ -64,6 +64,29 @@ namespace GarbeBex.Tests
             Assert.Null(Text(polozky[2], "pri:stockItem/typ:serialNumber"));
             Assert.Equal("Eva Malá", Text(polozky[2], "pri:parameters/typ:parameter[typ:name='VPrObsluha']/typ:textValue"));
             Assert.Equal("Fólie <PE>", Text(polozky[2], "pri:parameters/typ:parameter[typ:name='VPrObal']/typ:textValue"));
+
+            // stejná položka jako poslední se sdružením s poslední položkou: přičte se k ní a vrátí se její index
+            Assert.Equal(2, doklad.pridejPolozku(Polozka(102, 1, null, "Eva Malá", "Fólie <PE>"), ZpusobSdruzovani.Posledni_Polozka, 1, null, null));
+            Assert.Equal(3.5, doklad.polozky[2].mnozstvi);
+
+            // sleva položky 50 % nad maximální slevou 30 %: celkem jako po NastavSlevy (2 × 100 × 0,7, s DPH 21 %)
+            var sl = new PohodaDoklad { typDokladu = TypDokladu.Vydejka };
+            sl.polozky.Add(new PolozkaDokladu(101, 2, new Cena(100, 2, 21, false, 50), null, null));
+            Assert.Equal((140.0, 169.4), (System.Math.Round(sl.ZjistiCelkemCastkaBezDPH(0, 0, true, false, 30), 2), System.Math.Round(sl.ZjistiCelkemCastkaSDPH(0, 0, true, false, 30), 2)));
+            sl.NastavSlevy("Sleva", 0, 0, true, false, 30);
+            Assert.Equal(140.0, sl.ZjistiCelkemCastkaBezDPH(), 6);
+
+            Assert.Equal("POP", new PohodaDoklad { typDokladu = TypDokladu.Poptavka_vydana }.tabulkaDokladu);
+
+            // faktura bez položek s částkami v hlavičce a prázdnou měnou (jako z NactiHlavicku): částky po sazbách v homeCurrency
+            var fa = new PohodaDoklad { typDokladu = TypDokladu.Faktura_vydana, ciziMena = new IdIdsPair("", ""), castkyVhlavicce = new CastkyHlavicka { Zaklad2 = 100, Dan2 = 21 } };
+            Assert.Matches("<inv:homeCurrency>\\s*<typ:priceHigh>100(\\.0+)?</typ:priceHigh>\\s*<typ:priceHighVAT>21", fa.getDocument("GarbeBex"));
+
+            // vazby po přenesení zdrojové objednávky do dokladu (zdrojovy je pak null): doklad bez vazeb
+            var vyd = new PohodaDoklad { typDokladu = TypDokladu.Vydejka, vazbyPresPohoduLink = true, zdrojovy = new ZdrojovyDoklad { typDokladu = TypZdrojovehoDokladu.Objednavka_prijata } };
+            vyd.zdrojovy.polozky.Add(new PolozkaDokladu(101, 0, null, null, null) { PolIDorig = 3, mnozstviPozadovane = 5 });
+            vyd.PrenesZdrojovyDoCiloveho();
+            Assert.Contains("<vyd:quantity>5</vyd:quantity>", vyd.getDocument("GarbeBex"));
         }
     }
 }

@@ -108,6 +108,11 @@ namespace GarbeBex.Tests
             Assert.Equal("1|22222222|Potraviny Hruška s.r.o.|Dlouhá 12|-1|1|Potraviny Hruška - prodejna Smíchov|Karel Hruška|15000|+420 222 111 222",
                 string.Join("|", ad.fakturacniAdresa.id, ad.fakturacniAdresa.ico, ad.fakturacniAdresa.firma, ad.fakturacniAdresa.ulice, ad.zakazka.ID,
                     ad.dodaciAdresa.id, ad.dodaciAdresa.firma, ad.dodaciAdresa.jmeno, ad.dodaciAdresa.psc, ad.dodaciAdresa.tel));
+            // hlavička z dodací adresy ADdodaci 1: odběratel z její adresy AD 1, dodací adresa z ADdodaci
+            var dd = new PohodaDoklad();
+            dd.NactiHlavicku(p, "ADdodaci", 1, true);
+            Assert.Equal("1|22222222|Potraviny Hruška s.r.o.|1|Potraviny Hruška - prodejna Smíchov|Nádražní 8",
+                string.Join("|", dd.fakturacniAdresa?.id, dd.fakturacniAdresa?.ico, dd.fakturacniAdresa?.firma, dd.dodaciAdresa?.id, dd.dodaciAdresa?.firma, dd.dodaciAdresa?.ulice));
 
             // dva doklady v jednom dataPacku; datum po konci účetního roku (SKONFIG.DatRokDo) zapíše přelom uživatele do sPrelom
             var doklady = new[] { 1, 2 }.Select(i =>

@@ -270,7 +270,7 @@ namespace TorteFen {
             double celkem = 0;
             foreach (PolozkaDokladu p in polozky) {
                 double presnaSleva = (((p.cena.sleva == 0) || slevaPolozkyIZlevnene) && ((!p.cena.jeIndividualniCena) || slevyNaIndividualni)) ? 1 - (slevaPolozky / 100) : 1;
-                if (maximalniSleva.HasValue && !p.cena.jeIndividualniCena && (p.cena.sleva > maximalniSleva)) presnaSleva = (double)maximalniSleva;
+                if (maximalniSleva.HasValue && !p.cena.jeIndividualniCena && (p.cena.sleva > maximalniSleva)) presnaSleva = (1 - ((double)maximalniSleva / 100)) / (1 - (p.cena.sleva / 100));
                 celkem += (p.mnozstvi * p.cena.vyslednaCenaBezDPH) * presnaSleva;
             }
             return celkem * (1 - (slevaDoklad / 100));
@@ -290,7 +290,7 @@ namespace TorteFen {
             double celkem = 0;
             foreach (PolozkaDokladu p in polozky) {
                 double presnaSleva = (((p.cena.sleva == 0) || slevaPolozkyIZlevnene) && ((!p.cena.jeIndividualniCena) || slevyNaIndividualni)) ? 1 - (slevaPolozky / 100) : 1;
-                if (maximalniSleva.HasValue && !p.cena.jeIndividualniCena && (p.cena.sleva > maximalniSleva)) presnaSleva = (double)maximalniSleva;
+                if (maximalniSleva.HasValue && !p.cena.jeIndividualniCena && (p.cena.sleva > maximalniSleva)) presnaSleva = (1 - ((double)maximalniSleva / 100)) / (1 - (p.cena.sleva / 100));
                 celkem += (p.mnozstvi * p.cena.vyslednaCenaSDPH) * presnaSleva;
             }
             return celkem * (1 - (slevaDoklad / 100));
@@ -840,6 +840,7 @@ namespace TorteFen {
             if (table.ToLower() == "addodaci") {
                 idDokladu = pohodaDB.sqlToOne("SELECT RefAg FROM ADdodaci WHERE ID=" + idZaznamu).ParseAsInt(-1);
                 IDiNvsAD = idZaznamu;
+                table = "AD";
             } else if (table.ToLower() == "ad") {
                 int IDnad = pohodaDB.sqlToOne("SELECT RefAD FROM AD WHERE ID=" + idZaznamu).ParseAsInt(-1);
                 if (IDnad > -1) {
@@ -1148,7 +1149,7 @@ namespace TorteFen {
                                 PolozkaDokladu ip = (PolozkaDokladu)polozky.Last().Clone();
                                 ip.mnozstvi = mnozstvi;
                                 posledniPolozka = ip;
-                                return j;
+                                return polozky.Count - 1;
                             }
                             j++;
                         }
@@ -1505,7 +1506,7 @@ namespace TorteFen {
                     return "NAB";
                 case TypDokladu.Poptavka:
                 case TypDokladu.Poptavka_vydana:
-                    return "NAB";
+                    return "POP";
                 case TypDokladu.Objednavka_prijata:
                 case TypDokladu.Objednavka_vydana:
                     return "OBJ";
@@ -2303,7 +2304,7 @@ namespace TorteFen {
                 if (Tools.valS(p.nazev)) sb.AppendLine(getDefinitionString("text", p.nazev, 90));
                 if (Tools.valS(p.SKzIDS)) sb.AppendLine(getDefinitionString("code", p.SKzIDS, 90));
             }
-            if (this.vazbyPresPohoduLink && p.PolIDorig > -1) {
+            if (this.vazbyPresPohoduLink && p.PolIDorig > -1 && zdrojovy != null) {
                 string source = getSourceAgenda();
                 sb.AppendLine("<" + prefix + "link>");
                 sb.AppendLine("<typ:sourceAgenda>" + source + "</typ:sourceAgenda>");
@@ -2344,7 +2345,7 @@ namespace TorteFen {
                         case TypDokladu.Objednavka_prijata: actual = "linkIssueOfferItemToReceivedOrder"; break;
                     }
                 }
-                sb.AppendLine($"<typ:{actual}>{((vazbyPresPohoduVyridit != "-1") ? vazbyPresPohoduVyridit : (object)(p.JeKompletni ? 4 : 2))}</typ:{actual}>");
+                if (actual != string.Empty) sb.AppendLine($"<typ:{actual}>{((vazbyPresPohoduVyridit != "-1") ? vazbyPresPohoduVyridit : (object)(p.JeKompletni ? 4 : 2))}</typ:{actual}>");
                 if (zdrojovy.typDokladu == TypZdrojovehoDokladu.Objednavka_prijata && isIN(typDokladu, TypDokladu.Faktura_vydana, TypDokladu.Vydejka, TypDokladu.ODD_vydany, TypDokladu.Dobropis_vydany, TypDokladu.Vrubopis_vydany))
                     sb.AppendLine("</typ:settingsSourceDocumentOrderItem>"); //je Fa vydaná nebo výdejka nebo ODD nebo DB
                 else sb.AppendLine("</typ:settingsSourceDocumentItem>"); //vše ostatní
@@ -2538,7 +2539,7 @@ namespace TorteFen {
                     sb.AppendLine(provest);
                 } else sb.AppendLine("<" + prefix + "homeCurrency>");
                 if (castkyVhlavicce != null && polozky.Count == 0 && hrazeny == null) {
-                    if (ciziMena != null) {
+                    if (ciziMena != null && (ciziMena.ID > -1 || !string.IsNullOrWhiteSpace(ciziMena.IDS))) {
                         if (castkyVhlavicce.Osvobozeno.HasValue) sb.AppendLine("<typ:priceSum>" + ((double?)castkyVhlavicce.Osvobozeno).ToPohodaXML("F4") + "</typ:priceSum>");
                     } else {
                         if (castkyVhlavicce.Osvobozeno.HasValue) sb.AppendLine("<typ:priceNone>" + ((double?)castkyVhlavicce.Osvobozeno).ToPohodaXML("F4") + "</typ:priceNone>");

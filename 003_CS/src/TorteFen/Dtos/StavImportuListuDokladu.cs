@@ -106,7 +106,7 @@ namespace TorteFen
                     xDoc.Load(stringReader);
                 }
                 var xnsm = new XmlNamespaceManager(xDoc.NameTable);
-                foreach (System.Xml.XmlAttribute xa in xDoc.DocumentElement.Attributes) xnsm.AddNamespace(xa.LocalName, xa.Value);
+                foreach (System.Xml.XmlAttribute xa in xDoc.DocumentElement.Attributes) if (xa.Prefix == "xmlns") xnsm.AddNamespace(xa.LocalName, xa.Value);
 
                 if (xDoc.DocumentElement.ParseAsString("state", "").ToLower() != "ok")
                     return new StavImportuListuDokladu(xDoc.DocumentElement.ParseAsString("note", "")); //import nebyl ok, např. nebyla vyplněna objectId
