@@ -166,12 +166,12 @@ public partial class MainData: BaseLogin {
       if (AItem.SurovinaSarze.ToStringDef() == "") {
         sMsg = "Šarže suroviny není zadána!";
       }
-      var iFarma = AItem.SurovinaSarze.StartsWith("FB") ? TypFarmy.FB : TypFarmy.SL;
+      var iFarma = AItem.SurovinaSarze.ToStringDef().StartsWith("FB") ? TypFarmy.FB : TypFarmy.SL;
       var dtZasoba = new alnenexDataTable(App.Conf.Pohoda);
       await dtZasoba.DBLoadSQLAsync("select SKz.ID, SKz.Nazev, SKz.MJ, SKzVC.StavVC from " + App.SET_Jednotka(iFarma) + ".dbo.SKzVC" +
         " inner join " + App.SET_Jednotka(iFarma) + ".dbo.SKz on (SKz.ID = SKzVC.RefAg)" +
         " where (SKzVC.VCislo = '" + SqlText(AItem.SurovinaSarze) + "')");
-      if ((dtZasoba.Rows?.Count ?? 0) == 0) {
+      if ((sMsg == "") && ((dtZasoba.Rows?.Count ?? 0) == 0)) {
         sMsg = "Šarže suroviny nebyla v Pohodě nalezena!";
       }
       if (sMsg != "") {
@@ -340,7 +340,7 @@ public partial class MainData: BaseLogin {
             }
             var dtTmp = new alnenexDataTable(App.Conf.Pohoda);
             if (iProdukt > 0) {
-              await dtTmp.DBLoadSQLAsync($"select RefSKz, Mnozstvi from SKzPol where (RefAg = {iProdukt})");
+              await dtTmp.DBLoadSQLAsync($"select RefSKz, Mnozstvi from {App.SET_Jednotka(iFarma)}.dbo.SKzPol where (RefAg = {iProdukt})");
               foreach (DataRow oRow in dtTmp.Rows) {
                 aSlozeni.Add(new PolozkaVyrobku { SKzID = oRow["RefSKz"].ParseAsInt(-1), Mnozstvi = oRow["Mnozstvi"].ToDoubleAndroid() });
               }

@@ -213,6 +213,9 @@ namespace GarbeBex.Tests
             ZapsatRadek("FB2602", "OBP-2501");
             Assert.Equal(new[] { 1, 2, 3 }, data.Palety.Select(x => x.Cislo));
             Assert.Equal(80, data.Vyrobeno);
+            // receptura výrobku v centrále se liší od farmy: složení se čte z farmy
+            new PohodaDB(new NastaveniPohody { typDB = 3, serverIP = "127.0.0.1", serverPort = FServer.Port })
+                .sqlUpdate("update GB_CENT.dbo.SKzPol set Mnozstvi = 2 where RefAg = 1");
 
             Prikaz("tap \"Uložit\"");
             Assert.Contains("nebyly zadány", Vystup.Split("> tap \"Uložit\"").Last());
@@ -242,6 +245,10 @@ namespace GarbeBex.Tests
             Spustit();
             var data = OtevritPrvniObjednavku("OBP-2501");
 
+            // prázdná šarže suroviny: hlásí, že není zadána
+            Prikaz("enter " + Prvek("Entry (Šarže suroviny')"));
+            Assert.Equal("Šarže suroviny není zadána!", Toast);
+
             ZapsatRadek("FB9999", "OBP-2501");
             Assert.Contains("! toast: Šarže suroviny nebyla v Pohodě nalezena!", Vystup);
             Assert.Null(data.Palety[0].Polozky[0].Surovina);
@@ -269,6 +276,12 @@ namespace GarbeBex.Tests
             Assert.Equal("FB2603", radek.SurovinaSarze);
             Assert.Equal("Cibule surová", radek.Surovina?.Popis);
             Assert.Equal("Šarže potvrzena", Toast);
+
+            // dva kódy těsně za sebou: první se předá jako první (ne druhý dvakrát)
+            BluetoothAdapter.DefaultAdapter.BondedDevices.First(x => x.Name == CTECKA).Scan("OBP-2501\r\nFB2601");
+            System.Threading.Thread.Sleep(200);
+            Prikaz("wait 100");
+            Assert.Equal("OBP-2501", radek.ObalSarze);
         }
 
         /// <summary>Kód ze spárované čtečky (ta se připojuje na pozadí po otevření frmData); čeká, až jej aplikace zpracuje.</summary>

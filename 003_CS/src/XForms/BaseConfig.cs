@@ -197,8 +197,8 @@ namespace TorteFen
                             var reader = new StreamReader(socket.InputStream, Encoding.UTF8);
                             string code;
                             while (!cancel.IsCancellationRequested && (code = await reader.ReadLineAsync()) != null)
-                                if (code.Trim() != "")
-                                    Device.BeginInvokeOnMainThread(() => AOnBarcode?.Invoke(this, new BarcodeEventArgs(code.Trim())));
+                                if (code.Trim() is var barcode && barcode != "")
+                                    Device.BeginInvokeOnMainThread(() => AOnBarcode?.Invoke(this, new BarcodeEventArgs(barcode)));
                         }
                     }
                     catch (Exception ex) when (!cancel.IsCancellationRequested)

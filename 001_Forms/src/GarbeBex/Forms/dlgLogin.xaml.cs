@@ -107,7 +107,7 @@ namespace GarbeBex.Forms
 				else if (AData == "login")
 				{
 					// overeni/inicializace konfigu
-					if (App.Conf == null) { App.Conf?.DoLogError("btnLogin_Click", Strings.err_null_config, null); return; }
+					if (App.Conf == null) { await Application.Current.MainPage.DisplayToastAsync(Strings.err_null_config); return; }
 
 					// test pripojeni k Pohode
 					var FServerOnline = await App.Conf.CheckConnectionToPohodaAsync(false);
