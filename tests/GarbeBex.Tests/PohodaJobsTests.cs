@@ -173,6 +173,18 @@ namespace GarbeBex.Tests
             string[,] bp = p.sqlToArray("select VPrRefAgRad, VPrRefSKz, VPrMnozstvi, VPrIDS, VPrVCislo, VPrRelAgID from VTbBalniPol order by ID");
             Assert.Equal(new[] { radky[0, 0] + "|1|10|BRM-25|CB2601|7", radky[1, 0] + "|2|10|BRL-10||7" }, new[] { Radek(bp, 0), Radek(bp, 1) });
 
+            // položka ze dvou zdrojových řádků po 10 ks v balících 5, 8 a 7: každý balík bere, co na řádcích zbývá
+            var dva = new PohodaDoklad { typDokladu = TypDokladu.Vydejka };
+            var pd = new PolozkaDokladu(1, 20, null, null, null) { puvodniDoklady = [new SeskupeniDokladu { Mnozstvi = 10 }, new SeskupeniDokladu { Mnozstvi = 10 }] };
+            foreach (var (b, m) in new[] { ("B2", 5), ("B3", 8), ("B4", 7) })
+            {
+                dva.balniListy.Add(new BalniList { Oznaceni = b });
+                pd.balniListy.Add(new BalniListPol { Oznaceni = b, Mnozstvi = m });
+            }
+            dva.polozky.Add(pd);
+            p.UlozBalniListy(false, dva, "Jan Novák", "VP1", true);
+            Assert.Equal("5|0|5|3|0|7", string.Join("|", p.sqlToArray("select VPrMnozstvi from VTbBalniPol where RefAg in (select ID from VTbBalni where VPrCisloBaliku in ('B2', 'B3', 'B4')) order by ID").Cast<string>()));
+
             p.UlozTIDs(false, vyd, true);
             string[,] t = p.sqlToArray("select RefAg, VPrRelOP, VPrRelAgId, VPrRefPol from VTbRFIDpol order by ID");
             Assert.Equal(new[] { "1|2|7|" + radky[0, 0], "2|2|7|" + radky[1, 0] }, new[] { Radek(t, 0), Radek(t, 1) });
@@ -197,6 +209,10 @@ namespace GarbeBex.Tests
             Assert.Equal("0.2|0|Nákupní|0.2|0.224|1|EUR", C(p.zjistiNakupniCenu(7, 3, 1, "CZK", 24, false)));
             // komplet BAL-MIX, řádek 4 (loupané brambory) v ceníku VO odběratele 4: 85, s DPH 102,85
             Assert.Equal("85|0||85|102.85|2|CZK", C(p.getPriceFromKompletForCustomer(4, 2, 4, -1, "CZK", 1, false)));
+            // v EUR při kurzu 25: částka i měna ceny v EUR
+            Cena eurVO = p.zjistiProdejniCenuNOVE(2, 4, 1, "CZK", 25, false, true), eurKomplet = p.getPriceFromKompletForCustomer(4, 2, 4, 1, "CZK", 25, false);
+            Assert.Equal(("4|10|VO|3.6|4.36|2|EUR", 1), (C(eurVO), eurVO.idCiziMena));
+            Assert.Equal(("3.4|0||3.4|4.114|2|EUR", 1), (C(eurKomplet), eurKomplet.idCiziMena));
 
             // kurz EUR dnes není, platí poslední dřívější (včera 24,6); HUF přesně ke dni kurzovního lístku 1: 6,5 za 100
             Kurz eur = p.GetKurzLast("EUR", Dnes);
@@ -215,6 +231,16 @@ namespace GarbeBex.Tests
             Assert.Equal((1, "OBP-2501", 2000.0, false), (vc.TypVC, vc.VCislo, vc.StavVC, vc.SkMinus));
             vc = p.zjistiInfoVC(1, "NOVA", Dnes);   // šarže ještě není: typ ze zásoby, stav 0, zadaná expirace
             Assert.Equal((1, 0.0, (DateTime?)Dnes), (vc.TypVC, vc.StavVC, vc.Expirace));
+
+            // ceník VO v EUR s kurzem 25 v hlavičce (skupina kurz nemá): komplet 85 EUR = 2 125 Kč
+            p.sqlUpdate("update SkCeny set RefCM = 1, CmKurs = 25 where ID = 2");
+            Assert.Equal("2125|0||2125|2571.25|2|CZK", C(p.getPriceFromKompletForCustomer(4, 2, 4, -1, "CZK", 1, false)));
+            // VO s DPH: cibule 50 s DPH = 41,32 bez DPH, akce 40 bez DPH je levnější
+            p.sqlUpdate("update SkCeny set RefCM = null, CmKurs = null, SDPH = 1 where ID = 2");
+            p.sqlUpdate("update SKzCn set ProdejC = 50 where RefAg = 3 and RefSkCeny = 2");
+            Assert.Equal("40|0|Cen. akce|40|48.4|2|CZK", C(p.zjistiProdejniCenu(3, 4, -1, "CZK", 1, false, true)));
+            p.sqlUpdate("update SkCeny set SDPH = 0 where ID = 2");
+            p.sqlUpdate("update SKzCn set ProdejC = 45 where RefAg = 3 and RefSkCeny = 2");
         }
 
         [Fact]

@@ -638,7 +638,7 @@ namespace TorteFen
             if (Tools.isIN(doklad.zdrojovy.typDokladu, TypZdrojovehoDokladu.Objednavka_prijata, TypZdrojovehoDokladu.Objednavka_vydana)) fieldObjednano = "Dodano";
             else fieldObjednano = "Prenes";
 
-            if (dokladRelAghlizky == 1 || string.IsNullOrWhiteSpace(tableAktualizace)) return;
+            if (dokladRelAghlizky == -1 || string.IsNullOrWhiteSpace(tableAktualizace)) return;
 
             List<long> prijataObjednavkaRezervace = new List<long>();
             if (doklad.zdrojovy.typDokladu == TypZdrojovehoDokladu.Objednavka_prijata)
@@ -660,7 +660,7 @@ namespace TorteFen
                 else
                 {
                     sqlUpdate($"UPDATE {tableAktualizace} SET {tableAktualizace}.RelAgID={dokladRelAghlizky}, {tableAktualizace}.RefPol={polozek.PolIDorig}  WHERE {tableAktualizace}.ID={polozek.PolIDnew}");
-                    sqlUpdate($"UPDATE {tablePrenos} SET {fieldObjednano}=0 WHERE {fieldObjednano}=NULL AND {tablePrenos}.ID={polozek.PolIDorig}");
+                    sqlUpdate($"UPDATE {tablePrenos} SET {fieldObjednano}=0 WHERE {fieldObjednano} IS NULL AND {tablePrenos}.ID={polozek.PolIDorig}");
                 }
                 if (Tools.isIN(doklad.zdrojovy.typDokladu, TypZdrojovehoDokladu.Objednavka_prijata, TypZdrojovehoDokladu.Objednavka_vydana, TypZdrojovehoDokladu.Servis))
                 {
@@ -1030,13 +1030,13 @@ namespace TorteFen
                             {
                                 noveMnozstvi = rezervaceMnozstviProPrenos;
                                 rezervaceMnozstviProPrenos = 0;
-                                polozekDokladu.Mnozstvi -= rezervaceMnozstviProPrenos;
+                                polozekDokladu.MnozstviPreneseno += noveMnozstvi;
                             }
                             else
                             {
                                 noveMnozstvi = polozekDokladu.Mnozstvi - polozekDokladu.MnozstviPreneseno;
                                 rezervaceMnozstviProPrenos -= polozekDokladu.Mnozstvi - polozekDokladu.MnozstviPreneseno;
-                                polozekDokladu.Mnozstvi += noveMnozstvi;
+                                polozekDokladu.MnozstviPreneseno += noveMnozstvi;
                             }
 
                             novaPolozka.mnozstvi = noveMnozstvi;
@@ -1346,7 +1346,7 @@ namespace TorteFen
             }
             else
             {
-                if (res[0, 10] != "") kurzHlava = res[0, 9].ParseAsDouble();
+                if (res[0, 9] != "") kurzHlava = res[0, 9].ParseAsDouble();
                 sdph = res[0, 1].ParseAsBool(false);
                 menaCeny = res[0, 2].ParseAsInt(-1);
                 zaokrouhleni = res[0, 7].ParseAsInt(-1);
@@ -1380,12 +1380,14 @@ namespace TorteFen
             else if (menaCeny == -1 && menaID > -1)
             {
                 cena /= kurz;
+                menaCeny = menaID;
                 mena = aktKod;
             }
             else if (menaCeny != -1 && menaID > -1 && menaCeny != menaID)
             {
                 cena *= kurzHlava;
                 cena /= kurz;
+                menaCeny = menaID;
                 mena = aktKod;
             }
 
@@ -1930,7 +1932,7 @@ namespace TorteFen
                 if (cislaZaznamuCA.Count > 0)
                 {
                     double minimum = navrat * (1 - navratSleva / 100);
-                    if (sdph) minimum *= (1 - sazbyDPH[(SazbaDPH)sazbaDPH]);
+                    if (sdph) minimum /= (1 + sazbyDPH[(SazbaDPH)sazbaDPH]);
                     if (CMID > 0)
                     {
                         if (cenaAkce) minimum /= zakrSleva;
@@ -2397,6 +2399,7 @@ namespace TorteFen
                     }
 
                 }
+                VYSLEDNA.Mena = menaID;
                 VYSLEDNA.Cena = VYSLEDNA.Cena.MyRound(-VYSLEDNA.Zaokrouhleni);
 
                 var kod = sqlToArray($"SELECT kod FROM sCMeny WHERE ID={VYSLEDNA.Mena}");
@@ -2886,10 +2889,10 @@ namespace TorteFen
                     requestNewRD.Timeout = limit;
                     requestNewRD.ReadWriteTimeout = limit;
                     requestNewRD.UserAgent = "plusSystem - TorteFen";
-                    StreamReader srNewRD = new StreamReader(requestNewRD.GetResponse().GetResponseStream());
+                    using StreamReader srNewRD = new StreamReader(requestNewRD.GetResponse().GetResponseStream());
                     string odpoved = srNewRD.ReadToEnd();
                     if (odpoved.Contains("<status>idle</status>")) return portyA;
-                    if (vyber == -1 && odpoved.Contains("<status>working</status>"))
+                    if (odpoved.Contains("<status>working</status>"))
                     {
                         int vtom = odpoved.Substring(odpoved.IndexOf("<processing>") + 12, odpoved.IndexOf("</processing>") - odpoved.IndexOf("<processing>") - 12).ParseAsInt(-1);
                         if (vyber == -1 || vtom < vyber)
@@ -2943,6 +2946,7 @@ namespace TorteFen
             if (nastaveniPohody.typDB == 3) return "";
             string errTxt = "";
             string tmpFile = Path.GetTempFileName();
+            File.Move(tmpFile, Path.ChangeExtension(tmpFile, ".isdoc"));
             tmpFile = Path.ChangeExtension(tmpFile, ".isdoc");
             classISDOC ISDOC = new classISDOC();
             if (ISDOC.DoExportISDOC(AISDOCType, this, AID, tmpFile, IdentifikaceZasoby, out errTxt, ACertificate, AISDOCField))
