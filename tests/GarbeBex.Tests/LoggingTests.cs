@@ -1,6 +1,8 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Text;
+using System.Threading.Tasks;
 using TorteFen;
 using Xunit;
 
@@ -35,6 +37,20 @@ namespace GarbeBex.Tests
             string text = Encoding.GetEncoding(1250).GetString(File.ReadAllBytes(Path.Combine(dir, DateTime.Now.ToString("yyyy-MM-dd") + ".log")));
             Assert.Contains(udalost.cas + "(PID:", text);
             Assert.Contains(":2\tTYP:Odeslání souborů\tSRC:Záloha\tDATA:Chyba: žluťoučký kůň" + Environment.NewLine, text);
+
+            // souběžné zápisy a ukládání: každá událost je v souboru právě jednou
+            File.Delete(Path.Combine(dir, DateTime.Now.ToString("yyyy-MM-dd") + ".log"));
+            Logger.LogDir = dir;
+            using (var log = new Logger())
+            {
+                var zapis = Task.WhenAll(Enumerable.Range(0, 8).Select(v => Task.Run(() => { for (int i = 0; i < 5000; i++) log.logEvent(1, "A", "S", v + "-" + i); })));
+                Parallel.For(0, 4, _ => { while (!zapis.IsCompleted) log.SaveLogs(); });
+                zapis.Wait();
+            }
+            Logger.LogDir = predtim;
+            var radky = File.ReadAllLines(Path.Combine(dir, DateTime.Now.ToString("yyyy-MM-dd") + ".log"), Encoding.GetEncoding(1250));
+            Assert.Equal(40000, radky.Select(x => x.Substring(x.IndexOf("DATA:"))).Distinct().Count());
+            Assert.Equal(40000, radky.Length);
             Directory.Delete(dir, true);
         }
     }

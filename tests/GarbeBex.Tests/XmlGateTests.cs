@@ -58,6 +58,35 @@ namespace GarbeBex.Tests
             n.Delete();
             Assert.True(t.DBSaveTable());
             Assert.Equal("0", p.sqlToOne($"select count(*) from VTbPLUSUSR where ID in ({id}, {idN})"));
+            // šifrovaný sloupec se uloží; nový řádek po smazání jiného dostane klíč
+            t.EncryptedFieldNames.Add("VPrHeslo");
+            DataRow z = novy("Šifrovaný Uživatel", "7777");
+            Assert.True(t.DBSaveTable());
+            Assert.Equal("7777".Encrypt(), p.sqlToOne($"select VPrHeslo from VTbPLUSUSR where ID = {z["ID"]}"));
+            z.Delete();
+            DataRow d = novy("Další Uživatel", "8888");
+            Assert.True(t.DBSaveTable());
+            Assert.Equal("Další Uživatel", p.sqlToOne($"select VPrJmeno from VTbPLUSUSR where ID = {d["ID"]}"));
+            d.Delete();
+            Assert.True(t.DBSaveTable());
+            // nový řádek smazaný před uložením v databázi nic nemaže
+            novy("Neuložený Uživatel", "9999").Delete();
+            Assert.True(t.DBSaveTable());
+            // nepovedený řádek zůstane neuložený a jde uložit znovu
+            var u = new alnenexDataTable(p);
+            Assert.True(u.DBLoadTable("VTbPLUSUSR", "ID = 1"));
+            DataRow dup = u.NewRow();
+            dup["ID"] = 2;
+            dup["VPrJmeno"] = "Duplicitní Uživatel";
+            u.Rows.Add(dup);
+            Assert.False(u.DBSaveTable());
+            dup["ID"] = 1000;
+            Assert.True(u.DBSaveTable());
+            Assert.Equal("Duplicitní Uživatel", p.sqlToOne("select VPrJmeno from VTbPLUSUSR where ID = 1000"));
+            dup.Delete();
+            Assert.True(u.DBSaveTable());
+            // asynchronní načtení bez databáze skončí výjimkou v úloze
+            Assert.ThrowsAny<Exception>(() => new alnenexDataTable().DBLoadTableAsync("VTbPLUSUSR").GetAwaiter().GetResult());
 
             // klient se šifrováním (klíč brány)
             Assert.Equal("3", new XMLgateClient("127.0.0.1", F.Port, true, XmlGateFixture.Klic).GetValueString("select count(*) from VTbPLUSUSR"));

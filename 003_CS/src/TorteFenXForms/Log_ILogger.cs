@@ -57,31 +57,34 @@ namespace TorteFen
         }
 
         /// <summary>
-        /// Uloží vytvořené logy do souborů. Pomocí FIsWorking a ošetřením #0 zajišťuje, že pokud
-        /// již běží jedna etapa zápisu, tak to není spušteno znovu.
+        /// Uloží vytvořené logy do souborů. Zámkem nad seznamem logů, FIsWorking a ošetřením #0 zajišťuje, že pokud
+        /// již běží jedna etapa zápisu, další nezačne souběžně (počká na ni).
         /// </summary>
         public void SaveLogs()
         {
-            // #0
-            if (log.Count == 0 || FIsWorking) return;
-            try
+            lock (log)
             {
-                try {
-                    // #1
-                    FIsWorking = true;
-                    if (!Directory.Exists(logDir)) Directory.CreateDirectory(logDir);
-                    string logFile = Path.Combine(logDir, getToday() + ".log");
-                    while (log.Count > 0)
-                    {
-                        File.AppendAllText(logFile, log[0] + System.Environment.NewLine, System.Text.Encoding.GetEncoding(1250));
-                        log.RemoveAt(0);
+                // #0
+                if (log.Count == 0 || FIsWorking) return;
+                try
+                {
+                    try {
+                        // #1
+                        FIsWorking = true;
+                        if (!Directory.Exists(logDir)) Directory.CreateDirectory(logDir);
+                        string logFile = Path.Combine(logDir, getToday() + ".log");
+                        while (log.Count > 0)
+                        {
+                            File.AppendAllText(logFile, log[0] + System.Environment.NewLine, System.Text.Encoding.GetEncoding(1250));
+                            log.RemoveAt(0);
+                        }
                     }
+                    catch (Exception) { }
                 }
-                catch (Exception) { }
-            }
-            finally
-            {
-                FIsWorking = false;
+                finally
+                {
+                    FIsWorking = false;
+                }
             }
         }
 
@@ -98,7 +101,7 @@ namespace TorteFen
         public void logEvent(int typ, string aktivita, string zdroj, string text)
         {
             String now = getNow();
-            log.Add(now + "(PID:" + Process.GetCurrentProcess().Id.ToString() + "):" + typ + "\tTYP:" + aktivita + "\tSRC:" + zdroj + "\tDATA:" + text);
+            lock (log) log.Add(now + "(PID:" + Process.GetCurrentProcess().Id.ToString() + "):" + typ + "\tTYP:" + aktivita + "\tSRC:" + zdroj + "\tDATA:" + text);
             if (OnLogEvent != null)
             {
                 try

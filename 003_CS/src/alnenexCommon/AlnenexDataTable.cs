@@ -42,7 +42,7 @@ public class alnenexDataTable: DataTable
         if (Rows.Count == 0)
           AArgs.Row[PrimaryKey[0]] = 1;
         else
-          AArgs.Row[PrimaryKey[0]] = Rows.OfType<DataRow>().Max(x => x[PrimaryKey[0]].ParseAsLong()) + 1;
+          AArgs.Row[PrimaryKey[0]] = Rows.OfType<DataRow>().Max(x => x[PrimaryKey[0], x.RowState == DataRowState.Deleted ? DataRowVersion.Original : DataRowVersion.Default].ParseAsLong()) + 1;
       }
     }
     catch {}
@@ -56,7 +56,7 @@ public class alnenexDataTable: DataTable
 
 	protected override void OnRowDeleting (DataRowChangeEventArgs e)
   {
-    FToDelete = e.Row[GetPKColumnName ()];
+    FToDelete = e.Row.RowState == DataRowState.Added ? null : e.Row[GetPKColumnName ()];
     base.OnRowDeleting (e);
   }
 
@@ -80,7 +80,11 @@ public class alnenexDataTable: DataTable
     result.SQLWhereStatement = SQLWhereStatement;
     result.Database = Database;
     result.FToDelete = FToDelete;
-    result.SaveFailures = SaveFailures;
+    result.SaveFailures = new List<KeyValuePair<TableOperation,object>> (SaveFailures);
+    result.EncryptedFieldNames.AddRange (EncryptedFieldNames);
+    result.FLoadedColumnNames.AddRange (FLoadedColumnNames.Select (c => result.Columns[c.ColumnName]));
+    result.SQLTablePKAutoincDB = SQLTablePKAutoincDB;
+    result.SimpleInserting = SimpleInserting;
     return result;
   }
 
@@ -127,7 +131,7 @@ public class alnenexDataTable: DataTable
     if (ADataType == typeof (DateTime))
       return (AValue.ParseAsDateTime () ?? DateTime.MinValue).ToDateTimeMSSQL ();
     if ((EncryptedFieldNames.Count > 0) && (AColumnName.ToStringDef ("") != "") && (EncryptedFieldNames.Contains (AColumnName)))
-      return AValue.ToString ().Encrypt ();
+      return AValue.ToString ().Encrypt ().ToStringMSSQL ();
     return AValue.ToString ().ToStringMSSQL ();
   }
 
@@ -209,6 +213,7 @@ public class alnenexDataTable: DataTable
 	public bool DBSaveTable (params string[] AExcludedColumnNames)
   {
     SaveFailures.Clear ();
+    List<DataRow> failedRows = new List<DataRow> ();
     if ((Database != null) && 
       (SQLTableName.ToStringDef ("") != "") && 
       (Columns.Count > 0) &&
@@ -218,9 +223,12 @@ public class alnenexDataTable: DataTable
   		foreach (DataRow r in Rows.Cast<DataRow>().Where (r => r.RowState.IsInSetOfValues (DataRowState.Added, DataRowState.Modified)))
   		{
         if (!SaveRow (r, AExcludedColumnNames))
+        {
          SaveFailures.Add (new KeyValuePair<TableOperation,object>
               (r.RowState == DataRowState.Added ? TableOperation.Insert : TableOperation.Edit, 
                 r[GetPKColumnName ()]));
+         failedRows.Add (r);
+        }
       }
       // execute deleted commands
       if (FDeletedIDs.Count > 0)
@@ -231,12 +239,17 @@ public class alnenexDataTable: DataTable
           if (id.ToStringDef ("") != "")
             IDsToSave.Add (id.ToString ().ToStringMSSQL ());
         }
-  		  if (Database.sqlUpdate (GetSQLDeleteComandFmt(), 
-                     string.Join (",", IDsToSave.ToArray()) ) != IDsToSave.Count)
+        int deletedCount = Database.sqlUpdate (GetSQLDeleteComandFmt(), 
+                     string.Join (",", IDsToSave.ToArray()) );
+  		  if (deletedCount != IDsToSave.Count)
           SaveFailures.Add (new KeyValuePair<TableOperation,object> (TableOperation.Delete, FDeletedIDs.ToArray ()));
+        // a failed command keeps the IDs for the next save
+        if (deletedCount >= 0)
+          FDeletedIDs.Clear ();
       }
-      FDeletedIDs.Clear ();
-  		AcceptChanges();
+      // failed rows stay changed for the next save
+      foreach (DataRow r in Rows.Cast<DataRow>().Except (failedRows).ToArray ())
+        r.AcceptChanges ();
       return SaveFailures.Count == 0;
     }
     return false;
@@ -337,6 +350,7 @@ public class alnenexDataTable: DataTable
       return result;  
     } catch (Exception)
     {
+      EndLoadData ();
       return false;
     }
   }
@@ -344,7 +358,7 @@ public class alnenexDataTable: DataTable
   public async Task<bool> DBLoadTableAsync ()
   {
     var tcs = new TaskCompletionSource<bool>();
-    System.Threading.ThreadPool.QueueUserWorkItem(delegate (Object o) { tcs.SetResult (DBLoadTable ());});
+    System.Threading.ThreadPool.QueueUserWorkItem(delegate (Object o) { try { tcs.SetResult (DBLoadTable ()); } catch (Exception e) { tcs.SetException (e); } });
     return await tcs.Task;
   }
 
