@@ -54,7 +54,7 @@ namespace GarbeBex.Tests
 
             var chyba = vysledek["P2"];
             Assert.Equal(StavImportu.Error, chyba.stav);
-            Assert.Equal("Zásoba nebyla nalezena." + Environment.NewLine, chyba.exception);
+            Assert.Equal("Nebyla nalezena cena." + Environment.NewLine + "Zásoba nebyla nalezena." + Environment.NewLine, chyba.exception);
 
             // kořen s výchozím jmenným prostorem (jako vzor odpovědi)
             var sVychozim = StavImportuListuDokladu.ReadFromXmlResult(ResponsePack.Replace("<rsp:responsePack ", "<rsp:responsePack xmlns=\"http://www.stormware.cz/schema/version_2/response.xsd\" "));

@@ -137,7 +137,7 @@ namespace TorteFen
                                     {
                                         if (subChildNode3.SelectSingleNode("rdc:state", xnsm).InnerText.ToLower() != "ok")
                                         {
-                                            itemResult.exception = subChildNode3.SelectSingleNode("rdc:note", xnsm).InnerText + System.Environment.NewLine;
+                                            itemResult.exception += subChildNode3.SelectSingleNode("rdc:note", xnsm).InnerText + System.Environment.NewLine;
                                         }
                                     }
                                 }
