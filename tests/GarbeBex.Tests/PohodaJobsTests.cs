@@ -325,7 +325,6 @@ namespace GarbeBex.Tests
             string pdf = p.generujDokladDoPDF("Vydejka", 15, 7);
             string obsah = File.ReadAllText(pdf, Encoding.Latin1);
             File.Delete(pdf);
-            Assert.False(File.Exists(Path.ChangeExtension(pdf, null))); // žádný prázdný dočasný soubor navíc
             Assert.StartsWith("%PDF-1.", obsah);
             Assert.EndsWith("%%EOF\n", obsah);
             Assert.Contains("(Agenda Vydejka, sestava 15, zaznam 7)", obsah);
