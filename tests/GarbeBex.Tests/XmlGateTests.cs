@@ -131,6 +131,10 @@ namespace GarbeBex.Tests
             Assert.Null(p.sqlToOne("select count(VPrNeexistuje) from VTbBalni"));
             Assert.True(p.sqlToDataTable("select ID, Cislo from OBJ where ID < 0", out DataTable prazdna));
             Assert.Equal(new[] { "ID", "Cislo" }, prazdna.Columns.Cast<DataColumn>().Select(x => x.ColumnName));
+            // SQLTABLE s primárním klíčem ze dvou sloupců
+            var c = new XMLgateClient("127.0.0.1", F.Port, false, null);
+            Assert.Equal(new[] { "ID", "Cislo" }, c.getSqlToTable("select ID, Cislo from OBJ", "ID;Cislo").PrimaryKey.Select(x => x.ColumnName));
+            Assert.True(c.getSqlToTable("select ID, Cislo from OBJ", out DataTable t, "ID;Cislo"));
         }
 
         [Fact]
@@ -146,9 +150,6 @@ namespace GarbeBex.Tests
             var c = new XMLgateClient("127.0.0.1", F.Port, false, null);
             Assert.True(c.testUserLogin("O\"Brien", "a&b\"c"));
             Assert.Equal("Pat O\"Brien", c.overUzivatele("O\"Brien", "a&b\"c", "")?.celeJmeno);
-            // primární klíč ze dvou sloupců
-            Assert.Equal(new[] { "ID", "Cislo" }, c.getSqlToTable("select ID, Cislo from OBJ", "ID;Cislo").PrimaryKey.Select(x => x.ColumnName));
-            Assert.True(c.getSqlToTable("select ID, Cislo from OBJ", out DataTable t, "ID;Cislo"));
             // nedostupný server: neúspěch, ne výjimka
             var l = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
             l.Start();
