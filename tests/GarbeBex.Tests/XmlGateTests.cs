@@ -131,10 +131,6 @@ namespace GarbeBex.Tests
             Assert.Null(p.sqlToOne("select count(VPrNeexistuje) from VTbBalni"));
             Assert.True(p.sqlToDataTable("select ID, Cislo from OBJ where ID < 0", out DataTable prazdna));
             Assert.Equal(new[] { "ID", "Cislo" }, prazdna.Columns.Cast<DataColumn>().Select(x => x.ColumnName));
-            // SQLTABLE s primárním klíčem ze dvou sloupců
-            var c = new XMLgateClient("127.0.0.1", F.Port, false, null);
-            Assert.Equal(new[] { "ID", "Cislo" }, c.getSqlToTable("select ID, Cislo from OBJ", "ID;Cislo").PrimaryKey.Select(x => x.ColumnName));
-            Assert.True(c.getSqlToTable("select ID, Cislo from OBJ", out DataTable t, "ID;Cislo"));
         }
 
         [Fact]

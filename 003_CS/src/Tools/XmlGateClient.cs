@@ -335,7 +335,7 @@ namespace TorteFen
                     string[] cond = PrimaryKey.Split(new char[] { ';' });
                     if (cond.Length > 0)
                     {
-                        DataColumn[] keys = new DataColumn[cond.Length];
+                        DataColumn[] keys = new DataColumn[cond.Length + 1];
                         int i = 0;
                         foreach (string x in cond)
                         {
@@ -386,7 +386,7 @@ namespace TorteFen
                         string[] cond = PrimaryKey.Split(new char[] { ';' });
                         if (cond.Length > 0)
                         {
-                            DataColumn[] keys = new DataColumn[cond.Length];
+                            DataColumn[] keys = new DataColumn[cond.Length + 1];
                             int i = 0;
                             foreach (string x in cond)
                             {
