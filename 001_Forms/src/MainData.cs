@@ -156,7 +156,7 @@ public partial class MainData: BaseLogin {
     return PotvrditSarzi(AItem, false);
   }
 
-  async Task<string> PotvrditSarzi(DataPaletaItem AItem, bool ASilet) {
+  async Task<string> PotvrditSarzi(DataPaletaItem AItem, bool ASilent) {
     if (IsWorking && !FIsSaving) {
       return null;
     }
@@ -175,11 +175,11 @@ public partial class MainData: BaseLogin {
         sMsg = "Šarže suroviny nebyla v Pohodě nalezena!";
       }
       if (sMsg != "") {
-        if (!ASilet) {
+        if (!ASilent) {
           App.Conf.DoLogError(nameof(PotvrditSarzi), sMsg);
         }
       } else {
-        if (!ASilet) {
+        if (!ASilent) {
           App.Conf.DoLogInfo(nameof(PotvrditSarzi), "Šarže potvrzena");
         }
         AItem.Surovina = new Zasoba(dtZasoba.Rows[0]["ID"].ParseAsInt(-1), dtZasoba.Rows[0]["Nazev"].ToStringDef(), dtZasoba.Rows[0]["MJ"].ToStringDef(), dtZasoba.Rows[0]["StavVC"].ToDoubleAndroid(), 0, AVCislo: AItem.SurovinaSarze);

@@ -31,9 +31,7 @@ namespace GarbeBex
         }
         public override string ToString()
         {
-            bool B = Firma == null || Jmeno == null;
-
-            string S = (B) ? Firma ?? Jmeno : Firma + " - " + Jmeno;
+            string S = (Firma == null || Jmeno == null) ? Firma ?? Jmeno : Firma + " - " + Jmeno;
             S = "<b>" + S + "</b>";
             if (Ulice.ToStringDef("") != "") S = S + ", " + Ulice;
             if (Mesto.ToStringDef("") != "") S = S + ", " + Mesto;

@@ -14,7 +14,6 @@ using System.Threading.Tasks;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using static TorteFen.cExtensions;
-using bv = GarbeBex;
 
 namespace GarbeBex
 {

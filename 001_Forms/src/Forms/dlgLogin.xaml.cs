@@ -110,8 +110,8 @@ namespace GarbeBex.Forms
 					if (App.Conf == null) { await Application.Current.MainPage.DisplayToastAsync(Strings.err_null_config); return; }
 
 					// test pripojeni k Pohode
-					var FServerOnline = await App.Conf.CheckConnectionToPohodaAsync(false);
-					if (!FServerOnline) return; // pokud neni syska dostupna, tak se nic nedela!
+					var bServerOnline = await App.Conf.CheckConnectionToPohodaAsync(false);
+					if (!bServerOnline) return; // pokud neni syska dostupna, tak se nic nedela!
 					if (edtPin.Text.ToStringDef() == "")
 					{
 						App.Conf.DoLogError("btnLogin_Click", Strings.err_login_pin_empty, null);
@@ -128,10 +128,10 @@ namespace GarbeBex.Forms
 					edtPin.Text = null;
 
 					// uspesne prihlasen => vracim aktivni
-					var FResult = App.Conf.ActiveUser;
+					var oResult = App.Conf.ActiveUser;
 					App.Conf.ActiveUser = null;
 					UnregNfc();
-					Dismiss(FResult);
+					Dismiss(oResult);
 				}
 				// klik na tlacitko s cislem, na konec textboxu prida znak
 				else

@@ -12,8 +12,8 @@ namespace GarbeBex.Forms
 	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class frmNastaveni : ContentPage
 	{
-		private bool ow = true;
-		public bool HidePassword { get => ow; set { OnPropertyChanging(); ow = value; OnPropertyChanged(); } }
+		private bool FHidePassword = true;
+		public bool HidePassword { get => FHidePassword; set { OnPropertyChanging(); FHidePassword = value; OnPropertyChanged(); } }
 
 		public bool HasBarcode => App.Conf != null;
 

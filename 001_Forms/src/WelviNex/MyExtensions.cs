@@ -12,9 +12,9 @@ namespace WelviNex
             // test proveden jen jednou
             if (FTestConv == null)
             {
-                double DTestTChunk = 0.0;
-                double.TryParse("0,25", out DTestTChunk);
-                FTestConv = DTestTChunk == 0.25;
+                double dTest = 0.0;
+                double.TryParse("0,25", out dTest);
+                FTestConv = dTest == 0.25;
             }
 
             if (FTestConv.Value)
