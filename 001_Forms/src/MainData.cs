@@ -221,7 +221,7 @@ public partial class MainData: BaseLogin {
     }
     IsWorking = true;
     try {
-      var oArr = await (Task<object[]>)MessageBoxEx.ConstructQuery(FPage, App.Conf, "Kontrolní vážení", false, FDialogSize)
+      var oArr = await MessageBoxEx.ConstructQuery(FPage, App.Conf, "Kontrolní vážení", false, FDialogSize)
         .AddControl(null, KontrolniVazeniData, -1, 1, false)
         .AsEdit(Keyboard.Numeric, null, false).ShowDialog(false);
       if ((oArr?.Length ?? 0) > 0) {
@@ -239,7 +239,7 @@ public partial class MainData: BaseLogin {
     }
     IsWorking = true;
     try {
-      var oArr = await (Task<object[]>)MessageBoxEx.ConstructQuery(FPage, App.Conf, "Odpad", false, FDialogSize)
+      var oArr = await MessageBoxEx.ConstructQuery(FPage, App.Conf, "Odpad", false, FDialogSize)
         .AddControl(null, OdpadData, -1, 1, false)
         .AsEdit(Keyboard.Numeric, null, false).ShowDialog(false);
       if ((oArr?.Length ?? 0) > 0) {
