@@ -1,4 +1,4 @@
-// Stand-in for the XMLgate gateway (the server 003_CS/src/Tools/XmlGateClient.cs talks to) and for what stands behind it:
+// Stand-in for the XMLgate gateway (the server 003_CS/src/XmlGateClient.cs talks to) and for what stands behind it:
 // POHODA's MS SQL databases (SqlDatabaze), its XML import (PohodaImport), its users, printers and reports, and the
 // gateway's file store, external tasks, stock item images and offline databases – all kept in the data folder.
 // One TCP connection per request on 127.0.0.1: the request text (Windows-1250, optionally Tools.Encrypt-ed with the
