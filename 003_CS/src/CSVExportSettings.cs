@@ -13,12 +13,12 @@ public struct CSVExportSettings
 		get => _ValuesDivider ?? ';';
 		set => _ValuesDivider = value;
 	}
-	char? _DecimalChar;
+	char? _DecimalSeparator;
 	/// <summary>Char(string) use as separator of decimal numbers. Default setting is '.' for example '500.01'</summary>
 	public char DecimalSeparator
 	{
-		get => _DecimalChar ?? '.';
-		set => _DecimalChar = value;
+		get => _DecimalSeparator ?? '.';
+		set => _DecimalSeparator = value;
 	}
 	char? _QuotingChar;
 	/// <summary>Char(string) use as start and end of each value that countain CSV spec characters (example decimal dot '.') 

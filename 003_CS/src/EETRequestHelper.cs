@@ -51,11 +51,11 @@ namespace TorteFen
                     throw new System.ArgumentException("Chyba zpracovnání P12 certifikátu - není zadáno heslo k certifikátu!");
                 //nacti certifikat + klice v PKCS#12
 
-                X509Certificate2Collection certificate = new X509Certificate2Collection();
+                X509Certificate2Collection certificates = new X509Certificate2Collection();
 
-                certificate.Import(ACertData, AHeslo, X509KeyStorageFlags.Exportable);
+                certificates.Import(ACertData, AHeslo, X509KeyStorageFlags.Exportable);
 
-                foreach (X509Certificate2 cert in certificate)
+                foreach (X509Certificate2 cert in certificates)
                 {
                     if (cert.HasPrivateKey)
                     {

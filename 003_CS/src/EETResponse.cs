@@ -21,7 +21,7 @@ namespace TorteFen
         {
             get
             {
-                return DataPozadavku == null ? null : DataPozadavku.FormatedBKP;
+                return DataPozadavku?.FormatedBKP;
             }
         }
 
@@ -29,7 +29,7 @@ namespace TorteFen
         {
             get
             {
-                return DataPozadavku == null ? null : DataPozadavku.FormatedPKP;
+                return DataPozadavku?.FormatedPKP;
             }
         }
 
@@ -37,11 +37,11 @@ namespace TorteFen
         {
             get
             {
-                return DataPozadavku == null ? null : new DateTime?(DataPozadavku.DatumTrzby);
+                return DataPozadavku?.DatumTrzby;
             }
         }
 
-        public TorteFen.EETinfo GetEETinfo()
+        public EETinfo GetEETinfo()
         {
             EETinfo Result = DataPozadavku.GetEETinfo();
             Result.FIK = FIK;
@@ -65,8 +65,6 @@ namespace TorteFen
 
                 JeTestovaciPortal = false;
 
-                XmlNode nHlavicka;
-
                 foreach (XmlNode node in AXmlResponse.GetElementsByTagName("eet:Varovani"))
                 {
                     if (ChybyZpracovani == null)
@@ -74,7 +72,7 @@ namespace TorteFen
                     ChybyZpracovani.Add(node.ParseAsInt("kod_varov", -1) * 1000, node.InnerText);
                 }
 
-                nHlavicka = AXmlResponse.GetElementsByTagName("eet:Hlavicka")[0];
+                XmlNode nHlavicka = AXmlResponse.GetElementsByTagName("eet:Hlavicka")[0];
                 if (nHlavicka != null)
                 {
 

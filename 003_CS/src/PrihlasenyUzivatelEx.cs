@@ -16,7 +16,7 @@ namespace TorteFen
 
         private static PrihlasenyUzivatelEx OveritUzivatelePohoda(PohodaDB? APohoda, string? AJmeno, string? AHeslo, string? APin, bool AIsNfc, List<int>? APotrebneRole = null, bool? AVsechnyRole = null, string? ADbName = null)
         {
-            var VsechnyRole = AVsechnyRole.HasValue ? AVsechnyRole.Value : APotrebneRole == null;
+            var VsechnyRole = AVsechnyRole ?? (APotrebneRole == null);
             if (AIsNfc)
             {
                 if (string.IsNullOrEmpty(APin) || !APin.All(c => c >= '0' && c <= '9')) return null;

@@ -112,8 +112,7 @@ namespace TorteFen
                     if (sResult.ToStringDef("") == "")
                     {
                         Log?.logEvent(2, "Odeslání souborů", "Data: ", Json);
-                        ResultStr = "Server nevrátil žádnou odpověď!";
-                        return ResultStr;
+                        return "Server nevrátil žádnou odpověď!";
                     }
 
                     cBackupData ResultCheck = JsonConvert.DeserializeObject<cBackupData>(sResult);
@@ -121,27 +120,27 @@ namespace TorteFen
                     ResultCheck.Files.RemoveAll(x => !x.Resend || !Data.Files.Any(d => d.FullPath == x.FullPath));
                     if (ResultCheck.Files.FindAll(x => x.Resend).Count != 0)
                     {
-                        foreach (cBackupFile File in ResultCheck.Files.FindAll(x => x.Resend))
+                        foreach (cBackupFile ResendFile in ResultCheck.Files.FindAll(x => x.Resend))
                         {
-                            if (Data.Files.Any(d => d.FullPath == File.FullPath && d.RemovePasswords))
+                            if (Data.Files.Any(d => d.FullPath == ResendFile.FullPath && d.RemovePasswords))
                             {
                                 try
                                 {
                                     XmlDocument Doc = new XmlDocument();
                                     Doc.XmlResolver = null;
-                                    Doc.Load(File.FullPath);
+                                    Doc.Load(ResendFile.FullPath);
                                     RemovePasswords(Doc.ChildNodes);
-                                    File.FileContent = System.Text.Encoding.UTF8.GetBytes(Doc.SerializeToXmlString(System.Text.Encoding.UTF8));
+                                    ResendFile.FileContent = System.Text.Encoding.UTF8.GetBytes(Doc.SerializeToXmlString(System.Text.Encoding.UTF8));
                                 }
                                 catch (Exception ex)
                                 {
-                                    Log?.logEvent(2, "Odeslání souborů", File.FullPath, ex);
+                                    Log?.logEvent(2, "Odeslání souborů", ResendFile.FullPath, ex);
                                     return ex.GetFullReport();
                                 }
 
                             }
                             else
-                                File.FileContent = System.IO.File.ReadAllBytes(File.FullPath);
+                                ResendFile.FileContent = System.IO.File.ReadAllBytes(ResendFile.FullPath);
                         }
                         ResultCheck.Check = false;
                         Json = JsonConvert.SerializeObject(ResultCheck);
@@ -154,15 +153,13 @@ namespace TorteFen
                             if ((ResultCheck.Error ?? "") != "")
                             {
                                 Log?.logEvent(2, "Odeslání souborů", "Odeslání souborů", ResultCheck.Error);
-                                ResultStr = ResultCheck.Error;
-                                return ResultStr;
+                                return ResultCheck.Error;
                             }
                         }
                         catch (Exception ex)
                         {
                             Log?.logEvent(2, "Odeslání souborů", "Odeslání souborů", ex);
-                            ResultStr = ex.GetFullReport() + Environment.NewLine + sResult;
-                            return ResultStr;
+                            return ex.GetFullReport() + Environment.NewLine + sResult;
                         }
 
 
@@ -173,8 +170,7 @@ namespace TorteFen
                 catch (Exception ex)
                 {
                     Log?.logEvent(2, "Odeslání Check", "Odeslání Check", ex);
-                    ResultStr = ex.GetFullReport() + Environment.NewLine + sResult;
-                    return ResultStr;
+                    return ex.GetFullReport() + Environment.NewLine + sResult;
                 }
 
 
@@ -191,22 +187,22 @@ namespace TorteFen
             string Json = "";
             try
             {
-                cBackupFile File = new cBackupFile(Path.Combine(Path.GetTempPath(), Data.Program + "_" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".zip"), DateTime.Now);
-                File.Directory = "";
+                cBackupFile ArchiveFile = new cBackupFile(Path.Combine(Path.GetTempPath(), Data.Program + "_" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".zip"), DateTime.Now);
+                ArchiveFile.Directory = "";
 
-                if (System.IO.File.Exists(File.FullPath))
+                if (System.IO.File.Exists(ArchiveFile.FullPath))
                 {
                     try
                     {
-                        System.IO.File.Delete(File.FullPath);
+                        System.IO.File.Delete(ArchiveFile.FullPath);
                     }
                     catch (Exception e)
                     {
-                        return "Nepodařilo se smazat soubor " + File.FullPath + Environment.NewLine + e.GetFullReport();
+                        return "Nepodařilo se smazat soubor " + ArchiveFile.FullPath + Environment.NewLine + e.GetFullReport();
                     }
                 }
 
-                using (FileStream fs = new FileStream(File.FullPath, FileMode.CreateNew))
+                using (FileStream fs = new FileStream(ArchiveFile.FullPath, FileMode.CreateNew))
                 {
 
                     using (ZipArchive zip = new ZipArchive(fs, ZipArchiveMode.Create, true))
@@ -231,21 +227,20 @@ namespace TorteFen
                     }
                 }
 
-                File.FileContent = System.IO.File.ReadAllBytes(File.FullPath);
-                System.IO.File.Delete(File.FullPath);
+                ArchiveFile.FileContent = System.IO.File.ReadAllBytes(ArchiveFile.FullPath);
+                System.IO.File.Delete(ArchiveFile.FullPath);
 
 
                 Data.Files.Clear();
-                Data.Files.Add(File);
+                Data.Files.Add(ArchiveFile);
 
                 if (FTP)
                 {
 
                     string rawURL = FTP_URL.StartsWith("ftp://") ? FTP_URL : "ftp://" + FTP_URL;
                     rawURL += FTP_Directory.Trim() == "" ? "" : "/" + FTP_Directory;
-                    rawURL = rawURL + "/" + File.FileName;
-                    FtpWebRequest request;
-                    request = WebRequest.Create(new Uri(rawURL)) as FtpWebRequest;
+                    rawURL = rawURL + "/" + ArchiveFile.FileName;
+                    FtpWebRequest request = WebRequest.Create(new Uri(rawURL)) as FtpWebRequest;
                     request.Method = "STOR";
                     request.UseBinary = true;
                     request.UsePassive = FTP_UsePassive;
@@ -308,8 +303,7 @@ namespace TorteFen
 
             using (var streamReader = new StreamReader(httpResponse.GetResponseStream()))
             {
-                var result = streamReader.ReadToEnd();
-                return result.ToString();
+                return streamReader.ReadToEnd();
             }
         }
     }

@@ -107,12 +107,12 @@ namespace EETSupport
             odkaz.DigestMethod = SignedXml.XmlDsigSHA256Url;
             odkaz.AddTransform(new XmlDsigExcC14NTransform());
             podpis.AddReference(odkaz);
-            XmlElement str = doc.CreateElement("wsse", "SecurityTokenReference", NS_WSSE);
-            XmlElement strRef = (XmlElement)str.AppendChild(doc.CreateElement("wsse", "Reference", NS_WSSE));
-            strRef.SetAttribute("URI", "#" + idCert);
-            strRef.SetAttribute("ValueType", TYP_X509);
+            XmlElement tokenRef = doc.CreateElement("wsse", "SecurityTokenReference", NS_WSSE);
+            XmlElement tokenRefReference = (XmlElement)tokenRef.AppendChild(doc.CreateElement("wsse", "Reference", NS_WSSE));
+            tokenRefReference.SetAttribute("URI", "#" + idCert);
+            tokenRefReference.SetAttribute("ValueType", TYP_X509);
             podpis.KeyInfo = new KeyInfo();
-            podpis.KeyInfo.AddClause(new KeyInfoNode(str));
+            podpis.KeyInfo.AddClause(new KeyInfoNode(tokenRef));
             podpis.ComputeSignature();
             doc.GetElementsByTagName("Security", NS_WSSE)[0].AppendChild(doc.ImportNode(podpis.GetXml(), true));
             return doc;

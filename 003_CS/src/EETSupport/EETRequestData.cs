@@ -55,8 +55,8 @@ namespace EETSupport
 		{
 			get
 			{
-				Regex RX_ = new Regex(@"^([0-9A-F]{8})([0-9A-F]{8})([0-9A-F]{8})([0-9A-F]{8})([0-9A-F]{8})$");
-				return RX_.Replace(RawBKP.ToHexString(), "$1-$2-$3-$4-$5");
+				Regex rxBkp = new Regex(@"^([0-9A-F]{8})([0-9A-F]{8})([0-9A-F]{8})([0-9A-F]{8})([0-9A-F]{8})$");
+				return rxBkp.Replace(RawBKP.ToHexString(), "$1-$2-$3-$4-$5");
 			}
 		}
 		public string FormatedPKP
@@ -94,10 +94,10 @@ namespace EETSupport
 
 		public override string ToString()
 		{
-			System.Text.StringBuilder SB_ = new System.Text.StringBuilder(base.ToString() + " = { ");
+			StringBuilder sb = new StringBuilder(base.ToString() + " = { ");
 			foreach (var pi in GetType().GetProperties())
-				SB_.Append(pi.Name + " = '" + pi.GetValue(this, null).ToStringDef("<NULL>") + "', ");
-			return SB_.ToString().Substring(0, SB_.Length - 2) + " }";
+				sb.Append(pi.Name + " = '" + pi.GetValue(this, null).ToStringDef("<NULL>") + "', ");
+			return sb.ToString().Substring(0, sb.Length - 2) + " }";
 		}
 
 	}

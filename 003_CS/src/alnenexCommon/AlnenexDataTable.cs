@@ -18,7 +18,7 @@ public class alnenexDataTable: DataTable
 	public List<KeyValuePair<TableOperation,object>> SaveFailures { get; private set; }
 	public List<string> EncryptedFieldNames { get; private set; }
 	private List<object> FDeletedIDs;
-	private List<DataColumn> FLoadedColumnNames;
+	private List<DataColumn> FLoadedColumns;
 	public bool SQLTablePKAutoincDB { get; set; } = false;
 	public bool SimpleInserting { get; set; } = true;
   public Object Tag {get; set;}
@@ -29,7 +29,7 @@ public class alnenexDataTable: DataTable
     SaveFailures = new List<KeyValuePair<TableOperation,object>>();
     EncryptedFieldNames = new List<string>();
     FDeletedIDs = new List<object>();
-    FLoadedColumnNames = new List<DataColumn>();
+    FLoadedColumns = new List<DataColumn>();
 		TableNewRow += AlnenexDataTable_TableNewRow;
   }
 
@@ -82,7 +82,7 @@ public class alnenexDataTable: DataTable
     result.FToDelete = FToDelete;
     result.SaveFailures = new List<KeyValuePair<TableOperation,object>> (SaveFailures);
     result.EncryptedFieldNames.AddRange (EncryptedFieldNames);
-    result.FLoadedColumnNames.AddRange (FLoadedColumnNames.Select (c => result.Columns[c.ColumnName]));
+    result.FLoadedColumns.AddRange (FLoadedColumns.Select (c => result.Columns[c.ColumnName]));
     result.SQLTablePKAutoincDB = SQLTablePKAutoincDB;
     result.SimpleInserting = SimpleInserting;
     return result;
@@ -103,7 +103,7 @@ public class alnenexDataTable: DataTable
     return "insert into " + SQLTableName + " ({0}) " + (AWithReturnValue ? " output INSERTED.{2} " : "") + " values ({1});";
   }
 
-  string GetSQLDeleteComandFmt ()
+  string GetSQLDeleteCommandFmt ()
   {
     return "delete from " + SQLTableName + " where (" + GetPKColumnName () + " in ({0}));";
   }
@@ -125,7 +125,7 @@ public class alnenexDataTable: DataTable
     if ((ADataType == typeof (int)) || (ADataType == typeof (long)) || (ADataType == typeof (uint)) || (ADataType == typeof (ulong))) 
       return AValue.ToString ();
     if (ADataType == typeof (bool))
-      return ((bool) AValue == true) ? "1" : "0";
+      return (bool) AValue ? "1" : "0";
     if ((ADataType == typeof (float)) || (ADataType == typeof (double)) || (ADataType == typeof (decimal)))
       return AValue.ParseAsDouble ().ToMSSQL ();
     if (ADataType == typeof (DateTime))
@@ -141,7 +141,7 @@ public class alnenexDataTable: DataTable
       AExcludedColumnNames = new string[0];
     List<string> colNames = new List<string> ();
     List<string> colValues = new List<string> ();
-    foreach (DataColumn col in FLoadedColumnNames)
+    foreach (DataColumn col in FLoadedColumns)
     {
       if (AExcludedColumnNames.Contains (col.ColumnName))
         continue;
@@ -173,7 +173,7 @@ public class alnenexDataTable: DataTable
             colNames.JoinToString (","), colValues.JoinToString (","))) == 1)
           {
             colValues.Clear ();
-  		      foreach (DataColumn col in FLoadedColumnNames)
+  		      foreach (DataColumn col in FLoadedColumns)
             {
               if (AExcludedColumnNames.Contains (col.ColumnName) || (PrimaryKey[0] == col))
                 continue;
@@ -188,9 +188,9 @@ public class alnenexDataTable: DataTable
         if (iId > 0)
         {
           // workaroud
-          var rr = Rows.OfType<DataRow>().FirstOrDefault (x => (x.RowState != DataRowState.Deleted) && (x[PrimaryKey[0]].ParseAsLong () == iId) && (x != ARow));
-          if (rr != null)
-            rr[PrimaryKey[0]] = -iId;
+          var duplicateRow = Rows.OfType<DataRow>().FirstOrDefault (x => (x.RowState != DataRowState.Deleted) && (x[PrimaryKey[0]].ParseAsLong () == iId) && (x != ARow));
+          if (duplicateRow != null)
+            duplicateRow[PrimaryKey[0]] = -iId;
           // workaroud
           ARow[PrimaryKey[0]] = iId;
         }
@@ -217,7 +217,7 @@ public class alnenexDataTable: DataTable
     if ((Database != null) && 
       (SQLTableName.ToStringDef ("") != "") && 
       (Columns.Count > 0) &&
-      (FLoadedColumnNames.Count > 0))
+      (FLoadedColumns.Count > 0))
     {
       // save updated rows
   		foreach (DataRow r in Rows.Cast<DataRow>().Where (r => r.RowState.IsInSetOfValues (DataRowState.Added, DataRowState.Modified)))
@@ -233,15 +233,15 @@ public class alnenexDataTable: DataTable
       // execute deleted commands
       if (FDeletedIDs.Count > 0)
       {
-        List<string> IDsToSave = new List<string> ();
+        List<string> IDsToDelete = new List<string> ();
   		  foreach (object id in FDeletedIDs)
         {
           if (id.ToStringDef ("") != "")
-            IDsToSave.Add (id.ToString ().ToStringMSSQL ());
+            IDsToDelete.Add (id.ToString ().ToStringMSSQL ());
         }
-        int deletedCount = Database.sqlUpdate (GetSQLDeleteComandFmt(), 
-                     string.Join (",", IDsToSave.ToArray()) );
-  		  if (deletedCount != IDsToSave.Count)
+        int deletedCount = Database.sqlUpdate (GetSQLDeleteCommandFmt(), 
+                     string.Join (",", IDsToDelete.ToArray()) );
+  		  if (deletedCount != IDsToDelete.Count)
           SaveFailures.Add (new KeyValuePair<TableOperation,object> (TableOperation.Delete, FDeletedIDs.ToArray ()));
         // a failed command keeps the IDs for the next save
         if (deletedCount >= 0)
@@ -314,7 +314,7 @@ public class alnenexDataTable: DataTable
       SQLSelectStatement = "";
       SQLWhereStatement = "";
       SaveFailures.Clear ();
-      FLoadedColumnNames.Clear ();
+      FLoadedColumns.Clear ();
       FDeletedIDs.Clear ();
       PrimaryKey = null;
       ParentRelations.Clear ();
@@ -330,7 +330,7 @@ public class alnenexDataTable: DataTable
       {
         // create table structure
         foreach (DataColumn c in dt.Columns)
-          FLoadedColumnNames.Add (Columns.Add (c.ColumnName, c.DataType));
+          FLoadedColumns.Add (Columns.Add (c.ColumnName, c.DataType));
         // load rows and create PK array
   		  LoadRows (dt);
         if ((APKFieldNames != null) && (APKFieldNames.Count () > 0))
@@ -380,7 +380,7 @@ public class alnenexDataTable: DataTable
   {
     BeginLoadData ();
     SaveFailures.Clear ();
-    FLoadedColumnNames.Clear ();
+    FLoadedColumns.Clear ();
     PrimaryKey = null;
     Rows.Clear ();
     Columns.Clear ();
@@ -390,7 +390,7 @@ public class alnenexDataTable: DataTable
     {
       // create table structure
       foreach (DataColumn c in dt.Columns)
-        FLoadedColumnNames.Add (Columns.Add (c.ColumnName, c.DataType));
+        FLoadedColumns.Add (Columns.Add (c.ColumnName, c.DataType));
       // create PK array 
       try
       {

@@ -182,7 +182,7 @@ namespace TorteFen
         /// </summary>
         public static double? ParseAsNullableDouble(this object v)
         {
-            return TryGetDouble(v, out double d) ? d : (double?)null;
+            return TryGetDouble(v, out double d) ? d : null;
         }
 
         /// <summary>

@@ -133,7 +133,7 @@ namespace TorteFen
                     AButton.TextColor = AButtonTextColor;
                     AButton.Command = oValidateCmd;
                 }
-                DialogResult GetPositivButton() =>
+                DialogResult GetPositiveButton() =>
                     AButtons.IsInSetOfValues(MessageBoxButtons.YesNo, MessageBoxButtons.YesNoCancel) ? DialogResult.Yes :
                     AButtons.IsInSetOfValues(MessageBoxButtons.OKCancel, MessageBoxButtons.OK) ? DialogResult.OK : DialogResult.Retry;
                 DialogResult GetNegativeButton() =>
@@ -146,8 +146,8 @@ namespace TorteFen
                                                      CommandParameter = GetNeutralButton() };
                 Button oNegativeButton = new Button { IsVisible = AButtons != MessageBoxButtons.None, Text = ACustomButtons[GetNegativeButton()].ToUpper(),
                                                       CommandParameter = GetNegativeButton() };
-                Button oPositiveButton = new Button { Text = ACustomButtons[GetPositivButton()].ToUpper(),
-                                                      CommandParameter = GetPositivButton() };
+                Button oPositiveButton = new Button { Text = ACustomButtons[GetPositiveButton()].ToUpper(),
+                                                      CommandParameter = GetPositiveButton() };
                 foreach (Button oBtn in new Button[] { oNeutralButton, oPositiveButton, oNegativeButton })
                 {
                     initDlgButton(oBtn);
@@ -259,10 +259,10 @@ namespace TorteFen
             if (AItems != null)
             {
                 ACustomButtons = alnenexUniPopup.GetButtonCaptions(ACustomButtons);
-                string sTmp = await AOwner.DisplayActionSheet(ATitle, ACancelable ? ACustomButtons[DialogResult.Cancel] : null, null, AItems.Select(x => x.ToString()).ToArray());
-                if (sTmp != null && AItems.Any(x => x.ToString() == sTmp))
+                string sSelected = await AOwner.DisplayActionSheet(ATitle, ACancelable ? ACustomButtons[DialogResult.Cancel] : null, null, AItems.Select(x => x.ToString()).ToArray());
+                if (sSelected != null && AItems.Any(x => x.ToString() == sSelected))
                 {
-                    T oItem = AItems.First(x => x.ToString() == sTmp);
+                    T oItem = AItems.First(x => x.ToString() == sSelected);
                     return Tuple.Create(DialogResult.OK, AItems.IndexOf(oItem), oItem);
                 }
                 return Tuple.Create(DialogResult.Cancel, -1, default(T));
@@ -348,10 +348,10 @@ namespace TorteFen
                     ControlType=ParamControlType.Label;
                     return FOwner.AddParamControl(this);
                 }
-                public ParamFormHelper AsEdit(Keyboard AKeyboard = null, string AHintText=null, bool AIsPassword=false, int AMaxLength=-1, string AAlowedChars = null, ClearButtonVisibility AClearButtonVisibility = ClearButtonVisibility.WhileEditing) 
+                public ParamFormHelper AsEdit(Keyboard AKeyboard = null, string AHintText=null, bool AIsPassword=false, int AMaxLength=-1, string AAllowedChars = null, ClearButtonVisibility AClearButtonVisibility = ClearButtonVisibility.WhileEditing) 
                 {
                     ControlType=ParamControlType.Edit; 
-                    CustomAttributes.Add(1, AKeyboard); CustomAttributes.Add(2, AHintText); CustomAttributes.Add(3, AIsPassword); CustomAttributes.Add(4, AMaxLength); CustomAttributes.Add(5, AAlowedChars); CustomAttributes.Add(6, AClearButtonVisibility);
+                    CustomAttributes.Add(1, AKeyboard); CustomAttributes.Add(2, AHintText); CustomAttributes.Add(3, AIsPassword); CustomAttributes.Add(4, AMaxLength); CustomAttributes.Add(5, AAllowedChars); CustomAttributes.Add(6, AClearButtonVisibility);
                     return FOwner.AddParamControl(this);
                 }
                 public ParamFormHelper AsCheckBox(string AText, CheckBoxControlStyles AControlStyle=CheckBoxControlStyles.Switch)
@@ -366,10 +366,10 @@ namespace TorteFen
                     CustomAttributes.Add(1, AItemsList); CustomAttributes.Add(2, ATitle); CustomAttributes.Add(3, AValueType);
                     return FOwner.AddParamControl(this);
                 }
-                private ParamFormHelper AsRadioGroup(object[] AItemsList, Dictionary<string, string> AReplacePaterns=null, int? ATextMaxLines=null, int? AMinHeight=null)
+                private ParamFormHelper AsRadioGroup(object[] AItemsList, Dictionary<string, string> AReplacePatterns=null, int? ATextMaxLines=null, int? AMinHeight=null)
                 {
                     ControlType=ParamControlType.RadioGroup;
-                    CustomAttributes.Add(1, AItemsList); CustomAttributes.Add(2, AReplacePaterns); CustomAttributes.Add(3, ATextMaxLines); CustomAttributes.Add(4, AMinHeight);
+                    CustomAttributes.Add(1, AItemsList); CustomAttributes.Add(2, AReplacePatterns); CustomAttributes.Add(3, ATextMaxLines); CustomAttributes.Add(4, AMinHeight);
                     return FOwner.AddParamControl(this);
                 }
             }
@@ -405,16 +405,16 @@ namespace TorteFen
                 FDialogSize = ADialogSize;
             }
 
-            public ParamFormHelper AddAllowConfirmDialogFunc(Func<BasePopup, object[], bool> AAllowConfirmDialog, bool AOverrideRequirmentTest = false)
+            public ParamFormHelper AddAllowConfirmDialogFunc(Func<BasePopup, object[], bool> AAllowConfirmDialog, bool AOverrideRequirementTest = false)
             {
                 FAllowConfirmDialog = AAllowConfirmDialog;
-                FOverrideRequirementTest = AOverrideRequirmentTest;
+                FOverrideRequirementTest = AOverrideRequirementTest;
                 return this;
             }
-            public ParamFormHelper AddAllowConfirmDialogFunc(Func<BasePopup, object[], Task<bool>> AAllowConfirmDialog, bool AOverrideRequirmentTest = false)
+            public ParamFormHelper AddAllowConfirmDialogFunc(Func<BasePopup, object[], Task<bool>> AAllowConfirmDialog, bool AOverrideRequirementTest = false)
             {
                 FAllowConfirmDialogAsync = AAllowConfirmDialog;
-                FOverrideRequirementTest = AOverrideRequirmentTest;
+                FOverrideRequirementTest = AOverrideRequirementTest;
                 return this;
             }
 
@@ -447,9 +447,9 @@ namespace TorteFen
                     FHasRequiredFields = true;
                 return this;
             }
-            public ParamControl AddControl(string AGlyph=null, object AValue=null, int ATextSize=-1, int AMaxLine=1, bool ARequired=false, string AName=null, int[] AMargin=null,
+            public ParamControl AddControl(string AGlyph=null, object AValue=null, int ATextSize=-1, int AMaxLines=1, bool ARequired=false, string AName=null, int[] AMargin=null,
                                            TextAlignment AHorizontalTextAlignment = TextAlignment.Start, TextAlignment AVerticalTextAlignment = TextAlignment.Center) =>
-                new ParamControl(this, AGlyph, AValue, ATextSize, AMaxLine, ARequired, AName, AMargin, AHorizontalTextAlignment, AVerticalTextAlignment);
+                new ParamControl(this, AGlyph, AValue, ATextSize, AMaxLines, ARequired, AName, AMargin, AHorizontalTextAlignment, AVerticalTextAlignment);
             private ParamFormHelper AddSeparator(int AHeight = 1, Color? AColorARGB = null, int[] AMargin = null) =>
                 new ParamControl(this, null, null, -1, 1, false, null, AMargin).AsSeparator(AHeight, AColorARGB);
 
@@ -554,11 +554,11 @@ namespace TorteFen
                     AControl.FView = oEdt;
                     break;
                 case ParamControlType.ComboBox:
-                    List<string> oItems = ((System.Collections.IEnumerable)AControl.CustomAttributes[1]).Cast<object>()?.Select(x=>x.ToStringDef(string.Empty))?.ToList();
+                    List<string> oItems = ((System.Collections.IEnumerable)AControl.CustomAttributes[1]).Cast<object>().Select(x=>x.ToStringDef(string.Empty)).ToList();
                     try
                     {
                         if (oItems?.Count() > 0 && ((System.Collections.IEnumerable)AControl.CustomAttributes[1]).Cast<object>().ToArray()[0].GetType().IsEnum)
-                            oItems = ((System.Collections.IEnumerable)AControl.CustomAttributes[1]).Cast<object>()?.Select(x => ((Enum)x).GetDescription())?.ToList();
+                            oItems = ((System.Collections.IEnumerable)AControl.CustomAttributes[1]).Cast<object>().Select(x => ((Enum)x).GetDescription()).ToList();
                     }
                     catch
                     {
@@ -567,7 +567,7 @@ namespace TorteFen
                     {
                         HorizontalTextAlignment = AControl.HorizontalTextAlignment,
                         VerticalTextAlignment = AControl.VerticalTextAlignment,
-                        TextColor = FDefaultForeColor, ItemsSource = (System.Collections.IList)oItems,
+                        TextColor = FDefaultForeColor, ItemsSource = oItems,
                         Title = (string)AControl.CustomAttributes[2],
                         HorizontalOptions = LayoutOptions.FillAndExpand, VerticalOptions = LayoutOptions.Center
                     };
@@ -620,45 +620,44 @@ namespace TorteFen
                 FResults.Clear();
                 for (int i = 0; i<FParamControls.Count; i++)
                 {
-                    object oVal;
                     switch (FParamControls[i].ControlType)
                     {
                     case ParamControlType.Divider:
                     case ParamControlType.Label:
                         break;
                     case ParamControlType.Edit:
-                        FResults.Add(oVal = FParamControls[i].Value=((Entry)FParamControls[i].FView).Text);
+                        FResults.Add(FParamControls[i].Value=((Entry)FParamControls[i].FView).Text);
                         break;
                     case ParamControlType.CheckBox:
                         if ((CheckBoxControlStyles)FParamControls[i].CustomAttributes[2] == CheckBoxControlStyles.CheckBox)
-                            FResults.Add(oVal = FParamControls[i].Value = ((CheckBox)FParamControls[i].FView).IsChecked);
+                            FResults.Add(FParamControls[i].Value = ((CheckBox)FParamControls[i].FView).IsChecked);
                         else
-                            FResults.Add(oVal = FParamControls[i].Value = ((Switch)FParamControls[i].FView).IsToggled);
+                            FResults.Add(FParamControls[i].Value = ((Switch)FParamControls[i].FView).IsToggled);
                         break;
                     case ParamControlType.ComboBox:
                         if ((ComboboxValueType)FParamControls[i].CustomAttributes[3] == ComboboxValueType.Index)
-                            FResults.Add(oVal = FParamControls[i].Value = ((Picker)FParamControls[i].FView).SelectedIndex);
+                            FResults.Add(FParamControls[i].Value = ((Picker)FParamControls[i].FView).SelectedIndex);
                         else
-                            FResults.Add(oVal = FParamControls[i].Value = ((Picker)FParamControls[i].FView).SelectedItem);
+                            FResults.Add(FParamControls[i].Value = ((Picker)FParamControls[i].FView).SelectedItem);
                         break;
                     case ParamControlType.RadioGroup:
                         break;
                     }
                 }
             }
-            private async Task<bool> ConfirmDialog_GetValues(BasePopup APopoup)
+            private async Task<bool> ConfirmDialog_GetValues(BasePopup APopup)
             {
                 SaveEditValues();
 
                 bool bResult = true;
                 if (FAllowConfirmDialog != null)
-                    bResult = FAllowConfirmDialog(APopoup, FResults.ToArray());
+                    bResult = FAllowConfirmDialog(APopup, FResults.ToArray());
 
                 if (!bResult)
                     return false;
 
                 if (FAllowConfirmDialogAsync != null)
-                    bResult = await FAllowConfirmDialogAsync(APopoup, FResults.ToArray());
+                    bResult = await FAllowConfirmDialogAsync(APopup, FResults.ToArray());
 
                 if (!bResult || FOverrideRequirementTest)
                     return bResult;
@@ -703,19 +702,19 @@ namespace TorteFen
                 };
                 oScroll.Content = oControlsGrid;
 
-                bool bAbsenceOfRequired = FParamControls.Where(x => x.CanBeRequired)?.Any(x => !x.Required) != true;
+                bool bAllRequired = !FParamControls.Where(x => x.CanBeRequired).Any(x => !x.Required);
                 for (int i = 0; i < FParamControls.Count; i++)
                 {
                     oControlsGrid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
                     oControlsGrid.Children.Add(CreateControl(FParamControls[i]), 0, i);
 
-                    if (!bAbsenceOfRequired && FParamControls[i].Required && FParamControls[i].CanBeRequired)
+                    if (!bAllRequired && FParamControls[i].Required && FParamControls[i].CanBeRequired)
                         oControlsGrid.Children.Add(CreateRequired(), 1, i);
                 }
                 if (FHasRequiredFields)
                 {
-                    oControlsGrid.Children.Add(CreateRequired(true, bAbsenceOfRequired), 0, FParamControls.Count);
-                    if (!bAbsenceOfRequired)
+                    oControlsGrid.Children.Add(CreateRequired(true, bAllRequired), 0, FParamControls.Count);
+                    if (!bAllRequired)
                         oControlsGrid.Children.Add(CreateRequired(), 1, FParamControls.Count);
                 }
 
@@ -784,7 +783,7 @@ namespace TorteFen
                     string sOldPsw = ((string)oResult[1]).ToStringDef("").Encrypt().ToStringDef("");
                     string sNewPsw = ((string)oResult[2]).ToStringDef("").Encrypt().ToStringDef("");
                     string sCheckPsw = ((string)oResult[3]).ToStringDef("").Encrypt().ToStringDef("");
-                    if (sOldPsw != ((string)AEncryptedOldPsw).ToStringDef("") && (sOldPsw != DEFAULT_PSWD || ((string)AEncryptedOldPsw).ToStringDef("") != ""))
+                    if (sOldPsw != AEncryptedOldPsw.ToStringDef("") && (sOldPsw != DEFAULT_PSWD || AEncryptedOldPsw.ToStringDef("") != ""))
                         AConfig.DoLogError("ChangePassword", Resources.Strings.err_pswd_wrong, null, LogMessageType.Toast);
                     else if (sNewPsw != sCheckPsw)
                         AConfig.DoLogError("ChangePassword", Resources.Strings.err_pswd_mismatch, null, LogMessageType.Toast);
