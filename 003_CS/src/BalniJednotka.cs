@@ -9,7 +9,7 @@ namespace TorteFen
             oznaceni = new IdIdsPair(ID: id, IDS: null);
             this.mnozstvi = mnozstvi;
             this.vlozil = vlozil;
-            this.vlozeno = !vlozeno.HasValue ? DateTime.MinValue : vlozeno.Value;
+            this.vlozeno = vlozeno ?? DateTime.MinValue;
             this.idRadku = idRadku;
         }
         public BalniJednotka(string ids, double mnozstvi, string vlozil = null, DateTime? vlozeno = null, int idRadku = -1)
@@ -17,7 +17,7 @@ namespace TorteFen
             oznaceni = new IdIdsPair(ID: -1, IDS: ids);
             this.mnozstvi = mnozstvi;
             this.vlozil = vlozil;
-            this.vlozeno = !vlozeno.HasValue ? DateTime.MinValue : vlozeno.Value;
+            this.vlozeno = vlozeno ?? DateTime.MinValue;
             this.idRadku = idRadku;
         }
 

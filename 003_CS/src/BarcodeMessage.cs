@@ -4,6 +4,6 @@ namespace TorteFen
 {
     public class BarcodeMessage : ValueChangedMessage<string>
     {
-        public BarcodeMessage(string r) : base(r) { }
+        public BarcodeMessage(string value) : base(value) { }
     }
 }

@@ -4,6 +4,6 @@ namespace TorteFen
 {
     public class FullScreenMessage : ValueChangedMessage<bool>
     {
-        public FullScreenMessage(bool r) : base(r) { }
+        public FullScreenMessage(bool value) : base(value) { }
     }
 }

@@ -4,6 +4,6 @@ namespace TorteFen
 {
     public class KeyPressMessage : ValueChangedMessage<char>
     {
-        public KeyPressMessage(char r) : base(r) { }
+        public KeyPressMessage(char value) : base(value) { }
     }
 }

@@ -51,7 +51,7 @@ namespace TorteFen
         /// <summary>
         /// Při vypršení Timeru zajistí uložení událostí do lognu.
         /// </summary>
-        private void tmrLog_Tick(object sender)
+        private void tmrLog_Tick(object state)
         {
             SaveLogs();
         }
@@ -124,7 +124,7 @@ namespace TorteFen
             String h = (now.Hour < 10 ? "0" : "") + now.Hour.ToString();
             String m = (now.Minute < 10 ? "0" : "") + now.Minute.ToString();
             String s = (now.Second < 10 ? "0" : "") + now.Second.ToString();
-            String ms = (now.Millisecond).ToString(); while (ms.Length < 3) ms = "0" + ms;
+            String ms = now.Millisecond.ToString(); while (ms.Length < 3) ms = "0" + ms;
             return h + ":" + m + ":" + s + "." + ms;
         }
 

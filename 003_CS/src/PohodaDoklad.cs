@@ -197,8 +197,8 @@ namespace TorteFen {
                     celkem += p.mnozstvi * p.MJkoef;
             }
             foreach (PolozkaDokladu p in polozky.Where(x => x.polozkyVyrobku != null && x.polozkyVyrobku.Count > 0)) {
-                foreach (PolozkaVyrobku i in p.polozkyVyrobku.Where(x => x.SKzID == SKzID && (string.IsNullOrWhiteSpace(VCislo) || VCislo == x.VCislo))) {
-                    celkem += i.Mnozstvi;
+                foreach (PolozkaVyrobku pv in p.polozkyVyrobku.Where(x => x.SKzID == SKzID && (string.IsNullOrWhiteSpace(VCislo) || VCislo == x.VCislo))) {
+                    celkem += pv.Mnozstvi;
                 }
             }
             return celkem;
@@ -229,7 +229,7 @@ namespace TorteFen {
         /// <param name="slevyNaIndividualni">True pokud se má sleva aplikovat také na položky s individuální cenou</param>
         /// <param name="maximalniSleva">Maximální možná sleva na položku</param>
         public void NastavSlevy(string textSlevy, double slevaDoklad, double slevaPolozky, bool slevaPolozkyIZlevnene, bool slevyNaIndividualni, double? maximalniSleva) {
-            textSlevy = textSlevy + " " + TorteFen.Tools.MyRound(slevaDoklad, 4) + "%";
+            textSlevy = textSlevy + " " + Tools.MyRound(slevaDoklad, 4) + "%";
             double slevaVZakladni = 0, slevaVSnizene = 0, slevaVTrete = 0, slevaVZakladniSdph = 0, slevaVSnizeneSdph = 0, slevaVTreteSdph = 0, slevaVNulove = 0;
             foreach (PolozkaDokladu p in polozky) {
                 if (((p.cena.sleva == 0) || slevaPolozkyIZlevnene) && ((!p.cena.jeIndividualniCena) || slevyNaIndividualni)) {
@@ -591,7 +591,7 @@ namespace TorteFen {
                             hodnotyNPol = pohodaDB.sqlToArray(string.Format("SELECT {0}pol.ID, sVPULpol.IDS FROM {1}pol, sVPUL, sVPULpol, sVP, sVPpol WHERE sVPpol.Items=1 AND sVP.ID=sVPpol.RefAg AND sVPpol.Nazev='{2}' AND sVP.RelVpTb={3} AND {4}=sVPULpol.ConstID AND sVPULpol.RefAg=sVPUL.ID AND {5}pol.ID IN ({6})  AND sVPUL.UsrAgID={7}",
                             tableExp, tableExp, nazev, agendaVP, nazev, tableExp, Tools.getCommaList(polozkyPohoda), RelUL));
                         else
-                            hodnotyNPol = pohodaDB.sqlToArray("SELECT " + tableExp + "pol.ID, sVPULpol.IDS FROM " + tableExp + "pol, sVPUL, sVPULpol WHERE sVPULpol.RefAg=sVPUL.ID AND " + nazev + "=sVPULpol.ID AND sVPULpol.IDS is not null AND " + tableExp + "pol.ID IN (" + Tools.getCommaList(polozkyPohoda) + ")"); ;
+                            hodnotyNPol = pohodaDB.sqlToArray("SELECT " + tableExp + "pol.ID, sVPULpol.IDS FROM " + tableExp + "pol, sVPUL, sVPULpol WHERE sVPULpol.RefAg=sVPUL.ID AND " + nazev + "=sVPULpol.ID AND sVPULpol.IDS is not null AND " + tableExp + "pol.ID IN (" + Tools.getCommaList(polozkyPohoda) + ")");
                         for (int j = 0; j < hodnotyNPol.GetLength(0); j++) {
                             if (!string.IsNullOrWhiteSpace(hodnotyNPol[j, 1]))
                                 dataPol.Add(hodnotyNPol[j, 0].ParseAsInt(-1), hodnotyNPol[j, 1]);
@@ -683,13 +683,13 @@ namespace TorteFen {
                 else if (!poleJineMnozstviPodminka.StartsWith("(") && !poleJineMnozstviPodminka.EndsWith(")") && pohodaDB.sqlToArray(string.Format("SELECT TOP 1 {0}.{1}", tablePol, poleJineMnozstviPodminka) + sqlSzboz).GetLength(0) == 0) poleJineMnozstviPodminka = null;
                 else jineMnozstviSUvolnenim = true;
             }
-            if (((poleNazev == "SText") || (string.IsNullOrWhiteSpace(poleNazev))) || pohodaDB.sqlToArray(string.Format("SELECT TOP 1 {1}", tablePol, poleNazev) + sqlSzboz).GetLength(0) == 0) poleNazev = tablePol + ".SText";
-            if (((polePozn == "Pozn") || (string.IsNullOrWhiteSpace(polePozn))) || pohodaDB.sqlToArray(string.Format("SELECT TOP 1 {1}", tablePol, polePozn) + sqlSzboz).GetLength(0) == 0) polePozn = tablePol + ".Pozn";
+            if (((poleNazev == "SText") || (string.IsNullOrWhiteSpace(poleNazev))) || pohodaDB.sqlToArray(string.Format("SELECT TOP 1 {0}", poleNazev) + sqlSzboz).GetLength(0) == 0) poleNazev = tablePol + ".SText";
+            if (((polePozn == "Pozn") || (string.IsNullOrWhiteSpace(polePozn))) || pohodaDB.sqlToArray(string.Format("SELECT TOP 1 {0}", polePozn) + sqlSzboz).GetLength(0) == 0) polePozn = tablePol + ".Pozn";
 
-            bool cdph = false;
+            bool jeCiziMena = false;
             if (Tools.isIN(table, new string[] { "OBJ", "FA", "NAB", "POP", "SKPV", "SKPP" })) {
                 string[,] mena = pohodaDB.sqlToArray(string.Format("SELECT RefCM FROM {0} WHERE ID={1}", table, idZaznamu));
-                cdph = (mena.GetLength(0) > 0 && !string.IsNullOrEmpty(mena[0, 0]));
+                jeCiziMena = (mena.GetLength(0) > 0 && !string.IsNullOrEmpty(mena[0, 0]));
             }
 
             StringBuilder sb = new StringBuilder(string.Format("SELECT {0}.ID,SKz.ID, {0}.Kod,{0}.VCislo, SKz.RelSKzVC, {2}, {3}, {0}.Mnozstvi", tablePol, vazbaNaSKz, poleNazev, polePozn));
@@ -714,25 +714,25 @@ namespace TorteFen {
             if (Tools.isIN(table, new string[] { "OBJ", "FA", "NAB", "POP", "SKPV", "SKPP", "PH" }))
                 sb.Append(string.Format(", {0}.MJkoef, {0}.MJ", tablePol));
             else if (Tools.isIN(table, new string[] { "SKMP", "SKMV" }))
-                sb.Append(string.Format(", 1, SKz.MJ", tablePol));
-            sb.Append(string.Format(", SKz.MJ", tablePol));
+                sb.Append(", 1, SKz.MJ");
+            sb.Append(", SKz.MJ");
             if (Tools.isIN(table, new string[] { "OBJ", "FA", "NAB", "POP", "SKPV", "SKPP" }))
                 sb.Append(string.Format(", {0}.KcJedn, {0}.CmJedn, {0}.SDPH, {0}.RelSzDPH, {0}.ProcentoDPH, {0}.Sleva", tablePol));
             else if (Tools.isIN(table, new string[] { "PH" }))
                 sb.Append(string.Format(", {0}.KcJedn, 0, {0}.SDPH, {0}.RelSzDPH, {0}.ProcentoDPH, {0}.Sleva", tablePol));
             else if (Tools.isIN(table, new string[] { "SKMP", "SKMV" }))
-                sb.Append(string.Format(", 0, 0, 0, 0, 0, 0", tablePol));
+                sb.Append(", 0, 0, 0, 0, 0, 0");
             sb.Append(", SKz.EAN, SKz.RefSklad, SKz.RelSkTyp," + tablePol + ".SText, " + tablePol + ".Pozn, " + tablePol + ".OrderFld ");
             if (Tools.isIN(table, new string[] { "OBJ", "FA", "NAB", "POP", "SKPV" }))
                 sb.Append(string.Format(", {0}.MOSSDruh", tablePol));
             else
-                sb.Append(string.Format(", null", tablePol));
+                sb.Append(", null");
             if (!string.IsNullOrEmpty(poleOdecist))
                 sb.Append(string.Format(", {0}.{1}", tablePol, poleOdecist));
             else
                 sb.Append(", null");
             if (Tools.isIN(table, new string[] { "FA", "SKMV", "SKPP", "SKPV" }))
-                sb.Append(string.Format(", {0}.DatExp", tablePol, poleOdecist));
+                sb.Append(string.Format(", {0}.DatExp", tablePol));
             else
                 sb.Append(", null");
             sb.Append(sqlSzboz);
@@ -792,7 +792,7 @@ namespace TorteFen {
                 pol.typZasoby = Tools.GetTypZasoby(tmp[i, 22].ParseAsInt(-1));
                 //cena - pokud je doklad v cizí měně, pak se bere cena v cizí měně, jinak tuzemská cena
                 pol.cena = new Cena();
-                pol.cena.jednotkovaCena = Tools.parseDouble(cdph ? tmp[i, 15] : tmp[i, 14]);
+                pol.cena.jednotkovaCena = Tools.parseDouble(jeCiziMena ? tmp[i, 15] : tmp[i, 14]);
                 pol.cena.sDPH = Tools.parseBool(tmp[i, 16]);
                 pol.cena.sazbaDPH = tmp[i, 17].ParseAsInt(0);
                 pol.cena.procentaDPH = tmp[i, 18].ParseAsDouble(0);
@@ -834,12 +834,12 @@ namespace TorteFen {
         /// <param name="doplnkoveInformace">True pokud chceme vyhledat i další doplňkové informace typu středisko, činnost a pod.</param>
         public void NactiHlavicku(PohodaDB pohodaDB, string table, int idZaznamu, bool doplnkoveInformace, bool AStitky = false) {
             int idDokladu = idZaznamu;
-            int IDiNvsAD = -1;
+            int idADdodaci = -1;
             int IDpuvodni = -1;
 
             if (table.ToLower() == "addodaci") {
                 idDokladu = pohodaDB.sqlToOne("SELECT RefAg FROM ADdodaci WHERE ID=" + idZaznamu).ParseAsInt(-1);
-                IDiNvsAD = idZaznamu;
+                idADdodaci = idZaznamu;
                 table = "AD";
             } else if (table.ToLower() == "ad") {
                 int IDnad = pohodaDB.sqlToOne("SELECT RefAD FROM AD WHERE ID=" + idZaznamu).ParseAsInt(-1);
@@ -874,9 +874,9 @@ namespace TorteFen {
                 this.fakturacniAdresa.email = tmp[0, 14];
             }
             //tady existuje možnost že bude ID odpovídat pouze v AD nebo dodací adrese, ale ovlivní se tím pouze dodací
-            if (IDiNvsAD > 0) // pokud načítáme adresu z ADdodaci
-                tmp = pohodaDB.sqlToArray(string.Format("SELECT ID, Firma2, Jmeno2, Utvar2, Ulice2, PSC2, Obec2, RefZeme2, Tel2, Email2 FROM ADdodaci WHERE ID={0}", IDiNvsAD));
-            if (IDiNvsAD <= 0 || tmp.GetLength(0) == 0) // pokud v ADdodaci není nic k načtení nebo jsme do ní ani nekoukali
+            if (idADdodaci > 0) // pokud načítáme adresu z ADdodaci
+                tmp = pohodaDB.sqlToArray(string.Format("SELECT ID, Firma2, Jmeno2, Utvar2, Ulice2, PSC2, Obec2, RefZeme2, Tel2, Email2 FROM ADdodaci WHERE ID={0}", idADdodaci));
+            if (idADdodaci <= 0 || tmp.GetLength(0) == 0) // pokud v ADdodaci není nic k načtení nebo jsme do ní ani nekoukali
                 tmp = pohodaDB.sqlToArray(string.Format("SELECT -1,Firma2, Jmeno2, Utvar2, Ulice2, PSC2, Obec2, RefZeme2, Tel2, Email2 FROM {0} WHERE ID={1}", table, idDokladu));
             if (IDpuvodni > -1) {
                 string[,] dDod = pohodaDB.sqlToArray(string.Format("SELECT -1,Firma, Jmeno, Utvar, Ulice, PSC, Obec, RefZeme, Tel, Email FROM AD WHERE ID={0}", IDpuvodni));
@@ -1133,9 +1133,8 @@ namespace TorteFen {
                     polozka.mnozstvi = Math.Abs(polozka.mnozstvi) / polozka.mnozstvi; //výrobní číslo může mít jen množství 1 nebo -1
             }
             try {
-                if (zpusobSdruzeni > 0 && polozky.Count > 0) { //pokud je aktivní sdružování
+                if (zpusobSdruzeni > ZpusobSdruzovani.Zadne && polozky.Count > 0) { //pokud je aktivní sdružování
                     if (zpusobSdruzeni == ZpusobSdruzovani.Posledni_Polozka) { //jen s poslední položkou
-                        int j = 0;
                         foreach (PolozkaDokladu p in polozky) {
                             if (polozky.Last().jeStejna(polozka)) { //pokud se jednáné o identickou položku
                                 polozky.Last().mnozstvi += mnozstvi;
@@ -1151,7 +1150,6 @@ namespace TorteFen {
                                 posledniPolozka = ip;
                                 return polozky.Count - 1;
                             }
-                            j++;
                         }
                     }
                     if (zpusobSdruzeni == ZpusobSdruzovani.Cely_doklad) { //procházení celého dokladu
@@ -1229,20 +1227,20 @@ namespace TorteFen {
             if (String.IsNullOrEmpty(zdrojovy.tabulkaDokladu))
                 zdrojovy.tabulkaDokladu = PohodaInfo.InformaceDokladu.First(x => x.typZdrojovehoDokladu == zdrojovy.typDokladu).tabulka;
 
-            List<long> PolIDorig = polozky.Where(x => x.PolIDorig > 0).Select(x => x.PolIDorig).Distinct().ToList();
-            string[,] dZdroj = pohodaDB.sqlToArray("SELECT ID, " + zdrojovy.tabulkaDokladu + "pol.Mnozstvi, " + zdrojovy.tabulkaDokladu + "pol." + ((zdrojovy.tabulkaDokladu == "OBJ") ? "Dodano" : "Prenes") + "," + zdrojovy.tabulkaDokladu + "pol.MJ FROM " + zdrojovy.tabulkaDokladu + "pol WHERE RefAg IN (SELECT DISTINCT RefAg FROM " + zdrojovy.tabulkaDokladu + "pol WHERE ID IN (" + Tools.getCommaList(PolIDorig) + ")) ");
-            List<interniZdrojove> b = new List<interniZdrojove>();
+            List<long> idPolozekOrig = polozky.Where(x => x.PolIDorig > 0).Select(x => x.PolIDorig).Distinct().ToList();
+            string[,] dZdroj = pohodaDB.sqlToArray("SELECT ID, " + zdrojovy.tabulkaDokladu + "pol.Mnozstvi, " + zdrojovy.tabulkaDokladu + "pol." + ((zdrojovy.tabulkaDokladu == "OBJ") ? "Dodano" : "Prenes") + "," + zdrojovy.tabulkaDokladu + "pol.MJ FROM " + zdrojovy.tabulkaDokladu + "pol WHERE RefAg IN (SELECT DISTINCT RefAg FROM " + zdrojovy.tabulkaDokladu + "pol WHERE ID IN (" + Tools.getCommaList(idPolozekOrig) + ")) ");
+            List<interniZdrojove> radkyZdroje = new List<interniZdrojove>();
             for (int i = 0; i < dZdroj.GetLength(0); i++) {
-                b.Add(new interniZdrojove() { id = dZdroj[i, 0].ParseAsInt(-1), mnozstvi = dZdroj[i, 1].ParseAsDouble(0), mnozstviPrenes = dZdroj[i, 2].ParseAsDouble(0), mj = dZdroj[i, 3] });
+                radkyZdroje.Add(new interniZdrojove() { id = dZdroj[i, 0].ParseAsInt(-1), mnozstvi = dZdroj[i, 1].ParseAsDouble(0), mnozstviPrenes = dZdroj[i, 2].ParseAsDouble(0), mj = dZdroj[i, 3] });
             }
             int nevykryto = 0; int castecneVykryto = 0; int uplneVykryto = 0;
-            foreach (interniZdrojove c in b) {
+            foreach (interniZdrojove radek in radkyZdroje) {
                 double toleranceTmp = minTolerance;
-                if (!Tools.isIN(c.mj, new object[] { "g", "kg", "m", "cm", "t" }) & pouzeVazene) toleranceTmp = 0;
-                double mnozPoz = (c.mnozstvi * (1 - toleranceTmp / 100)) - c.mnozstviPrenes;
-                double mnozPohoda = polozky.Where(x => x.PolIDorig == c.id).Sum(x => x.mnozstvi);
+                if (!Tools.isIN(radek.mj, new object[] { "g", "kg", "m", "cm", "t" }) & pouzeVazene) toleranceTmp = 0;
+                double mnozPoz = (radek.mnozstvi * (1 - toleranceTmp / 100)) - radek.mnozstviPrenes;
+                double mnozPohoda = polozky.Where(x => x.PolIDorig == radek.id).Sum(x => x.mnozstvi);
                 //kontrola mínusového množství žádost se vrací ke schválení, nelze vykrýt např. množství 5 žádostí -1 nebo obráceně
-                if (((Math.Round(c.mnozstvi, 4) >= 0) && (Math.Round(mnozPohoda, 4) >= Math.Round(mnozPoz, 4))) || ((Math.Round(c.mnozstvi, 4) < 0) && (Math.Round(mnozPohoda, 4) <= Math.Round(mnozPoz, 4)))) { uplneVykryto++; continue; }
+                if (((Math.Round(radek.mnozstvi, 4) >= 0) && (Math.Round(mnozPohoda, 4) >= Math.Round(mnozPoz, 4))) || ((Math.Round(radek.mnozstvi, 4) < 0) && (Math.Round(mnozPohoda, 4) <= Math.Round(mnozPoz, 4)))) { uplneVykryto++; continue; }
                 //kontrola mínusového množství opravné doklady vystavujeme na části dokladu, pokud je více opakovaní operace nelze uplatnit žádný z dokladů
                 if (((Math.Round(mnozPoz, 4) > 0) && (Math.Round(mnozPohoda, 4) > 0)) || ((Math.Round(mnozPoz, 4) < 0) && (Math.Round(mnozPohoda, 4) < 0))) { castecneVykryto++; continue; }
                 nevykryto++;
@@ -1582,7 +1580,7 @@ namespace TorteFen {
             switch (zdrojovy.typDokladu) {
                 case TypZdrojovehoDokladu.Objednavka_prijata: return "OBJ";
                 case TypZdrojovehoDokladu.Objednavka_vydana: return "OBJ";
-                case TypZdrojovehoDokladu.Prijemka: return "SKPP"; ;
+                case TypZdrojovehoDokladu.Prijemka: return "SKPP";
             }
             return null;
         }
@@ -1926,7 +1924,7 @@ namespace TorteFen {
             if (this.isIN(this.typDokladu, TypDokladu.Objednavka_vydana, TypDokladu.Faktura_prijata, TypDokladu.Dobropis_prijaty, TypDokladu.Vrubopis_prijaty)) {
                 sb.AppendLine(this.getDefinition("dateDelivery", datumDodani));
             }
-            if ((typDokladu == TypDokladu.Prijmovy_PD)) {
+            if (typDokladu == TypDokladu.Prijmovy_PD) {
                 sb.AppendLine(this.getDefinition("voucherType", "receipt"));
                 sb.AppendLine(this.getDefinition("cashAccount", pokladna));
             }
@@ -1990,7 +1988,7 @@ namespace TorteFen {
             }
             if (this.isIN(this.typDokladu, TypDokladu.Faktura_vydana, TypDokladu.Zalohovka_vydana, TypDokladu.Proforma_vydana, TypDokladu.ODD_vydany, TypDokladu.Prodejka, TypDokladu.Faktura_prijata, TypDokladu.Zalohovka_prijata, TypDokladu.Proforma_prijata, TypDokladu.ODD_prijaty, TypDokladu.Dobropis_prijaty, TypDokladu.Vrubopis_prijaty, TypDokladu.Ostatni_zavazek, TypDokladu.Ostatni_pohledavka, TypDokladu.Interni_doklad, TypDokladu.Prijmovy_PD, TypDokladu.Vydajovy_PD, TypDokladu.Dobropis_vydany, TypDokladu.Vrubopis_vydany)) {
                 sb.AppendLine(this.getDefinition("accounting", predkontace, true));
-                if (!(typDokladu == TypDokladu.Prodejka)) { //cleneni dph pryc pri prodejce
+                if (typDokladu != TypDokladu.Prodejka) { //cleneni dph pryc pri prodejce
                     sb.AppendLine(this.getDefinition("classificationVAT", cleneniDPH));
                     sb.AppendLine(this.getDefinition("classificationKVDPH", cleneniKVDPH));
                 }
@@ -2054,7 +2052,7 @@ namespace TorteFen {
         private string getItems() {
             if (polozky == null && zalohy == null) return string.Empty;
 
-            List<PolozkaDokladu> newPolozky = new List<PolozkaDokladu>(); ;
+            List<PolozkaDokladu> newPolozky = new List<PolozkaDokladu>();
             foreach (PolozkaDokladu p in polozky) {
                 if ((p.typEvCisla == TypEvidencnihoCisla.Vyrobni_cislo && p.mnozstvi != -1 && p.mnozstvi != 1 && p.mnozstvi != 0) && (JeSkladovy)) {
                     for (int j = 0; j < Math.Abs(p.mnozstvi); j++) {
@@ -2124,9 +2122,9 @@ namespace TorteFen {
                 if (uplatnitZalohyDoVyseFaktury) {
                     if (celkem == 0) continue; // už nezbývá nic z položek na nastavování
                     if (celkem < potrebaCastka + potrebaDPH) { // základ i daň se krátí stejným poměrem
-                        double poměr = (celkem / (potrebaCastka + potrebaDPH)); // vypočítám se jaký vyžaduji podíl ze 100%
-                        potrebaCastka = Math.Round(potrebaCastka * poměr, 2, MidpointRounding.AwayFromZero);
-                        potrebaDPH = Math.Round(potrebaDPH * poměr, 2, MidpointRounding.AwayFromZero);
+                        double pomer = (celkem / (potrebaCastka + potrebaDPH)); // vypočítám se jaký vyžaduji podíl ze 100%
+                        potrebaCastka = Math.Round(potrebaCastka * pomer, 2, MidpointRounding.AwayFromZero);
+                        potrebaDPH = Math.Round(potrebaDPH * pomer, 2, MidpointRounding.AwayFromZero);
                     }
                     celkem -= potrebaCastka + potrebaDPH;
                 }
@@ -2149,7 +2147,7 @@ namespace TorteFen {
                 sb.AppendLine(getDefinition("contract", z.zakazka));
                 if (isIN(this.typDokladu, TypDokladu.Faktura_vydana, TypDokladu.Zalohovka_vydana, TypDokladu.Proforma_vydana, TypDokladu.ODD_vydany, TypDokladu.Prodejka, TypDokladu.Faktura_prijata, TypDokladu.Zalohovka_prijata, TypDokladu.Proforma_prijata, TypDokladu.ODD_prijaty, TypDokladu.Dobropis_prijaty, TypDokladu.Vrubopis_prijaty, TypDokladu.Ostatni_zavazek, TypDokladu.Ostatni_pohledavka, TypDokladu.Interni_doklad, TypDokladu.Prijmovy_PD, TypDokladu.Vydajovy_PD, TypDokladu.Dobropis_vydany, TypDokladu.Vrubopis_vydany)) {
                     sb.AppendLine(getDefinition("accounting", z.predkontace, true));
-                    if (!(this.typDokladu == TypDokladu.Prodejka)) sb.AppendLine(getDefinition("classificationVAT", z.cleneniDPH));
+                    if (this.typDokladu != TypDokladu.Prodejka) sb.AppendLine(getDefinition("classificationVAT", z.cleneniDPH));
                 }
                 if ((!string.IsNullOrEmpty(MOSS) && isIN(typDokladu, TypDokladu.Faktura_vydana, TypDokladu.Dobropis_vydany, TypDokladu.ODD_vydany))) {
                     sb.AppendLine(getDefinition("typeServiceMOSS", "ids", "OS"));
@@ -2191,33 +2189,33 @@ namespace TorteFen {
             return getUhradaDPH(hr);
         }
 
-        private string getUhradaDPH(HrazenyDokladDPH hrazeny) {
+        private string getUhradaDPH(HrazenyDokladDPH hrazenyDPH) {
             StringBuilder sb = new StringBuilder();
             string zdroj = "";
-            string typDokladu = "";
-            switch (hrazeny.typDokladu) {
-                case TypHrazenehoDokladu.Faktura_vydana: zdroj = "issuedInvoice"; typDokladu = "faktury vydané"; break;
-                case TypHrazenehoDokladu.Faktura_prijata: zdroj = "receivedInvoice"; typDokladu = "faktury přijaté"; break;
-                case TypHrazenehoDokladu.Zalohovka_vydana: zdroj = "issuedAdvanceInvoice"; typDokladu = "zálohové faktury vydané"; break;
-                case TypHrazenehoDokladu.Zalohovka_prijata: zdroj = "receivedAdvanceInvoice"; typDokladu = "zálohové faktury přijaté"; break;
-                case TypHrazenehoDokladu.Proforma_vydana: zdroj = "issuedProformaInvoice"; typDokladu = "proforma faktury vydané"; break;
-                case TypHrazenehoDokladu.Proforma_prijata: zdroj = "receivedProformaInvoice"; typDokladu = "proforma faktury přijaté"; break;
-                case TypHrazenehoDokladu.Ostatni_pohledavka: zdroj = "receivable"; typDokladu = "ostatní pohledávky"; break;
-                case TypHrazenehoDokladu.Ostatni_zavazek: zdroj = "commitment"; typDokladu = "ostatního závazku"; break;
+            string textUhrady = "";
+            switch (hrazenyDPH.typDokladu) {
+                case TypHrazenehoDokladu.Faktura_vydana: zdroj = "issuedInvoice"; textUhrady = "faktury vydané"; break;
+                case TypHrazenehoDokladu.Faktura_prijata: zdroj = "receivedInvoice"; textUhrady = "faktury přijaté"; break;
+                case TypHrazenehoDokladu.Zalohovka_vydana: zdroj = "issuedAdvanceInvoice"; textUhrady = "zálohové faktury vydané"; break;
+                case TypHrazenehoDokladu.Zalohovka_prijata: zdroj = "receivedAdvanceInvoice"; textUhrady = "zálohové faktury přijaté"; break;
+                case TypHrazenehoDokladu.Proforma_vydana: zdroj = "issuedProformaInvoice"; textUhrady = "proforma faktury vydané"; break;
+                case TypHrazenehoDokladu.Proforma_prijata: zdroj = "receivedProformaInvoice"; textUhrady = "proforma faktury přijaté"; break;
+                case TypHrazenehoDokladu.Ostatni_pohledavka: zdroj = "receivable"; textUhrady = "ostatní pohledávky"; break;
+                case TypHrazenehoDokladu.Ostatni_zavazek: zdroj = "commitment"; textUhrady = "ostatního závazku"; break;
                 default: return string.Empty;
             }
             sb.AppendLine("<" + full + "LiquidationItem>");
             sb.AppendLine("<vch:settingsLiquidation>");
             sb.AppendLine("<vch:sourceAgenda>" + zdroj + "</vch:sourceAgenda>");
             sb.AppendLine("<vch:sourceDocument>");
-            if (hrazeny.idDokladu > 0) sb.AppendLine("<typ:id>" + hrazeny.idDokladu.ToString() + "</typ:id>");
-            else sb.AppendLine("<typ:number>" + hrazeny.cisloDokladu + "</typ:number>");
+            if (hrazenyDPH.idDokladu > 0) sb.AppendLine("<typ:id>" + hrazenyDPH.idDokladu.ToString() + "</typ:id>");
+            else sb.AppendLine("<typ:number>" + hrazenyDPH.cisloDokladu + "</typ:number>");
             sb.AppendLine("</vch:sourceDocument>");
             sb.AppendLine("</vch:settingsLiquidation>");
-            typDokladu = "Úhrada " + typDokladu + " č. " + hrazeny.cisloDokladu;
-            foreach (PolozkaHrazenehoDokladu p in hrazeny.polozky) {
+            textUhrady = "Úhrada " + textUhrady + " č. " + hrazenyDPH.cisloDokladu;
+            foreach (PolozkaHrazenehoDokladu p in hrazenyDPH.polozky) {
                 sb.AppendLine("<vch:liquidationItem>");
-                sb.AppendLine("<vch:text>" + escape(typDokladu, 0) + "</vch:text>");
+                sb.AppendLine("<vch:text>" + escape(textUhrady, 0) + "</vch:text>");
                 sb.AppendLine("<vch:quantity>1</vch:quantity>");
                 sb.AppendLine("<vch:payVAT>false</vch:payVAT>");
                 sb.AppendLine("<vch:rateVAT>" + this.sazbyDPHproXML[(int)p.sazbaDPH] + "</vch:rateVAT>");
@@ -2260,7 +2258,7 @@ namespace TorteFen {
             }
             if (isIN(this.typDokladu, TypDokladu.Faktura_vydana, TypDokladu.Zalohovka_vydana, TypDokladu.Proforma_vydana, TypDokladu.ODD_vydany, TypDokladu.Prodejka, TypDokladu.Faktura_prijata, TypDokladu.Zalohovka_prijata, TypDokladu.Proforma_prijata, TypDokladu.ODD_prijaty, TypDokladu.Dobropis_prijaty, TypDokladu.Vrubopis_prijaty, TypDokladu.Ostatni_zavazek, TypDokladu.Ostatni_pohledavka, TypDokladu.Interni_doklad, TypDokladu.Prijmovy_PD, TypDokladu.Vydajovy_PD, TypDokladu.Dobropis_vydany, TypDokladu.Vrubopis_vydany)) {
                 sb.AppendLine(getDefinition("accounting", p.predkontace, true));
-                if (!(typDokladu == TypDokladu.Prodejka)) { //cleneni dph pryc pri prodejce
+                if (typDokladu != TypDokladu.Prodejka) { //cleneni dph pryc pri prodejce
                     sb.AppendLine(getDefinition("classificationVAT", p.cleneniDPH));
                     sb.AppendLine(getDefinition("classificationKVDPH", p.cleneniKVDPH));
                 }
@@ -2353,7 +2351,7 @@ namespace TorteFen {
             }
             if ((this.uvadetCeny | p.PolIDorig > 0 | p.cena != null | p.slevaSamostatne != null) && (!this.isIN(this.typDokladu, TypDokladu.Prevodka, TypDokladu.Vyroba, TypDokladu.Inventurni_seznam))) {
                 if (p.cena != null) {
-                    sb.AppendLine(getDefinition("discountPercentage", (double)p.cena.sleva));
+                    sb.AppendLine(getDefinition("discountPercentage", p.cena.sleva));
                     if (this.sazbyDPHproXML.ContainsKey(p.cena.sazbaDPH))
                         sb.AppendLine(getDefinition("rateVAT", this.sazbyDPHproXML[p.cena.sazbaDPH]));
                     if (p.cena.sazbaDPH > 100) sb.AppendLine(getDefinition("percentVAT", p.cena.procentaDPH));
@@ -2523,35 +2521,35 @@ namespace TorteFen {
                 if (!string.IsNullOrWhiteSpace(zaokrouhleniDokladu)) sb.AppendLine(this.getDefinition("roundingDocument", zaokrouhleniDokladu));
                 if (vypocetDPHzeZaokrouhleni != null) sb.AppendLine(this.getDefinition("calculateVAT", (bool)vypocetDPHzeZaokrouhleni));
                 if (ciziMena != null && (ciziMena.ID > -1 || !string.IsNullOrWhiteSpace(ciziMena.IDS))) {
-                    string provest = "";
+                    string ciziMenaXml = "";
                     if (ciziMena.ID > 0)
-                        provest = "<" + prefix + "foreignCurrency><typ:currency><typ:id>" + ciziMena.ID.ToString() + "</typ:id></typ:currency>#1# #2#";
+                        ciziMenaXml = "<" + prefix + "foreignCurrency><typ:currency><typ:id>" + ciziMena.ID.ToString() + "</typ:id></typ:currency>#1# #2#";
                     else
-                        provest = "<" + prefix + "foreignCurrency><typ:currency><typ:ids>" + ciziMena.IDS + "</typ:ids></typ:currency>#1# #2#";
+                        ciziMenaXml = "<" + prefix + "foreignCurrency><typ:currency><typ:ids>" + ciziMena.IDS + "</typ:ids></typ:currency>#1# #2#";
                     if (kurzCiziMeny != 0)
-                        provest = provest.Replace("#1#", "<typ:rate>" + kurzCiziMeny.ToString().Replace(',', '.') + "</typ:rate>");
+                        ciziMenaXml = ciziMenaXml.Replace("#1#", "<typ:rate>" + kurzCiziMeny.ToString().Replace(',', '.') + "</typ:rate>");
                     else
-                        provest = provest.Replace("#1#", "");
+                        ciziMenaXml = ciziMenaXml.Replace("#1#", "");
                     if (mnozstviCiziMeny != 0)
-                        provest = provest.Replace("#2#", "<typ:amount>" + mnozstviCiziMeny.ToString() + "</typ:amount>");
+                        ciziMenaXml = ciziMenaXml.Replace("#2#", "<typ:amount>" + mnozstviCiziMeny.ToString() + "</typ:amount>");
                     else
-                        provest = provest.Replace("#2#", "");
-                    sb.AppendLine(provest);
+                        ciziMenaXml = ciziMenaXml.Replace("#2#", "");
+                    sb.AppendLine(ciziMenaXml);
                 } else sb.AppendLine("<" + prefix + "homeCurrency>");
                 if (castkyVhlavicce != null && polozky.Count == 0 && hrazeny == null) {
                     if (ciziMena != null && (ciziMena.ID > -1 || !string.IsNullOrWhiteSpace(ciziMena.IDS))) {
-                        if (castkyVhlavicce.Osvobozeno.HasValue) sb.AppendLine("<typ:priceSum>" + ((double?)castkyVhlavicce.Osvobozeno).ToPohodaXML("F4") + "</typ:priceSum>");
+                        if (castkyVhlavicce.Osvobozeno.HasValue) sb.AppendLine("<typ:priceSum>" + castkyVhlavicce.Osvobozeno.ToPohodaXML("F4") + "</typ:priceSum>");
                     } else {
-                        if (castkyVhlavicce.Osvobozeno.HasValue) sb.AppendLine("<typ:priceNone>" + ((double?)castkyVhlavicce.Osvobozeno).ToPohodaXML("F4") + "</typ:priceNone>");
-                        if (castkyVhlavicce.Zaklad1.HasValue) sb.AppendLine("<typ:priceLow>" + ((double?)castkyVhlavicce.Zaklad1).ToPohodaXML("F4") + "</typ:priceLow>");
-                        if (castkyVhlavicce.Zaklad2.HasValue) sb.AppendLine("<typ:priceHigh>" + ((double?)castkyVhlavicce.Zaklad2).ToPohodaXML("F4") + "</typ:priceHigh>");
-                        if (castkyVhlavicce.Zaklad3.HasValue) sb.AppendLine("<typ:price3>" + ((double?)castkyVhlavicce.Zaklad3).ToPohodaXML("F4") + "</typ:price3>");
-                        if (castkyVhlavicce.Dan1.HasValue) sb.AppendLine("<typ:priceLowVAT>" + ((double?)castkyVhlavicce.Dan1).ToPohodaXML("F4") + "</typ:priceLowVAT>");
-                        if (castkyVhlavicce.Dan2.HasValue) sb.AppendLine("<typ:priceHighVAT>" + ((double?)castkyVhlavicce.Dan2).ToPohodaXML("F4") + "</typ:priceHighVAT>");
-                        if (castkyVhlavicce.Dan3.HasValue) sb.AppendLine("<typ:price3VAT>" + ((double?)castkyVhlavicce.Dan3).ToPohodaXML("F4") + "</typ:price3VAT>");
-                        if (castkyVhlavicce.Celkem1.HasValue) sb.AppendLine("<typ:priceLowSum>" + ((double?)castkyVhlavicce.Celkem1).ToPohodaXML("F4") + "</typ:priceLowSum>");
-                        if (castkyVhlavicce.Celkem2.HasValue) sb.AppendLine("<typ:priceHighSum>" + ((double?)castkyVhlavicce.Celkem2).ToPohodaXML("F4") + "</typ:priceHighSum>");
-                        if (castkyVhlavicce.Celkem3.HasValue) sb.AppendLine("<typ:price3Sum>" + ((double?)castkyVhlavicce.Celkem3).ToPohodaXML("F4") + "</typ:price3Sum>");
+                        if (castkyVhlavicce.Osvobozeno.HasValue) sb.AppendLine("<typ:priceNone>" + castkyVhlavicce.Osvobozeno.ToPohodaXML("F4") + "</typ:priceNone>");
+                        if (castkyVhlavicce.Zaklad1.HasValue) sb.AppendLine("<typ:priceLow>" + castkyVhlavicce.Zaklad1.ToPohodaXML("F4") + "</typ:priceLow>");
+                        if (castkyVhlavicce.Zaklad2.HasValue) sb.AppendLine("<typ:priceHigh>" + castkyVhlavicce.Zaklad2.ToPohodaXML("F4") + "</typ:priceHigh>");
+                        if (castkyVhlavicce.Zaklad3.HasValue) sb.AppendLine("<typ:price3>" + castkyVhlavicce.Zaklad3.ToPohodaXML("F4") + "</typ:price3>");
+                        if (castkyVhlavicce.Dan1.HasValue) sb.AppendLine("<typ:priceLowVAT>" + castkyVhlavicce.Dan1.ToPohodaXML("F4") + "</typ:priceLowVAT>");
+                        if (castkyVhlavicce.Dan2.HasValue) sb.AppendLine("<typ:priceHighVAT>" + castkyVhlavicce.Dan2.ToPohodaXML("F4") + "</typ:priceHighVAT>");
+                        if (castkyVhlavicce.Dan3.HasValue) sb.AppendLine("<typ:price3VAT>" + castkyVhlavicce.Dan3.ToPohodaXML("F4") + "</typ:price3VAT>");
+                        if (castkyVhlavicce.Celkem1.HasValue) sb.AppendLine("<typ:priceLowSum>" + castkyVhlavicce.Celkem1.ToPohodaXML("F4") + "</typ:priceLowSum>");
+                        if (castkyVhlavicce.Celkem2.HasValue) sb.AppendLine("<typ:priceHighSum>" + castkyVhlavicce.Celkem2.ToPohodaXML("F4") + "</typ:priceHighSum>");
+                        if (castkyVhlavicce.Celkem3.HasValue) sb.AppendLine("<typ:price3Sum>" + castkyVhlavicce.Celkem3.ToPohodaXML("F4") + "</typ:price3Sum>");
                         if (castkyVhlavicce.Zaokrouhleni.HasValue) sb.AppendLine("<typ:round><typ:priceRound>" + ((double)castkyVhlavicce.Zaokrouhleni).ToPohodaXML("F4") + "</typ:priceRound></typ:round>");
                     }
                 }

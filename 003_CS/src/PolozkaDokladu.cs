@@ -77,7 +77,7 @@ namespace TorteFen
         {
         }
 
-        public PolozkaDokladu(int SKzID, double mnozstvi, Cena cena, string vCislo, DateTime? expirace) : this()
+        public PolozkaDokladu(int SKzID, double mnozstvi, Cena cena, string vCislo, DateTime? expirace)
         {
             this.SKzID = SKzID;
             this.mnozstvi = mnozstvi;

@@ -14,7 +14,6 @@ namespace TorteFen
         /// Privátní konstruktor, neměl by se volat zvenku
         /// </summary>
         private StavImportuListuDokladu()
-            : base()
         {
             this.IsHeaderStateOk = true; //Výchozí
         }
@@ -115,7 +114,7 @@ namespace TorteFen
                 var result = new StavImportuListuDokladu();
                 foreach (System.Xml.XmlNode node in controlNodes)
                 {
-                    string ADataPackItemId = node.ParseAsString("id", null);
+                    string dataPackItemId = node.ParseAsString("id", null);
                     var itemResult = new StavImportuDokladu()
                     {
                         stav = StavImportu.Error,
@@ -130,14 +129,14 @@ namespace TorteFen
                         {
                             try
                             {
-                                System.Xml.XmlNode subChildNode2 = node.FirstChild.SelectSingleNode("rdc:importDetails", xnsm);
-                                if (subChildNode2?.HasChildNodes ?? false)
+                                System.Xml.XmlNode importDetailsNode = node.FirstChild.SelectSingleNode("rdc:importDetails", xnsm);
+                                if (importDetailsNode?.HasChildNodes ?? false)
                                 {
-                                    foreach (System.Xml.XmlNode subChildNode3 in subChildNode2.ChildNodes)
+                                    foreach (System.Xml.XmlNode detailNode in importDetailsNode.ChildNodes)
                                     {
-                                        if (subChildNode3.SelectSingleNode("rdc:state", xnsm).InnerText.ToLower() != "ok")
+                                        if (detailNode.SelectSingleNode("rdc:state", xnsm).InnerText.ToLower() != "ok")
                                         {
-                                            itemResult.exception += subChildNode3.SelectSingleNode("rdc:note", xnsm).InnerText + System.Environment.NewLine;
+                                            itemResult.exception += detailNode.SelectSingleNode("rdc:note", xnsm).InnerText + System.Environment.NewLine;
                                         }
                                     }
                                 }
@@ -149,21 +148,21 @@ namespace TorteFen
                     if (node.ParseAsString("state", "").ToLower() == "ok" && node.HasChildNodes && node.FirstChild.ParseAsString("state", "").ToLower() == "ok")
                     {
                         //Pohoda vrací potenciální chybu import warning
-                        System.Xml.XmlNode subChildNode = node.FirstChild;
-                        itemResult.stav = !subChildNode.InnerXml.ToLower().Contains("<rdc:state>warning</rdc:state>") ? StavImportu.Ok : StavImportu.Warning;
+                        System.Xml.XmlNode responseNode = node.FirstChild;
+                        itemResult.stav = !responseNode.InnerXml.ToLower().Contains("<rdc:state>warning</rdc:state>") ? StavImportu.Ok : StavImportu.Warning;
                         try
                         {
-                            itemResult.dokladID = subChildNode.SelectSingleNode("rdc:producedDetails/rdc:id", xnsm).InnerText.ParseAsInt(0);
+                            itemResult.dokladID = responseNode.SelectSingleNode("rdc:producedDetails/rdc:id", xnsm).InnerText.ParseAsInt(0);
                         }
                         catch { }
                         try
                         {
-                            itemResult.dokladCislo = subChildNode.SelectSingleNode("rdc:producedDetails/rdc:number", xnsm).InnerText;
+                            itemResult.dokladCislo = responseNode.SelectSingleNode("rdc:producedDetails/rdc:number", xnsm).InnerText;
                         }
                         catch { }
                     }
-                    result.FDokladyStav.Add(ADataPackItemId, itemResult);
-                    result.FDokladyInnerXml.Add(ADataPackItemId, node.InnerXml);
+                    result.FDokladyStav.Add(dataPackItemId, itemResult);
+                    result.FDokladyInnerXml.Add(dataPackItemId, node.InnerXml);
                 }
                 return result;
             }

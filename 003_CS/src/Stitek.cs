@@ -23,7 +23,6 @@ namespace TorteFen
         public Agenda Agenda { get; set; }
 
         public Stitek()
-            : base()
         {
         }
 

@@ -1,6 +1,6 @@
 namespace TorteFen
 {
-    /// <summary>Tisk dokladů (informaceDokladu.cs jej importuje přes using static).</summary>
+    /// <summary>Tisk dokladů.</summary>
     public static class Tisk
     {
     }

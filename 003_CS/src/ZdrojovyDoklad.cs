@@ -48,7 +48,7 @@ namespace TorteFen
 
         #endregion Volitelné parametry
 
-        public bool JeVydej => typKontrolovanehoDokladu != 0 ? Tools.isIN(typKontrolovanehoDokladu, TypDokladu.Faktura_vydana, TypDokladu.ODD_vydany, TypDokladu.Dobropis_vydany, TypDokladu.Nabidka, TypDokladu.Prodejka, TypDokladu.Vydejka, TypDokladu.Prevodka, TypDokladu.Poptavka, TypDokladu.Objednavka_prijata) : Tools.isIN(typDokladu, TypZdrojovehoDokladu.Objednavka_prijata, TypZdrojovehoDokladu.Nabidka_vydana, TypZdrojovehoDokladu.Faktura_vydana, TypZdrojovehoDokladu.Vydejka);
+        public bool JeVydej => typKontrolovanehoDokladu != TypDokladu.Neuvedeno ? Tools.isIN(typKontrolovanehoDokladu, TypDokladu.Faktura_vydana, TypDokladu.ODD_vydany, TypDokladu.Dobropis_vydany, TypDokladu.Nabidka, TypDokladu.Prodejka, TypDokladu.Vydejka, TypDokladu.Prevodka, TypDokladu.Poptavka, TypDokladu.Objednavka_prijata) : Tools.isIN(typDokladu, TypZdrojovehoDokladu.Objednavka_prijata, TypZdrojovehoDokladu.Nabidka_vydana, TypZdrojovehoDokladu.Faktura_vydana, TypZdrojovehoDokladu.Vydejka);
 
         public int ZaokrFV = 0;
         public bool JeRezervovany = false;
