@@ -42,7 +42,7 @@ namespace TorteFen
         {
         }
 
-        public Cena(double jednotkovaCena, int sazbaDPH, double procentaDPH, bool sDPH, double sleva, int idCiziMena, string infoCenovaSkupina, double infoCena, double infoCenaSDPH, string infoSazbaDPH, String infoKodCM, bool sjednotitMeny) {
+        public Cena(double jednotkovaCena, int sazbaDPH, double procentaDPH, bool sDPH, double sleva, int idCiziMena, string infoCenovaSkupina, double infoCena, double infoCenaSDPH, string infoSazbaDPH, String infoKodCM, bool jeIndividualniCena) {
             this.jednotkovaCena = jednotkovaCena;
             this.sazbaDPH = sazbaDPH;
             this.procentaDPH = procentaDPH;
@@ -54,7 +54,7 @@ namespace TorteFen
             this.infoCenaSDPH = infoCenaSDPH;
             this.infoSazbaDPH = infoSazbaDPH;
             this.infoKodCM = infoKodCM;
-            this.jeIndividualniCena = sjednotitMeny;
+            this.jeIndividualniCena = jeIndividualniCena;
         }
 
         public Cena(double price, int sazbaDPH, double procentaDPH, bool sDPH = false, double sleva = 0) {

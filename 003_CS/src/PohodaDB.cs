@@ -48,8 +48,8 @@ namespace TorteFen
             get
             {
                 string val = "";
-                if (!__IsMSSQL.HasValue && sqlToOne("select Release from Verze", out val)) __IsMSSQL = val.ToUpper().Contains("SQL");
-                return __IsMSSQL ?? true;
+                if (!FIsMSSQL.HasValue && sqlToOne("select Release from Verze", out val)) FIsMSSQL = val.ToUpper().Contains("SQL");
+                return FIsMSSQL ?? true;
             }
         }
 
@@ -66,7 +66,7 @@ namespace TorteFen
             }
         }
 
-        private bool? __IsMSSQL = null;
+        private bool? FIsMSSQL = null;
 
         private bool naslednaJednotkaPriDatUzaverce = false;
         public bool DatabazeUzamcena = false;
@@ -95,10 +95,10 @@ namespace TorteFen
             }
 
             sazbyDPH.Clear();
-            sazbyDPH.Add(SazbaDPH.Nulova, 0.0f);
-            sazbyDPH.Add(SazbaDPH.Snizena, 0.0f);
-            sazbyDPH.Add(SazbaDPH.Zakladni, 0.0f);
-            sazbyDPH.Add(SazbaDPH.Treti, 0.0f);
+            sazbyDPH.Add(SazbaDPH.Nulova, 0.0);
+            sazbyDPH.Add(SazbaDPH.Snizena, 0.0);
+            sazbyDPH.Add(SazbaDPH.Zakladni, 0.0);
+            sazbyDPH.Add(SazbaDPH.Treti, 0.0);
 
         }
 
@@ -119,7 +119,7 @@ namespace TorteFen
         public void NastavSazbyDPH(double Snizena, double Zakladni, double Treti)
         {
             sazbyDPH.Clear();
-            sazbyDPH.Add(SazbaDPH.Nulova, 0.0f);
+            sazbyDPH.Add(SazbaDPH.Nulova, 0.0);
             sazbyDPH.Add(SazbaDPH.Snizena, Snizena);
             sazbyDPH.Add(SazbaDPH.Zakladni, Zakladni);
             sazbyDPH.Add(SazbaDPH.Treti, Treti);
@@ -127,42 +127,42 @@ namespace TorteFen
 
         public int ZjistiRelTpXX(string tabulka, int ID)
         {
-            string slTp = "";
+            string sloupec = "";
             if (!Tools.isIN(tabulka, "OBJ", "FA", "NAB", "POP", "SKMV")) return 0;
             else
             {
-                if (tabulka == "OBJ") slTp = "RelTpObj";
-                else if (tabulka == "FA") slTp = "RelTpFak";
-                else if (tabulka == "NAB") slTp = "RelTpNab";
-                else if (tabulka == "POP") slTp = "RelTpPop";
-                else if (tabulka == "SKMV") slTp = "RelTpVyr";
-                return Tools.parseInt0(sqlToOne($"SELECT {slTp} FROM {tabulka} WHERE ID={ID}"));
+                if (tabulka == "OBJ") sloupec = "RelTpObj";
+                else if (tabulka == "FA") sloupec = "RelTpFak";
+                else if (tabulka == "NAB") sloupec = "RelTpNab";
+                else if (tabulka == "POP") sloupec = "RelTpPop";
+                else if (tabulka == "SKMV") sloupec = "RelTpVyr";
+                return Tools.parseInt0(sqlToOne($"SELECT {sloupec} FROM {tabulka} WHERE ID={ID}"));
             }
         }
 
         public Kurz GetKurzLast(string AMena, DateTime ADatum)
         {
             string dateDelimiter = nastaveniPohody.typDB == 0 ? "#" : "'";
-            double mnozstvi = ((string)sqlToOne("SELECT SCKURSPOL.MNOZSTVI" + Environment.NewLine +
+            double mnozstvi = sqlToOne("SELECT SCKURSPOL.MNOZSTVI" + Environment.NewLine +
                 "FROM SCKURS" + Environment.NewLine +
                 "INNER JOIN SCKURSPOL ON SCKURSPOL.REFAG = SCKURS.ID" + Environment.NewLine +
-                "WHERE SCKURS.DATUM = " + dateDelimiter + ADatum.ToString("yyyy-MM-dd") + dateDelimiter + " AND SCKURSPOL.KOD = " + AMena.ToStringMSSQL())).ParseAsDouble(0);
-            double nbs = ((string)sqlToOne("SELECT SCKURSPOL.NBS " + Environment.NewLine +
+                "WHERE SCKURS.DATUM = " + dateDelimiter + ADatum.ToString("yyyy-MM-dd") + dateDelimiter + " AND SCKURSPOL.KOD = " + AMena.ToStringMSSQL()).ParseAsDouble(0);
+            double nbs = sqlToOne("SELECT SCKURSPOL.NBS " + Environment.NewLine +
                 "FROM SCKURS" + Environment.NewLine +
                 "INNER JOIN SCKURSPOL ON SCKURSPOL.REFAG = SCKURS.ID" + Environment.NewLine +
-                "WHERE SCKURS.DATUM = " + dateDelimiter + ADatum.ToString("yyyy-MM-dd") + dateDelimiter + " AND SCKURSPOL.KOD = " + AMena.ToStringMSSQL())).ParseAsDouble(0);
+                "WHERE SCKURS.DATUM = " + dateDelimiter + ADatum.ToString("yyyy-MM-dd") + dateDelimiter + " AND SCKURSPOL.KOD = " + AMena.ToStringMSSQL()).ParseAsDouble(0);
             if (nbs == 0 || mnozstvi == 0)
             {
-                mnozstvi = ((string)sqlToOne("SELECT TOP 1 SCKURSPOL.MNOZSTVI" + Environment.NewLine +
+                mnozstvi = sqlToOne("SELECT TOP 1 SCKURSPOL.MNOZSTVI" + Environment.NewLine +
                     "FROM SCKURS" + Environment.NewLine +
                     "INNER JOIN SCKURSPOL ON SCKURSPOL.REFAG = SCKURS.ID" + Environment.NewLine +
                     "WHERE SCKURS.DATUM < " + dateDelimiter + ADatum.ToString("yyyy-MM-dd") + dateDelimiter + " AND SCKURSPOL.KOD = " + AMena.ToStringMSSQL() + Environment.NewLine +
-                    "ORDER BY SCKURS.DATUM DESC")).ParseAsDouble(0);
-                nbs = ((string)sqlToOne("SELECT TOP 1 SCKURSPOL.NBS " + Environment.NewLine +
+                    "ORDER BY SCKURS.DATUM DESC").ParseAsDouble(0);
+                nbs = sqlToOne("SELECT TOP 1 SCKURSPOL.NBS " + Environment.NewLine +
                     "FROM SCKURS" + Environment.NewLine +
                     "INNER JOIN SCKURSPOL ON SCKURSPOL.REFAG = SCKURS.ID" + Environment.NewLine +
                     "WHERE SCKURS.DATUM < " + dateDelimiter + ADatum.ToString("yyyy-MM-dd") + dateDelimiter + " AND SCKURSPOL.KOD = " + AMena.ToStringMSSQL() + Environment.NewLine +
-                    "ORDER BY SCKURS.DATUM DESC")).ParseAsDouble(0);
+                    "ORDER BY SCKURS.DATUM DESC").ParseAsDouble(0);
             }
             if (nbs == 0 || mnozstvi == 0) return null;
             return new Kurz(nbs, mnozstvi);
@@ -284,7 +284,7 @@ namespace TorteFen
             string[,] res = sqlToArray("SELECT ID, IDS FROM " + table);
             for (int j = 0; j < res.GetLength(0); j++)
             {
-                if (!d.ContainsKey(((string)res[j, 0]).ParseAsInt(-1))) d.Add(((string)res[j, 0]).ParseAsInt(-1), res[j, 1]);
+                if (!d.ContainsKey(res[j, 0].ParseAsInt(-1))) d.Add(res[j, 0].ParseAsInt(-1), res[j, 1]);
             }
             return d;
         }
@@ -295,7 +295,7 @@ namespace TorteFen
             string[,] res = sqlToArray(command);
             for (int j = 0; j < res.GetLength(0); j++)
             {
-                d.Add(((string)res[j, 0]).ParseAsInt(-1));
+                d.Add(res[j, 0].ParseAsInt(-1));
             }
             return d;
         }
@@ -400,32 +400,32 @@ namespace TorteFen
             List<string> indices = new List<string>();
             for (int i = 0; i < columns.Length; i++)
             {
-                string cNAME = columns[i].Split('/')[0].Trim();
+                string nazevSloupce = columns[i].Split('/')[0].Trim();
 
-                if (cNAME.StartsWith("*")) cNAME = cNAME.Substring(3);
+                if (nazevSloupce.StartsWith("*")) nazevSloupce = nazevSloupce.Substring(3);
 
-                string cTYPE = columns[i].Split('/')[1].Trim();
-                if (cTYPE == "f") { cTYPE = "float"; }
-                else if (cTYPE == "n") { cTYPE = "int"; }
-                else if (cTYPE == "l") { cTYPE = "bigint"; }
-                else if (cTYPE == "d") { cTYPE = "int"; }
-                else if (cTYPE == "t") { cTYPE = "datetime"; }
-                else if (cTYPE == "b") { cTYPE = "bit"; }
+                string typSloupce = columns[i].Split('/')[1].Trim();
+                if (typSloupce == "f") { typSloupce = "float"; }
+                else if (typSloupce == "n") { typSloupce = "int"; }
+                else if (typSloupce == "l") { typSloupce = "bigint"; }
+                else if (typSloupce == "d") { typSloupce = "int"; }
+                else if (typSloupce == "t") { typSloupce = "datetime"; }
+                else if (typSloupce == "b") { typSloupce = "bit"; }
                 else
                 {
-                    if (cTYPE.EndsWith("i"))
+                    if (typSloupce.EndsWith("i"))
                     {
-                        indices.Add(cNAME);
-                        cTYPE = cTYPE.TrimEnd('i');
+                        indices.Add(nazevSloupce);
+                        typSloupce = typSloupce.TrimEnd('i');
                     }
-                    cTYPE = "nvarchar(" + cTYPE + ")";
+                    typSloupce = "nvarchar(" + typSloupce + ")";
                 }
 
-                if (cNAME == "_ID" && cTYPE == "int") command += "[" + cNAME + "] " + cTYPE + " IDENTITY NOT NULL PRIMARY KEY,";
-                else if (cNAME == "ID") command += "[" + cNAME + "] " + cTYPE + " NOT NULL PRIMARY KEY,";
-                else command += "[" + cNAME + "] " + cTYPE + " NULL,";
+                if (nazevSloupce == "_ID" && typSloupce == "int") command += "[" + nazevSloupce + "] " + typSloupce + " IDENTITY NOT NULL PRIMARY KEY,";
+                else if (nazevSloupce == "ID") command += "[" + nazevSloupce + "] " + typSloupce + " NOT NULL PRIMARY KEY,";
+                else command += "[" + nazevSloupce + "] " + typSloupce + " NULL,";
             }
-            command = command.TrimEnd(',') + ")"; ;
+            command = command.TrimEnd(',') + ")";
             var ret = sqlUpdate(command);
 
             foreach (string s in indices)
@@ -439,7 +439,7 @@ namespace TorteFen
         public bool rawInsert(string tableName, string[,] data)
         {
             if (data == null) return false;
-            int index = 0;
+            int vlozeno = 0;
             for (int j = 0; j < data.GetLength(0); j++)
             {
                 string command = "";
@@ -452,15 +452,15 @@ namespace TorteFen
                 }
                 command = command.TrimEnd(',');
 
-                index += sqlUpdate("INSERT INTO " + tableName + " VALUES (" + command + ")");
+                vlozeno += sqlUpdate("INSERT INTO " + tableName + " VALUES (" + command + ")");
             }
-            return index == data.GetLength(0);
+            return vlozeno == data.GetLength(0);
         }
 
         public bool rawInsert(string ATableName, DataTable AData)
         {
             if (AData == null) return false;
-            int index = 0;
+            int vlozeno = 0;
             foreach (DataRow row in AData.Rows)
             {
                 string command = "";
@@ -473,9 +473,9 @@ namespace TorteFen
                 }
                 command = command.TrimEnd(',');
 
-                index += sqlUpdate("INSERT INTO " + ATableName + " VALUES (" + command + ")");
+                vlozeno += sqlUpdate("INSERT INTO " + ATableName + " VALUES (" + command + ")");
             }
-            return index == AData.Rows.Count;
+            return vlozeno == AData.Rows.Count;
         }
 
         private void logEvent(int typ, string aktivita, string zdrojI, string text, bool ALogovatVzdy = true)
@@ -518,7 +518,6 @@ namespace TorteFen
             if (vals != null)
             {
                 List<int> used = new List<int>();
-                Dictionary<int, PolozkaDokladu> used2 = new Dictionary<int, PolozkaDokladu>();
                 foreach (PolozkaDokladu pol in doklad.polozky)
                 {
                     for (int i = 0; i < vals.GetLength(0); i++)
@@ -531,31 +530,31 @@ namespace TorteFen
                         double sleva = vals[i, 4].ParseAsDouble(0);
                         int relDPH = vals[i, 5].ParseAsInt(0);
                         bool isDPH = vals[i, 6].ParseAsBool(false);
-                        int cmJidn = vals[i, 9].ParseAsInt(0);
+                        int refSKz1 = vals[i, 9].ParseAsInt(0);
                         string skzIDS = Tools.nullS(vals[i, 10], false);
                         string skzNazev = Tools.nullS(vals[i, 11], false);
-                        string mj = Tools.nullS(vals[i, 7], true);
+                        string vCislo = Tools.nullS(vals[i, 7], true);
 
                         if ((!Tools.isIN(tabulka, "SKMV", "SKMP", "SKzInvSeznamy") &&
                             (RefSKz == pol.SKzID || (RefSKz == -1 && pol.SKzID == -1 && skzIDS == Tools.nullS(pol.SKzIDS, false) && skzNazev == Tools.nullS(pol.nazev, false))) &&
                             pocet == Math.Round(pol.mnozstvi, 4) &&
                             (pol.cena == null || relDPH == pol.cena.sazbaDPH) &&
                             (pol.cena == null || isDPH == pol.cena.sDPH) &&
-                            mj == Tools.nullS(pol.vCislo, true)))
+                            vCislo == Tools.nullS(pol.vCislo, true)))
                         {
                             pol.PolIDnew = PolId;
                             if (RefSKz > -1) pol.SKzID = RefSKz;
                             used.Add(PolId);
                             break;
                         }
-                        else if (tabulka == "SKMV" && RefSKz == pol.SKzID && pol.SKzID > -1 && pocet == Math.Round(pol.mnozstvi, 4) && mj == Tools.nullS(pol.vCislo, true))
+                        else if (tabulka == "SKMV" && RefSKz == pol.SKzID && pol.SKzID > -1 && pocet == Math.Round(pol.mnozstvi, 4) && vCislo == Tools.nullS(pol.vCislo, true))
                         {
                             pol.PolIDnew = PolId;
                             if (RefSKz > -1) pol.SKzID = RefSKz;
                             used.Add(PolId);
                             break;
                         }
-                        else if (Tools.isIN(tabulka, "SKMP", "SKzInvSeznamy") && RefSKz == pol.SKzID && pol.SKzID > -1 && pocet == Math.Round(pol.mnozstvi * pol.MJkoef, 4) && mj == Tools.nullS(pol.vCislo, true))
+                        else if (Tools.isIN(tabulka, "SKMP", "SKzInvSeznamy") && RefSKz == pol.SKzID && pol.SKzID > -1 && pocet == Math.Round(pol.mnozstvi * pol.MJkoef, 4) && vCislo == Tools.nullS(pol.vCislo, true))
                         {
                             if (RefSKz > -1) pol.SKzID = RefSKz;
                             pol.PolIDnew = PolId;
@@ -582,46 +581,46 @@ namespace TorteFen
 
         internal void pairDoklad(PohodaDoklad doklad)
         {
-            int dokladRelAghlizky = -1;
+            int relAgZdroje = -1;
             string tablePrenos = string.Empty;
             if (doklad.zdrojovy.typDokladu == TypZdrojovehoDokladu.Objednavka_prijata)
             {
-                dokladRelAghlizky = 11;
+                relAgZdroje = 11;
                 tablePrenos = "OBJpol";
             }
             else if (doklad.zdrojovy.typDokladu == TypZdrojovehoDokladu.Objednavka_vydana)
             {
-                dokladRelAghlizky = 12;
+                relAgZdroje = 12;
                 tablePrenos = "OBJpol";
             }
             else if (doklad.zdrojovy.typDokladu == TypZdrojovehoDokladu.Prijemka)
             {
-                dokladRelAghlizky = 6;
+                relAgZdroje = 6;
                 tablePrenos = "SKPPpol";
             }
             else if (doklad.zdrojovy.typDokladu == TypZdrojovehoDokladu.Faktura_prijata)
             {
-                dokladRelAghlizky = -6;
+                relAgZdroje = -6;
                 tablePrenos = "FApol";
             }
             else if (doklad.zdrojovy.typDokladu == TypZdrojovehoDokladu.Vydejka)
             {
-                dokladRelAghlizky = 7;
+                relAgZdroje = 7;
                 tablePrenos = "SKPVpol";
             }
             else if (Tools.isIN(doklad.zdrojovy.typDokladu, TypZdrojovehoDokladu.Faktura_vydana, TypZdrojovehoDokladu.ODD_vydany, TypZdrojovehoDokladu.Dobropis_vydany))
             {
-                dokladRelAghlizky = 2;
+                relAgZdroje = 2;
                 tablePrenos = "FApol";
             }
             else if (doklad.zdrojovy.typDokladu == TypZdrojovehoDokladu.Nabidka_vydana)
             {
-                dokladRelAghlizky = 92;
+                relAgZdroje = 92;
                 tablePrenos = "NABpol";
             }
             else if (doklad.zdrojovy.typDokladu == TypZdrojovehoDokladu.Servis)
             {
-                dokladRelAghlizky = 145;
+                relAgZdroje = 145;
                 tablePrenos = "Servpol";
             }
 
@@ -638,55 +637,55 @@ namespace TorteFen
             if (Tools.isIN(doklad.zdrojovy.typDokladu, TypZdrojovehoDokladu.Objednavka_prijata, TypZdrojovehoDokladu.Objednavka_vydana)) fieldObjednano = "Dodano";
             else fieldObjednano = "Prenes";
 
-            if (dokladRelAghlizky == -1 || string.IsNullOrWhiteSpace(tableAktualizace)) return;
+            if (relAgZdroje == -1 || string.IsNullOrWhiteSpace(tableAktualizace)) return;
 
             List<long> prijataObjednavkaRezervace = new List<long>();
             if (doklad.zdrojovy.typDokladu == TypZdrojovehoDokladu.Objednavka_prijata)
             {
-                string[,] fragments = sqlToArray("SELECT OBJpol.ID FROM OBJpol JOIN OBJ ON OBJ.ID=OBJpol.RefAg WHERE OBJ.Rezer<>0 AND OBJpol.ID IN (" + Tools.getCommaList(doklad.polozky.Where(x => x.PolIDorig > -1).Select(x => x.PolIDorig).ToList()) + ")");
-                for (int j = 0; j < fragments.GetLength(0); j++)
+                string[,] rezervovanePolozky = sqlToArray("SELECT OBJpol.ID FROM OBJpol JOIN OBJ ON OBJ.ID=OBJpol.RefAg WHERE OBJ.Rezer<>0 AND OBJpol.ID IN (" + Tools.getCommaList(doklad.polozky.Where(x => x.PolIDorig > -1).Select(x => x.PolIDorig).ToList()) + ")");
+                for (int j = 0; j < rezervovanePolozky.GetLength(0); j++)
                 {
-                    prijataObjednavkaRezervace.Add(fragments[j, 0].ParseAsInt(-1));
+                    prijataObjednavkaRezervace.Add(rezervovanePolozky[j, 0].ParseAsInt(-1));
                 }
             }
 
-            foreach (var polozek in doklad.polozky)
+            foreach (var polozka in doklad.polozky)
             {
-                if (polozek.PolIDorig <= -1 || polozek.PolIDnew <= -1) continue;  //prenos neproveden
-                if (dokladRelAghlizky == -6)
+                if (polozka.PolIDorig <= -1 || polozka.PolIDnew <= -1) continue;  //prenos neproveden
+                if (relAgZdroje == -6)
                 {
-                    sqlUpdate($"UPDATE {tableAktualizace} SET {tableAktualizace}.RelAgID={dokladRelAghlizky}, {tableAktualizace}.RefPol={polozek.PolIDnew}  WHERE {tableAktualizace}.ID={polozek.PolIDorig}");
+                    sqlUpdate($"UPDATE {tableAktualizace} SET {tableAktualizace}.RelAgID={relAgZdroje}, {tableAktualizace}.RefPol={polozka.PolIDnew}  WHERE {tableAktualizace}.ID={polozka.PolIDorig}");
                 }
                 else
                 {
-                    sqlUpdate($"UPDATE {tableAktualizace} SET {tableAktualizace}.RelAgID={dokladRelAghlizky}, {tableAktualizace}.RefPol={polozek.PolIDorig}  WHERE {tableAktualizace}.ID={polozek.PolIDnew}");
-                    sqlUpdate($"UPDATE {tablePrenos} SET {fieldObjednano}=0 WHERE {fieldObjednano} IS NULL AND {tablePrenos}.ID={polozek.PolIDorig}");
+                    sqlUpdate($"UPDATE {tableAktualizace} SET {tableAktualizace}.RelAgID={relAgZdroje}, {tableAktualizace}.RefPol={polozka.PolIDorig}  WHERE {tableAktualizace}.ID={polozka.PolIDnew}");
+                    sqlUpdate($"UPDATE {tablePrenos} SET {fieldObjednano}=0 WHERE {fieldObjednano} IS NULL AND {tablePrenos}.ID={polozka.PolIDorig}");
                 }
                 if (Tools.isIN(doklad.zdrojovy.typDokladu, TypZdrojovehoDokladu.Objednavka_prijata, TypZdrojovehoDokladu.Objednavka_vydana, TypZdrojovehoDokladu.Servis))
                 {
-                    double mnozstviPoPrenosu = Tools.parseDouble(sqlToOne($"SELECT ({tablePrenos}.Mnozstvi-{tablePrenos}.{fieldObjednano})*{tablePrenos}.MJkoef from {tablePrenos} WHERE {tablePrenos}.ID={polozek.PolIDorig}"));
-                    if (polozek.mnozstvi * polozek.MJkoef < mnozstviPoPrenosu) mnozstviPoPrenosu = polozek.mnozstvi * polozek.MJkoef;
+                    double mnozstviPoPrenosu = Tools.parseDouble(sqlToOne($"SELECT ({tablePrenos}.Mnozstvi-{tablePrenos}.{fieldObjednano})*{tablePrenos}.MJkoef from {tablePrenos} WHERE {tablePrenos}.ID={polozka.PolIDorig}"));
+                    if (polozka.mnozstvi * polozka.MJkoef < mnozstviPoPrenosu) mnozstviPoPrenosu = polozka.mnozstvi * polozka.MJkoef;
 
                     if (doklad.zdrojovy.typDokladu == TypZdrojovehoDokladu.Objednavka_prijata)
                     {
-                        sqlUpdate($"UPDATE SKz SET {(prijataObjednavkaRezervace.Contains(polozek.PolIDorig) ? "Rezer" : "ObjedP")}={(prijataObjednavkaRezervace.Contains(polozek.PolIDorig) ? "Rezer" : "ObjedP")}-{mnozstviPoPrenosu.ToMSSQL()} WHERE SKz.ID={polozek.SKzID}");
-                        sqlUpdate($"UPDATE SKzBuf SET {(prijataObjednavkaRezervace.Contains(polozek.PolIDorig) ? "Rezer" : "ObjedP")}={(prijataObjednavkaRezervace.Contains(polozek.PolIDorig) ? "Rezer" : "ObjedP")}-{mnozstviPoPrenosu.ToMSSQL()} WHERE SKzBuf.RefSKz={polozek.SKzID}");
+                        sqlUpdate($"UPDATE SKz SET {(prijataObjednavkaRezervace.Contains(polozka.PolIDorig) ? "Rezer" : "ObjedP")}={(prijataObjednavkaRezervace.Contains(polozka.PolIDorig) ? "Rezer" : "ObjedP")}-{mnozstviPoPrenosu.ToMSSQL()} WHERE SKz.ID={polozka.SKzID}");
+                        sqlUpdate($"UPDATE SKzBuf SET {(prijataObjednavkaRezervace.Contains(polozka.PolIDorig) ? "Rezer" : "ObjedP")}={(prijataObjednavkaRezervace.Contains(polozka.PolIDorig) ? "Rezer" : "ObjedP")}-{mnozstviPoPrenosu.ToMSSQL()} WHERE SKzBuf.RefSKz={polozka.SKzID}");
                     }
                     else if (doklad.zdrojovy.typDokladu == TypZdrojovehoDokladu.Objednavka_vydana)
                     {
-                        sqlUpdate($"UPDATE SKz SET ObjedV=ObjedV-{mnozstviPoPrenosu.ToMSSQL()} WHERE SKz.ID={polozek.SKzID}");
-                        sqlUpdate($"UPDATE SKzBuf SET ObjedV=ObjedV-{mnozstviPoPrenosu.ToMSSQL()} WHERE SKzBuf.RefSKz={polozek.SKzID}");
+                        sqlUpdate($"UPDATE SKz SET ObjedV=ObjedV-{mnozstviPoPrenosu.ToMSSQL()} WHERE SKz.ID={polozka.SKzID}");
+                        sqlUpdate($"UPDATE SKzBuf SET ObjedV=ObjedV-{mnozstviPoPrenosu.ToMSSQL()} WHERE SKzBuf.RefSKz={polozka.SKzID}");
                     }
                     else if (doklad.zdrojovy.typDokladu == TypZdrojovehoDokladu.Servis)
                     {
-                        sqlUpdate($"UPDATE SKz SET Servis=Servis-{mnozstviPoPrenosu.ToMSSQL()} WHERE SKz.ID={polozek.SKzID}");
-                        sqlUpdate($"UPDATE SKzBuf SET Servis=Servis-{mnozstviPoPrenosu.ToMSSQL()} WHERE SKzBuf.RefSKz={polozek.SKzID}");
+                        sqlUpdate($"UPDATE SKz SET Servis=Servis-{mnozstviPoPrenosu.ToMSSQL()} WHERE SKz.ID={polozka.SKzID}");
+                        sqlUpdate($"UPDATE SKzBuf SET Servis=Servis-{mnozstviPoPrenosu.ToMSSQL()} WHERE SKzBuf.RefSKz={polozka.SKzID}");
                     }
                 }
-                if (dokladRelAghlizky != -6)
-                    sqlUpdate($"UPDATE {tablePrenos} SET {fieldObjednano}={fieldObjednano}+({(polozek.mnozstvi * polozek.MJkoef).ToMSSQL()}/{tablePrenos}.MJkoef) WHERE {tablePrenos}.ID={polozek.PolIDorig}");
+                if (relAgZdroje != -6)
+                    sqlUpdate($"UPDATE {tablePrenos} SET {fieldObjednano}={fieldObjednano}+({(polozka.mnozstvi * polozka.MJkoef).ToMSSQL()}/{tablePrenos}.MJkoef) WHERE {tablePrenos}.ID={polozka.PolIDorig}");
             }
-            if (dokladRelAghlizky == -6)
+            if (relAgZdroje == -6)
             {
                 sqlUpdate($"UPDATE SKPP SET Vyrizeno=1 WHERE SKPP.ID={doklad.IDdokladu}");
             }
@@ -835,8 +834,7 @@ namespace TorteFen
                         pass = nastaveniPohody._xmlPass.Decrypt();
                     }
                     string data = getDokladyXml(doklady, user);
-                    string response = data.ToStringDef("") == "" ? null : performXMLimport(data.ToString(), appName, secToWaitForExit, killAfter, null, checkDuplicity, user, pass, dbName, xmlFolder);
-                    return response;
+                    return data.ToStringDef("") == "" ? null : performXMLimport(data, appName, secToWaitForExit, killAfter, null, checkDuplicity, user, pass, dbName, xmlFolder);
                 }
                 catch { return null; }
             }
@@ -1017,44 +1015,44 @@ namespace TorteFen
 
             foreach (var polozka in doklad.polozky)
             {
-                foreach (BalniListPol balik in polozka.balniListy)
+                foreach (BalniListPol balikPolozky in polozka.balniListy)
                 {
                     if (polozka.puvodniDoklady != null)
                     {
-                        double rezervaceMnozstviProPrenos = balik.Mnozstvi;
-                        foreach (var polozekDokladu in polozka.puvodniDoklady)
+                        double rezervaceMnozstviProPrenos = balikPolozky.Mnozstvi;
+                        foreach (var seskupeni in polozka.puvodniDoklady)
                         {
                             PolozkaDokladu novaPolozka = (PolozkaDokladu)polozka.Clone();
                             double noveMnozstvi = 0;
-                            if (rezervaceMnozstviProPrenos < polozekDokladu.Mnozstvi - polozekDokladu.MnozstviPreneseno || polozekDokladu == polozka.puvodniDoklady.Last())
+                            if (rezervaceMnozstviProPrenos < seskupeni.Mnozstvi - seskupeni.MnozstviPreneseno || seskupeni == polozka.puvodniDoklady.Last())
                             {
                                 noveMnozstvi = rezervaceMnozstviProPrenos;
                                 rezervaceMnozstviProPrenos = 0;
-                                polozekDokladu.MnozstviPreneseno += noveMnozstvi;
+                                seskupeni.MnozstviPreneseno += noveMnozstvi;
                             }
                             else
                             {
-                                noveMnozstvi = polozekDokladu.Mnozstvi - polozekDokladu.MnozstviPreneseno;
-                                rezervaceMnozstviProPrenos -= polozekDokladu.Mnozstvi - polozekDokladu.MnozstviPreneseno;
-                                polozekDokladu.MnozstviPreneseno += noveMnozstvi;
+                                noveMnozstvi = seskupeni.Mnozstvi - seskupeni.MnozstviPreneseno;
+                                rezervaceMnozstviProPrenos -= seskupeni.Mnozstvi - seskupeni.MnozstviPreneseno;
+                                seskupeni.MnozstviPreneseno += noveMnozstvi;
                             }
 
                             novaPolozka.mnozstvi = noveMnozstvi;
-                            novaPolozka.PolIDorig = polozekDokladu.IDradkuOrig;
-                            baliky.Where(x => x.Key.Oznaceni == balik.Oznaceni).First().Value.Add(novaPolozka);
+                            novaPolozka.PolIDorig = seskupeni.IDradkuOrig;
+                            baliky.Where(x => x.Key.Oznaceni == balikPolozky.Oznaceni).First().Value.Add(novaPolozka);
                         }
                     }
                     else
                     {
                         PolozkaDokladu novaPolozka = (PolozkaDokladu)polozka.Clone();
-                        novaPolozka.mnozstvi = balik.Mnozstvi;
-                        if (balik.PuvodniID > 0) novaPolozka.PolIDorig = balik.PuvodniID;
-                        baliky.Where(x => x.Key.Oznaceni == balik.Oznaceni).First().Value.Add(novaPolozka);
+                        novaPolozka.mnozstvi = balikPolozky.Mnozstvi;
+                        if (balikPolozky.PuvodniID > 0) novaPolozka.PolIDorig = balikPolozky.PuvodniID;
+                        baliky.Where(x => x.Key.Oznaceni == balikPolozky.Oznaceni).First().Value.Add(novaPolozka);
                     }
                 }
             }
 
-            bool jeHmotMereni = sqlToOne($"select count(VPrSirka) FROM VTbBalni") != null;
+            bool jeHmotMereni = sqlToOne("select count(VPrSirka) FROM VTbBalni") != null;
 
             bool maKlicoveUmisteni = sqlToArray("SELECT TOP 1 ID, VPrUmisteni FROM VTbBalni").GetLength(1) > 0;
 
@@ -1121,11 +1119,11 @@ namespace TorteFen
                     castiCislaDokladu = CisloDokladu;
                     if (string.IsNullOrWhiteSpace(castiCislaDokladu) & jeKontrolaZdrojoveho && doklad.zdrojovy != null && doklad.zdrojovy.puvodniDoklady != null)
                     {
-                        foreach (var polzdr in doklad.zdrojovy.polozky)
+                        foreach (var polozkaZdroje in doklad.zdrojovy.polozky)
                         {
-                            foreach (var zdsesk in polzdr.puvodniDoklady)
+                            foreach (var seskupeniZdroje in polozkaZdroje.puvodniDoklady)
                             {
-                                if (zdsesk.IDradkuOrig == row.PolIDorig) castiCislaDokladu = doklad.zdrojovy.puvodniDoklady.First(t => t.IDorig == zdsesk.IDdokladuOrig).CisloOrig;
+                                if (seskupeniZdroje.IDradkuOrig == row.PolIDorig) castiCislaDokladu = doklad.zdrojovy.puvodniDoklady.First(t => t.IDorig == seskupeniZdroje.IDdokladuOrig).CisloOrig;
                             }
                         }
                     }
@@ -1142,10 +1140,10 @@ namespace TorteFen
                 logEvent(0, "ALN-DBG", "UBN", "6", true);
             }
             logEvent(0, "ALN-DBG", "UBN", "7", true);
-            foreach (int H in doplneno)
+            foreach (int idBaliku in doplneno)
             {
                 logEvent(0, "ALN-DBG", "UBN", "8", true);
-                DoplnHlavickuBaliku(H, doklad.jinePoleHmotnost);
+                DoplnHlavickuBaliku(idBaliku, doklad.jinePoleHmotnost);
             }
         }
         private void DoplnHlavickuBaliku(int idBaliku, string jinePoleHmotnost = null)
@@ -1153,15 +1151,15 @@ namespace TorteFen
             List<string> dokladySeznam = new List<string>();
             List<string> cislaDokladuSeznam = new List<string>();
 
-            bool jeDodaciAdresa = false;
-            Adresa dialog2Adresa = null;
+            bool adresySeLisi = false;
+            Adresa dodaciAdresa = null;
             string[,] polozkyBaliku = sqlToArray($"SELECT DISTINCT VPrCisloDokladu, VPrTypDokladu, VPrRelAgID, VPrRefAgRad FROM VTbBalniPol WHERE VTbBalniPol.VPrRelAgID is not null AND VTbBalniPol.RefAg={idBaliku}");
             for (int i = 0; i < polozkyBaliku.GetLength(0); i++)
             {
                 if (!String.IsNullOrWhiteSpace(polozkyBaliku[i, 1]) && !dokladySeznam.Contains(polozkyBaliku[i, 1])) dokladySeznam.Add(polozkyBaliku[i, 1]);
                 if (!String.IsNullOrWhiteSpace(polozkyBaliku[i, 0]) && !cislaDokladuSeznam.Contains(polozkyBaliku[i, 0])) cislaDokladuSeznam.Add(polozkyBaliku[i, 0]);
 
-                var idoklad = PohodaInfo.InformaceDokladu.Find(x => x.relAg == ((string)polozkyBaliku[i, 2]).ParseAsInt(-1));
+                var idoklad = PohodaInfo.InformaceDokladu.Find(x => x.relAg == polozkyBaliku[i, 2].ParseAsInt(-1));
                 if (idoklad == null || string.IsNullOrWhiteSpace(idoklad.tabulka))
                 {
                     continue;
@@ -1172,26 +1170,25 @@ namespace TorteFen
                 else com = "SELECT " + tabulka + ".Firma2, " + tabulka + ".Jmeno2, " + tabulka + ".Ulice2, " + tabulka + ".PSC2, " + tabulka + ".Obec2, " + tabulka + ".RefZeme2 FROM " + tabulka + "pol LEFT JOIN " + tabulka + " on " + tabulka + ".ID=" + tabulka + "pol.RefAg WHERE " + tabulka + "pol.ID=" + polozkyBaliku[i, 3];
                 string[,] req = sqlToArray(com);
                 if (req.GetLength(0) == 0) continue;
-                Adresa pomocna = new Adresa { firma = req[0, 0], jmeno = req[0, 1], ulice = req[0, 2], psc = req[0, 3], obec = req[0, 4], refZeme = req[0, 5].ParseAsInt(-1) };
-                if (dialog2Adresa == null) dialog2Adresa = pomocna;
-                else if (!dialog2Adresa.Equals(pomocna))
+                Adresa adresa = new Adresa { firma = req[0, 0], jmeno = req[0, 1], ulice = req[0, 2], psc = req[0, 3], obec = req[0, 4], refZeme = req[0, 5].ParseAsInt(-1) };
+                if (dodaciAdresa == null) dodaciAdresa = adresa;
+                else if (!dodaciAdresa.Equals(adresa))
                 {
-                    jeDodaciAdresa = true;
+                    adresySeLisi = true;
                     break;
                 }
             }
 
-            if (dialog2Adresa == null | jeDodaciAdresa)
-                dialog2Adresa = new Adresa();
+            if (dodaciAdresa == null | adresySeLisi)
+                dodaciAdresa = new Adresa();
 
-            sqlUpdate($"UPDATE VTbBalni SET VPrDoklady={Tools.getCommaList(dokladySeznam, false, false, ',').ToStringMSSQL()}, VPrCislaDokladu={Tools.getCommaList(cislaDokladuSeznam, false, false, ',').ToStringMSSQL()}, VPrFirma2={dialog2Adresa.firma.ToStringMSSQL()}, VPrJmeno2={dialog2Adresa.jmeno.ToStringMSSQL()},VPrUlice2={dialog2Adresa.ulice.ToStringMSSQL()},VPrpsc2={dialog2Adresa.psc.ToStringMSSQL()},VProbec2={dialog2Adresa.obec.ToStringMSSQL()},RefVPrzeme2={dialog2Adresa.refZeme.ToString()} WHERE ID={idBaliku}");
+            sqlUpdate($"UPDATE VTbBalni SET VPrDoklady={Tools.getCommaList(dokladySeznam, false, false, ',').ToStringMSSQL()}, VPrCislaDokladu={Tools.getCommaList(cislaDokladuSeznam, false, false, ',').ToStringMSSQL()}, VPrFirma2={dodaciAdresa.firma.ToStringMSSQL()}, VPrJmeno2={dodaciAdresa.jmeno.ToStringMSSQL()},VPrUlice2={dodaciAdresa.ulice.ToStringMSSQL()},VPrpsc2={dodaciAdresa.psc.ToStringMSSQL()},VProbec2={dodaciAdresa.obec.ToStringMSSQL()},RefVPrzeme2={dodaciAdresa.refZeme.ToString()} WHERE ID={idBaliku}");
             sqlUpdate($"UPDATE VTbBalni SET VPrVahaNetto= (SELECT SUM(VTbBalnipol.VPrMnozstvi*SKz.{(string.IsNullOrWhiteSpace(jinePoleHmotnost) ? "Hmotnost" : jinePoleHmotnost)}) FROM VTbBalnipol join SKz ON SKz.ID=VTbBalniPol.VPrRefSKz AND VTbBalnipol.RefAg=VTbBalni.ID) WHERE VTbBalni.ID={idBaliku}");
             sqlUpdate($"UPDATE VTbBalni SET VPrVahaBrutto=VPrVahaNetto WHERE VPrVahaBrutto=0 AND VTbBalni.ID={idBaliku}");
         }
 
         public PrihlasenyUzivatel overUzivatele(string jmeno, string heslo, string pin, List<int> potrebneRole = null, bool vsechnyRole = false, string appName = null, string dbName = null, int secToWaitForExit = 20)
         {
-            PrihlasenyUzivatel prih = new PrihlasenyUzivatel();
             if (nastaveniPohody != null && nastaveniPohody.typDB == 3)
             {
                 try
@@ -1316,17 +1313,17 @@ namespace TorteFen
             int zaokrouhleni = 0;
             string cenovaSkupina = "";
             double bezDPH = 0;
-            double sdphCelkNaverze = 0;
+            double cenaSDPH = 0;
             string idsCeny = "";
 
             int skCenyID = -1;
 
             if (customerID > -1)
             {
-                var f = sqlToArray($"SELECT SkCeny.ID FROM AD, SkCeny WHERE SkCeny.ids=ad.CenyIDS and ad.id={customerID}");
-                if (f.GetLength(0) > 0)
+                var cenikOdberatele = sqlToArray($"SELECT SkCeny.ID FROM AD, SkCeny WHERE SkCeny.ids=ad.CenyIDS and ad.id={customerID}");
+                if (cenikOdberatele.GetLength(0) > 0)
                 {
-                    skCenyID = f[0, 0].ParseAsInt(-1);
+                    skCenyID = cenikOdberatele[0, 0].ParseAsInt(-1);
                 }
             }
 
@@ -1336,8 +1333,8 @@ namespace TorteFen
                 sql = "SELECT SKzCnPol.ProdejC, SKCeny.SDPH, skCeny.RefCm, skcspol.UpravSEx, skcspol.sDPH, skcspol.refcm, skz.reldphp, skceny.RelTpZkr,skcspol.RelTpZkr,skceny.cmkurs ,skcspol.cmkurs FROM skz, skcspol, SKzCnPol, SkCeny where SkCeny.id=SKzCnPol.RefSkCeny and SkCeny.id=SKcsPol.RefSkCeny and skz.refskskup=skcspol.refag and skz.id=" + itemID + "  and skceny.id=" + skCenyID + " AND SKzCnPol.RefAg=" + kompletID;
 
             var res = sqlToArray(sql);
-            bool finalVal = res[0, 3].ParseAsBool(false);
-            if (finalVal)
+            bool upravaSkupiny = res[0, 3].ParseAsBool(false);
+            if (upravaSkupiny)
             {
                 if (res[0, 10] != "") kurzHlava = res[0, 10].ParseAsDouble();
                 menaCeny = res[0, 5].ParseAsInt(-1);
@@ -1355,14 +1352,14 @@ namespace TorteFen
 
             sazbaDPH = int.Parse(res[0, 6]);
 
-            var m = sqlToArray("SELECT kod from scmeny where id=" + menaCeny);
-            if (m.GetLength(0) > 0) mena = m[0, 0];
+            var kodMenyCeny = sqlToArray("SELECT kod from scmeny where id=" + menaCeny);
+            if (kodMenyCeny.GetLength(0) > 0) mena = kodMenyCeny[0, 0];
 
             string aktKod = "";
-            var g = sqlToArray("SELECT kod FROM sCMeny WHERE iD=" + menaID);
-            if (g.GetLength(0) > 0)
+            var kodMenyDokladu = sqlToArray("SELECT kod FROM sCMeny WHERE iD=" + menaID);
+            if (kodMenyDokladu.GetLength(0) > 0)
             {
-                aktKod = g[0, 0];
+                aktKod = kodMenyDokladu[0, 0];
             }
 
 
@@ -1400,7 +1397,7 @@ namespace TorteFen
                     cena = cena * koefDPH;
                     cena = cena.MyRound(-zaokrouhleni);
                     bezDPH = cena;
-                    sdphCelkNaverze = cena;
+                    cenaSDPH = cena;
                     sdph = false;
                     sazbaDPH = (int)SazbaDPH.Nulova;
                 }
@@ -1408,7 +1405,7 @@ namespace TorteFen
                 {
                     cena = cena.MyRound(-zaokrouhleni);
                     bezDPH = cena * koefDPH;
-                    sdphCelkNaverze = cena;
+                    cenaSDPH = cena;
                 }
             }
             else
@@ -1417,16 +1414,16 @@ namespace TorteFen
                 if (noVAT)
                 {
                     bezDPH = cena;
-                    sdphCelkNaverze = cena;
+                    cenaSDPH = cena;
                     sazbaDPH = (int)SazbaDPH.Nulova;
                 }
                 else
                 {
                     bezDPH = cena;
-                    sdphCelkNaverze = cena * koefDPH;
+                    cenaSDPH = cena * koefDPH;
                 }
             }
-            Cena navrat = new Cena(jednotkovaCena: cena,
+            return new Cena(jednotkovaCena: cena,
                 sazbaDPH: sazbaDPH,
                 procentaDPH: sazbyDPH[(SazbaDPH)sazbaDPH] * 100,
                 sDPH: sdph,
@@ -1434,13 +1431,11 @@ namespace TorteFen
                 idCiziMena: menaCeny,
                 infoCenovaSkupina: cenovaSkupina,
                 infoCena: bezDPH,
-                infoCenaSDPH: sdphCelkNaverze,
+                infoCenaSDPH: cenaSDPH,
                 infoSazbaDPH: "",
-                infoKodCM: mena, sjednotitMeny: false);
-
-            return navrat;
+                infoKodCM: mena, jeIndividualniCena: false);
         }
-        public VCinfo zjistiInfoVC(int SKzID, string serial, DateTime? exp = default(DateTime?))
+        public VCinfo zjistiInfoVC(int SKzID, string serial, DateTime? exp = null)
         {
             string[,] slinfo = sqlToArray($"SELECT SKzVC.RelSKzVc, SKzVC.VCislo, SKzVC.StavVC-SKzVC.Reklam, SKzVC.DatExp, sSklad.SkMinus FROM SKzVC, SKz, sSklad WHERE SKzVC.RefAg={SKzID} AND SKzVC.VCislo={serial.ToStringMSSQL(strictASCII: IsMDB())} AND SKzVC.RefAg=SKz.ID AND SKz.RefSklad=sSklad.ID");
             VCinfo vcInfo = new VCinfo();
@@ -1451,7 +1446,7 @@ namespace TorteFen
                 vcInfo.VCislo = slinfo[0, 1];
                 vcInfo.StavVC = Tools.parseDouble(slinfo[0, 2]);
                 vcInfo.SkMinus = Tools.parseBool(slinfo[0, 4]);
-                if (DateTime.TryParse(slinfo[0, 3], out DateTime v)) vcInfo.Expirace = v;
+                if (DateTime.TryParse(slinfo[0, 3], out DateTime expirace)) vcInfo.Expirace = expirace;
             }
             else //registrace neexistuje -> jedná se o PŘÍJEM [do] neexistující VC nebo SN/šarže
             {
@@ -1474,32 +1469,30 @@ namespace TorteFen
             double navratSDPH = 0;
             double navratBezDPH = 0;
             string infoSazbaDPH = "";
-            double zakrSleva = 1;
+            double kurzCeniku = 1;
             string vCS = "Nákupní";
             int sazbaDPH = 0;
             int CMID = -1;
-            double bezDPH = 0;
             bool sdph = false;
 
             if (kurz == 0) kurz = 1;
 
-            int dokladRelAghlavDok = -1;
+            int relSkTyp = -1;
             var typRow = sqlToArray("SELECT SKz.RelSkTyp FROM SKz WHERE  ID=" + SKzID);
-            if (typRow.GetLength(0) > 0) dokladRelAghlavDok = Tools.parseInt1(typRow[0, 0]);
+            if (typRow.GetLength(0) > 0) relSkTyp = Tools.parseInt1(typRow[0, 0]);
 
-            if (Tools.isIN(dokladRelAghlavDok, (int)TypZasoby.Komplet, (int)TypZasoby.Derivat))
+            if (Tools.isIN(relSkTyp, (int)TypZasoby.Komplet, (int)TypZasoby.Derivat))
             {
                 var subrows = sqlToArray($"SELECT SKzPol.RefSKz, SKzPol.ID, SKzPol.Mnozstvi FROM SKzPol WHERE SKzPol.RefAg={SKzID} AND SKzPol.RelTypPol=0 ORDER BY SKzPol.OrderFld");
                 for (int k = 0; k < subrows.GetLength(0); k++)
                 {
-                    int IDcol = int.Parse(subrows[k, 1]);
-                    int refCol = int.Parse(subrows[k, 0]);
-                    double mnozCol = subrows[k, 2].ParseAsDouble();
+                    int idPolozkyKompletu = int.Parse(subrows[k, 1]);
+                    int idZasoby = int.Parse(subrows[k, 0]);
+                    double mnozstviPolozky = subrows[k, 2].ParseAsDouble();
 
 
-                    var subLine = zjistiNakupniCenu(refCol, ADID, menaID, domaciMena, kurz, prepocetNaDPH0);
-                    if (subLine.idCiziMena == -1) { }
-                    else
+                    var subLine = zjistiNakupniCenu(idZasoby, ADID, menaID, domaciMena, kurz, prepocetNaDPH0);
+                    if (subLine.idCiziMena != -1)
                     {
                         subLine.infoKodCM = sqlToOne("SELECT kod from scmeny where id=" + subLine.idCiziMena);
                     }
@@ -1516,11 +1509,11 @@ namespace TorteFen
                                         infoCenaSDPH: 0,
                                         infoSazbaDPH: "",
                                         infoKodCM: "měn",
-                                        sjednotitMeny: false);
+                                        jeIndividualniCena: false);
                     }
                     kodAktualni = subLine.infoKodCM;
-                    navratBezDPH += (subLine.infoCena * mnozCol);
-                    navratSDPH += subLine.infoCenaSDPH * mnozCol;
+                    navratBezDPH += (subLine.infoCena * mnozstviPolozky);
+                    navratSDPH += subLine.infoCenaSDPH * mnozstviPolozky;
                     infoSazbaDPH = "s DPH";
                 }
                 return new Cena(jednotkovaCena: navrat,
@@ -1534,7 +1527,7 @@ namespace TorteFen
                                 infoCenaSDPH: navratSDPH,
                                 infoSazbaDPH: infoSazbaDPH,
                                 infoKodCM: kodAktualni,
-                                sjednotitMeny: false);
+                                jeIndividualniCena: false);
             }
             else
             {
@@ -1542,7 +1535,7 @@ namespace TorteFen
 
                 sdph = row[0, 4].ParseAsBool();
 
-                if (row[0, 6] != "") zakrSleva = row[0, 6].ParseAsDouble();
+                if (row[0, 6] != "") kurzCeniku = row[0, 6].ParseAsDouble();
                 sazbaDPH = row[0, 5].ParseAsInt(0);
                 CMID = row[0, 3].ParseAsInt(-1);
                 navrat = 0;
@@ -1573,7 +1566,7 @@ namespace TorteFen
                         double.TryParse(ncdata[0, 4], out koef);
                         if (koef != 0) navrat /= koef;
                         CMID = Tools.parseInt1(ncdata[0, 1]);
-                        if (ncdata[0, 3] != "" && CMID > 0) zakrSleva = Tools.parseDouble(ncdata[0, 3]);
+                        if (ncdata[0, 3] != "" && CMID > 0) kurzCeniku = Tools.parseDouble(ncdata[0, 3]);
                         sdph = Tools.parseBool(ncdata[0, 2]);
                     }
                 }
@@ -1587,7 +1580,7 @@ namespace TorteFen
                 }
                 else if (CMID != -1 && menaID == -1)
                 {
-                    navrat *= zakrSleva;
+                    navrat *= kurzCeniku;
                     CMID = -1;
                     kodCM = domaciMena;
                 }
@@ -1598,7 +1591,7 @@ namespace TorteFen
                 }
                 else if (CMID != -1 && menaID > -1 && CMID != menaID)
                 {
-                    navrat *= zakrSleva;
+                    navrat *= kurzCeniku;
                     navrat /= kurz;
                     kodCM = kodAktualni;
                 }
@@ -1638,19 +1631,18 @@ namespace TorteFen
                 infoSazbaDPH = "s DPH " + (sazbyDPH[(SazbaDPH)sazbaDPH] * 100).ToString() + "%";
 
 
-                Cena cena = new Cena(jednotkovaCena: navrat,
+                return new Cena(jednotkovaCena: navrat,
                                     sazbaDPH: sazbaDPH,
                                     procentaDPH: sazbyDPH[(SazbaDPH)sazbaDPH] * 100,
                                     sDPH: sdph,
-                                    sleva: bezDPH,
+                                    sleva: 0,
                                     idCiziMena: CMID,
                                     infoCenovaSkupina: vCS,
                                     infoCena: navratBezDPH,
                                     infoCenaSDPH: navratSDPH,
                                     infoSazbaDPH: infoSazbaDPH,
                                     infoKodCM: kodCM,
-                                    sjednotitMeny: false);
-                return cena;
+                                    jeIndividualniCena: false);
             }
         }
         public Cena zjistiProdejniCenu(int SKzID, int ADID, int menaID, string domaciMena, double kurz, bool prepocetNaDPH0, bool uvadetSlevu, int fixHladina = -1, bool prednostInd = false)
@@ -1666,36 +1658,35 @@ namespace TorteFen
             double navratSDPH = 0;
             string infoSazbaDPH = "";
             int relSkTyp = -1;
-            bool cenaAkce = false;
+            bool jeSlovenskaVerze = false;
 
-            var qPole = sqlToArray("SELECT LC from Verze");
-            if (qPole.GetLength(0) > 0)
+            var lokalizace = sqlToArray("SELECT LC from Verze");
+            if (lokalizace.GetLength(0) > 0)
             {
-                if (qPole[0, 0] != "CZ")
-                    cenaAkce = true;
+                if (lokalizace[0, 0] != "CZ")
+                    jeSlovenskaVerze = true;
             }
 
-            var CSrow = sqlToArray("SELECT SKz.RelSkTyp FROM SKz WHERE  ID=" + SKzID);
-            if (CSrow.GetLength(0) > 0) relSkTyp = Tools.parseInt1(CSrow[0, 0]);
+            var typRow = sqlToArray("SELECT SKz.RelSkTyp FROM SKz WHERE  ID=" + SKzID);
+            if (typRow.GetLength(0) > 0) relSkTyp = Tools.parseInt1(typRow[0, 0]);
 
-            bool dialog2sleva = false;
+            bool jeIndividualniSleva = false;
 
-            if (relSkTyp == 4 || relSkTyp == 6)
+            if (relSkTyp == (int)TypZasoby.Komplet || relSkTyp == (int)TypZasoby.Souprava)
             {
                 var subrows = sqlToArray($"SELECT SKzPol.RefSKz, SKzPol.ID, SKzPol.Mnozstvi FROM SKzPol WHERE  SKzPol.Mnozstvi<>0 and SKzPol.RefAg={SKzID} AND SKzPol.RelTypPol=0 ORDER BY SKzPol.OrderFld");
                 for (int k = 0; k < subrows.GetLength(0); k++)
                 {
                     var mnoz = subrows[k, 2].ParseAsDouble();
-                    int IDcol = int.Parse(subrows[k, 1]);
-                    int refCol = int.Parse(subrows[k, 0]);
+                    int idPolozkyKompletu = int.Parse(subrows[k, 1]);
+                    int idZasoby = int.Parse(subrows[k, 0]);
                     Cena subLine;
-                    if (relSkTyp == 4) subLine = getPriceFromKompletForCustomer(IDcol, refCol, ADID, menaID, domaciMena, kurz, prepocetNaDPH0);
-                    else subLine = zjistiProdejniCenu(refCol, ADID, menaID, domaciMena, kurz, prepocetNaDPH0, uvadetSlevu, fixHladina, prednostInd);
-                    if (subLine.idCiziMena == -1) { }
-                    else
+                    if (relSkTyp == (int)TypZasoby.Komplet) subLine = getPriceFromKompletForCustomer(idPolozkyKompletu, idZasoby, ADID, menaID, domaciMena, kurz, prepocetNaDPH0);
+                    else subLine = zjistiProdejniCenu(idZasoby, ADID, menaID, domaciMena, kurz, prepocetNaDPH0, uvadetSlevu, fixHladina, prednostInd);
+                    if (subLine.idCiziMena != -1)
                     {
-                        var g = sqlToArray("SELECT kod from scmeny where id=" + subLine.idCiziMena);
-                        if (g.GetLength(0) > 0) subLine.infoKodCM = g[0, 0];
+                        var kodMeny = sqlToArray("SELECT kod from scmeny where id=" + subLine.idCiziMena);
+                        if (kodMeny.GetLength(0) > 0) subLine.infoKodCM = kodMeny[0, 0];
                     }
                     if (kodCM != "" && kodCM != subLine.infoKodCM)
                     {
@@ -1710,7 +1701,7 @@ namespace TorteFen
                                         infoCenaSDPH: 0,
                                         infoSazbaDPH: "",
                                         infoKodCM: "měn",
-                                        sjednotitMeny: false);
+                                        jeIndividualniCena: false);
                     }
                     kodCM = subLine.infoKodCM;
                     navratBezDPH += (subLine.infoCena * mnoz);
@@ -1728,7 +1719,7 @@ namespace TorteFen
                                 infoCenaSDPH: navratSDPH,
                                 infoSazbaDPH: infoSazbaDPH,
                                 infoKodCM: kodCM,
-                                sjednotitMeny: false);
+                                jeIndividualniCena: false);
             }
             else
             {
@@ -1744,28 +1735,28 @@ namespace TorteFen
                                                            infoCenaSDPH: 0,
                                                            infoSazbaDPH: "",
                                                            infoKodCM: "",
-                                                           sjednotitMeny: false);
+                                                           jeIndividualniCena: false);
                 navratVCS = row[0, 4];
-                bool finalVal = row[0, 5].ParseAsBool();
+                bool upravaSkupiny = row[0, 5].ParseAsBool();
                 navratSleva = 0;
-                double zakrSleva = 1;
+                double kurzCeniku = 1;
                 int zaokrouhleni = 0;
 
                 navrat = row[0, 0].ParseAsDouble();
                 sazbaDPH = row[0, 2].ParseAsInt(-1);
-                if (finalVal)
+                if (upravaSkupiny)
                 {
                     sdph = row[0, 6].ParseAsBool();
                     CMID = row[0, 7].ParseAsInt(-1);
                     zaokrouhleni = row[0, 9].ParseAsInt(-1);
-                    if (row[0, 11] != "") zakrSleva = row[0, 11].ParseAsDouble();
+                    if (row[0, 11] != "") kurzCeniku = row[0, 11].ParseAsDouble();
                 }
                 else
                 {
                     sdph = row[0, 1].ParseAsBool();
                     CMID = row[0, 3].ParseAsInt(-1);
                     zaokrouhleni = row[0, 8].ParseAsInt(-1);
-                    if (row[0, 10] != "") zakrSleva = row[0, 10].ParseAsDouble();
+                    if (row[0, 10] != "") kurzCeniku = row[0, 10].ParseAsDouble();
                 }
 
                 kodCM = domaciMena;
@@ -1787,7 +1778,7 @@ namespace TorteFen
                         CMID = ceniky[0, 2].ParseAsInt(-1);
                         navratVCS = ceniky[0, 3];
                         cenaAkceTMP = ceniky[0, 4] != "2";
-                        zakrSleva = ceniky[0, 7].ParseAsDouble();
+                        kurzCeniku = ceniky[0, 7].ParseAsDouble();
                         zaokrouhleni = ceniky[0, 8].ParseAsInt(-1);
 
                         if (cenaAkceTMP)
@@ -1822,7 +1813,7 @@ namespace TorteFen
                             }
                             navratVCS = "Sl. na vše";
 
-                            dialog2sleva = true;
+                            jeIndividualniSleva = true;
                         }
 
                         reqCen = sqlToArray($"SELECT adcn.sleva from adcn, skceny, skz where skz.refskskup=adcn.refpol and adcn.relagid=22 and adcn.refag={ADID} and skz.id={SKzID}");
@@ -1841,7 +1832,7 @@ namespace TorteFen
                             }
                             navratVCS = "Ind. skup.";
 
-                            dialog2sleva = true;
+                            jeIndividualniSleva = true;
                         }
 
                         reqCen = sqlToArray($"SELECT adcn.sleva, adcn.cena, adcn.sdph from adcn where adcn.relagid=20 and adcn.refag={ADID} and adcn.refpol={SKzID}");
@@ -1873,7 +1864,7 @@ namespace TorteFen
                             }
                             navratVCS = "Ind.";
 
-                            dialog2sleva = true;
+                            jeIndividualniSleva = true;
                         }
 
                     }
@@ -1905,20 +1896,20 @@ namespace TorteFen
                     var cilovaSkupina_seznam = sqlToArray($"SELECT Skupina FROM AD Where ID={ADID}");
                     if (cilovaSkupina_seznam.GetLength(0) > 0)
                     {
-                        List<string> casList = cilovaSkupina_seznam[0, 0].getCommaListString(',');
-                        if (casList != null)
+                        List<string> skupinyOdberatele = cilovaSkupina_seznam[0, 0].getCommaListString(',');
+                        if (skupinyOdberatele != null)
                         {
                             if (IsMDB()) sqlSelCA = $"SELECT SkACnPol.ID, SkACn.Skupina from SkACn, SkACnPol where SkACnPol.RefAg=SkACn.ID AND SkACn.DatOd<=date() AND (SkACn.DatDo>=date() OR SkACn.DatDo IS NULL) AND SkACn.Skupina is not null AND SkACnPol.RefSKz={SKzID}";
                             else sqlSelCA = $"SELECT SkACnPol.ID, SkACn.Skupina from SkACn, SkACnPol where SkACnPol.RefAg=SkACn.ID AND SkACn.DatOd<=getdate() AND (SkACn.DatDo>=getdate() OR SkACn.DatDo IS NULL) AND SkACn.Skupina is not null AND SkACnPol.RefSKz={SKzID}";
                             seznamCA = sqlToArray(sqlSelCA);
                             for (int j = 0; j < seznamCA.GetLength(0); j++)
                             {
-                                List<string> cs = seznamCA[j, 1].getCommaListString(',');
-                                if (cs == null) continue;
+                                List<string> skupinyAkce = seznamCA[j, 1].getCommaListString(',');
+                                if (skupinyAkce == null) continue;
                                 int id = Tools.parseInt1(seznamCA[j, 0]);
-                                foreach (string s in cs)
+                                foreach (string s in skupinyAkce)
                                 {
-                                    if (casList.Contains(s))
+                                    if (skupinyOdberatele.Contains(s))
                                     {
                                         if (!cislaZaznamuCA.Contains(id)) cislaZaznamuCA.Add(id);
                                         break;
@@ -1935,8 +1926,8 @@ namespace TorteFen
                     if (sdph) minimum /= (1 + sazbyDPH[(SazbaDPH)sazbaDPH]);
                     if (CMID > 0)
                     {
-                        if (cenaAkce) minimum /= zakrSleva;
-                        else minimum *= zakrSleva;
+                        if (jeSlovenskaVerze) minimum /= kurzCeniku;
+                        else minimum *= kurzCeniku;
                     }
 
                     var data = sqlToArray("SELECT SkACnPol.ProdejC, SkACnPol.sdph, SkACnPol.RefCM, SkACnPol.CmKurs/SkACnPol.CmMnoz, SkACnPol.PCKCbDPH,SkACnPol.RelTpFix,SkACnPol.ProdejZPC, SkACnPol.Sleva  from SkACnPol where ID IN (" + Tools.getCommaList(cislaZaznamuCA) + ")");
@@ -1962,8 +1953,8 @@ namespace TorteFen
 
                             sdph = data[i, 1].ParseAsBool();
                             CMID = data[i, 2].ParseAsInt(-1);
-                            if (CMID != -1) zakrSleva = data[i, 3].ParseAsDouble(0);
-                            else zakrSleva = 1;
+                            if (CMID != -1) kurzCeniku = data[i, 3].ParseAsDouble(0);
+                            else kurzCeniku = 1;
 
                             navratVCS = "Cen. akce";
 
@@ -1977,16 +1968,16 @@ namespace TorteFen
                     navratSleva = 0;
                 }
 
-                var g = sqlToArray("SELECT kod FROM sCMeny WHERE iD=" + CMID);
-                if (g.GetLength(0) > 0)
+                var kodMenyCeny = sqlToArray("SELECT kod FROM sCMeny WHERE iD=" + CMID);
+                if (kodMenyCeny.GetLength(0) > 0)
                 {
-                    kodCM = g[0, 0];
+                    kodCM = kodMenyCeny[0, 0];
                 }
                 string kodAktualni = "";
-                var h = sqlToArray("SELECT kod FROM sCMeny WHERE iD=" + menaID);
-                if (h.GetLength(0) > 0)
+                var kodMenyDokladu = sqlToArray("SELECT kod FROM sCMeny WHERE iD=" + menaID);
+                if (kodMenyDokladu.GetLength(0) > 0)
                 {
-                    kodAktualni = h[0, 0];
+                    kodAktualni = kodMenyDokladu[0, 0];
                 }
                 if (CMID == menaID)
                 {
@@ -1994,23 +1985,23 @@ namespace TorteFen
                 }
                 else if (CMID != -1 && menaID == -1)
                 {
-                    if (cenaAkce) navrat /= zakrSleva;
-                    else navrat *= zakrSleva;
+                    if (jeSlovenskaVerze) navrat /= kurzCeniku;
+                    else navrat *= kurzCeniku;
                     CMID = -1;
                     kodCM = domaciMena;
                 }
                 else if (CMID == -1 && menaID > -1)
                 {
-                    if (cenaAkce) navrat *= kurz;
+                    if (jeSlovenskaVerze) navrat *= kurz;
                     else navrat /= kurz;
                     CMID = menaID;
                     kodCM = kodAktualni;
                 }
                 else if (CMID != -1 && menaID > -1 && CMID != menaID)
                 {
-                    if (cenaAkce) navrat /= zakrSleva;
-                    else navrat *= zakrSleva;
-                    if (cenaAkce) navrat *= kurz;
+                    if (jeSlovenskaVerze) navrat /= kurzCeniku;
+                    else navrat *= kurzCeniku;
+                    if (jeSlovenskaVerze) navrat *= kurz;
                     else navrat /= kurz;
                     CMID = menaID;
                     kodCM = kodAktualni;
@@ -2054,7 +2045,7 @@ namespace TorteFen
                 infoSazbaDPH = "s DPH " + (sazbyDPH[(SazbaDPH)sazbaDPH] * 100).ToString() + "%";
 
 
-                Cena cena = new Cena(jednotkovaCena: navrat,
+                return new Cena(jednotkovaCena: navrat,
                                     sazbaDPH: sazbaDPH,
                                     procentaDPH: sazbyDPH[(SazbaDPH)sazbaDPH] * 100,
                                     sDPH: sdph,
@@ -2065,8 +2056,7 @@ namespace TorteFen
                                     infoCenaSDPH: navratSDPH,
                                     infoSazbaDPH: infoSazbaDPH,
                                     infoKodCM: kodCM,
-                                    sjednotitMeny: dialog2sleva);
-                return cena;
+                                    jeIndividualniCena: jeIndividualniSleva);
             }
         }
         internal struct CenaHelper
@@ -2137,7 +2127,7 @@ namespace TorteFen
                 }
             }
         }
-        public Cena zjistiProdejniCenuNOVE(int SKzID, int ADID, int menaID, string domaciMena, double kurzDoklad, bool prepocetNaDPH0, bool uvadetSlevu, int fixHladina = -1, bool prednostInd = false, DateTime? datum = default(DateTime?))
+        public Cena zjistiProdejniCenuNOVE(int SKzID, int ADID, int menaID, string domaciMena, double kurzDoklad, bool prepocetNaDPH0, bool uvadetSlevu, int fixHladina = -1, bool prednostInd = false, DateTime? datum = null)
         {
             string navratVCS = "";
             double navratSleva = 0;
@@ -2147,17 +2137,17 @@ namespace TorteFen
             double navratSDPH = 0;
             string infoSazbaDPH = "";
             int relSkTyp = -1;
-            bool cenaAkce = false;
+            bool jeSlovenskaVerze = false;
 
-            var qPole = sqlToArray("SELECT LC from Verze");
-            if (qPole.GetLength(0) > 0)
+            var lokalizace = sqlToArray("SELECT LC from Verze");
+            if (lokalizace.GetLength(0) > 0)
             {
-                if (qPole[0, 0] != "CZ")
-                    cenaAkce = true;
+                if (lokalizace[0, 0] != "CZ")
+                    jeSlovenskaVerze = true;
             }
 
-            var CSrow = sqlToArray("SELECT SKz.RelSkTyp FROM SKz WHERE  ID=" + SKzID);
-            if (CSrow.GetLength(0) > 0) relSkTyp = Tools.parseInt1(CSrow[0, 0]);
+            var typRow = sqlToArray("SELECT SKz.RelSkTyp FROM SKz WHERE  ID=" + SKzID);
+            if (typRow.GetLength(0) > 0) relSkTyp = Tools.parseInt1(typRow[0, 0]);
 
             if (Tools.isIN(relSkTyp, (int)TypZasoby.Komplet, (int)TypZasoby.Derivat))
             {
@@ -2165,16 +2155,15 @@ namespace TorteFen
                 for (int k = 0; k < subrows.GetLength(0); k++)
                 {
                     var mnoz = subrows[k, 2].ParseAsDouble();
-                    int IDcol = int.Parse(subrows[k, 1]);
-                    int refCol = int.Parse(subrows[k, 0]);
+                    int idPolozkyKompletu = int.Parse(subrows[k, 1]);
+                    int idZasoby = int.Parse(subrows[k, 0]);
                     Cena subLine;
-                    if (relSkTyp == (int)TypZasoby.Komplet) subLine = getPriceFromKompletForCustomer(IDcol, refCol, ADID, menaID, domaciMena, kurzDoklad, prepocetNaDPH0);
-                    else subLine = zjistiProdejniCenuNOVE(refCol, ADID, menaID, domaciMena, kurzDoklad, prepocetNaDPH0, uvadetSlevu, fixHladina, prednostInd);
-                    if (subLine.idCiziMena == -1) { }
-                    else
+                    if (relSkTyp == (int)TypZasoby.Komplet) subLine = getPriceFromKompletForCustomer(idPolozkyKompletu, idZasoby, ADID, menaID, domaciMena, kurzDoklad, prepocetNaDPH0);
+                    else subLine = zjistiProdejniCenuNOVE(idZasoby, ADID, menaID, domaciMena, kurzDoklad, prepocetNaDPH0, uvadetSlevu, fixHladina, prednostInd);
+                    if (subLine.idCiziMena != -1)
                     {
-                        var g = sqlToArray("SELECT kod from scmeny where id=" + subLine.idCiziMena);
-                        if (g.GetLength(0) > 0) subLine.infoKodCM = g[0, 0];
+                        var kodMeny = sqlToArray("SELECT kod from scmeny where id=" + subLine.idCiziMena);
+                        if (kodMeny.GetLength(0) > 0) subLine.infoKodCM = kodMeny[0, 0];
                     }
                     if (kodDomaci != "" && kodDomaci != subLine.infoKodCM)
                     {
@@ -2189,17 +2178,17 @@ namespace TorteFen
                                         infoCenaSDPH: 0,
                                         infoSazbaDPH: "",
                                         infoKodCM: "měn",
-                                        sjednotitMeny: false);
+                                        jeIndividualniCena: false);
                     }
                     kodDomaci = subLine.infoKodCM;
                     navratBezDPH += (subLine.infoCena * mnoz);
                     navratSDPH += (subLine.infoCenaSDPH * mnoz);
                     infoSazbaDPH = "s DPH";
                 }
-                return new Cena(jednotkovaCena: default,
+                return new Cena(jednotkovaCena: 0,
                                 sazbaDPH: sazbaDPH,
                                 procentaDPH: 0,
-                                sDPH: default,
+                                sDPH: false,
                                 sleva: 0,
                                 idCiziMena: -1,
                                 infoCenovaSkupina: "aa",
@@ -2207,7 +2196,7 @@ namespace TorteFen
                                 infoCenaSDPH: navratSDPH,
                                 infoSazbaDPH: infoSazbaDPH,
                                 infoKodCM: kodDomaci,
-                                sjednotitMeny: false);
+                                jeIndividualniCena: false);
             }
             else
             {
@@ -2224,7 +2213,7 @@ namespace TorteFen
                                                            infoCenaSDPH: 0,
                                                            infoSazbaDPH: "",
                                                            infoKodCM: "",
-                                                           sjednotitMeny: false);
+                                                           jeIndividualniCena: false);
                 bool skupinaSlevaAktivaceTMP = row[0, 5].ParseAsBool();
                 navratSleva = 0;
                 sazbaDPH = row[0, 2].ParseAsInt(-1);
@@ -2338,7 +2327,7 @@ namespace TorteFen
 
                 //cena akce
                 var cenaAkceInfo = ZjistiCenuAkce(SKzID, ADID, sazbyDPH[(SazbaDPH)sazbaDPH], datum);
-                if (cenaAkceInfo != null && cenaAkceInfo.Value.Domaci(sazbyDPH[(SazbaDPH)sazbaDPH], cenaAkce) < AKTUALNI.Domaci(sazbyDPH[(SazbaDPH)sazbaDPH], cenaAkce))
+                if (cenaAkceInfo != null && cenaAkceInfo.Value.Domaci(sazbyDPH[(SazbaDPH)sazbaDPH], jeSlovenskaVerze) < AKTUALNI.Domaci(sazbyDPH[(SazbaDPH)sazbaDPH], jeSlovenskaVerze))
                 {
                     AKTUALNI = cenaAkceInfo.Value;
                     ZAKLADNI.Cena = AKTUALNI.ZPC;
@@ -2379,15 +2368,15 @@ namespace TorteFen
                 }
                 else if (VYSLEDNA.Mena > -1 && menaID == -1)
                 {
-                    if (cenaAkce) VYSLEDNA.Cena /= VYSLEDNA.Kurz; else VYSLEDNA.Cena *= VYSLEDNA.Kurz;
+                    if (jeSlovenskaVerze) VYSLEDNA.Cena /= VYSLEDNA.Kurz; else VYSLEDNA.Cena *= VYSLEDNA.Kurz;
                 }
                 else if (VYSLEDNA.Mena == -1 && menaID > -1)
                 {
-                    if (cenaAkce) VYSLEDNA.Cena *= kurzDoklad; else VYSLEDNA.Cena /= kurzDoklad;
+                    if (jeSlovenskaVerze) VYSLEDNA.Cena *= kurzDoklad; else VYSLEDNA.Cena /= kurzDoklad;
                 }
                 else if (VYSLEDNA.Mena > -1 && menaID > -1)
                 {
-                    if (cenaAkce)
+                    if (jeSlovenskaVerze)
                     {
                         VYSLEDNA.Cena *= kurzDoklad;
                         VYSLEDNA.Cena /= VYSLEDNA.Kurz;
@@ -2408,10 +2397,10 @@ namespace TorteFen
                     kodDomaci = kod[0, 0];
                 }
                 string kodCizi = "";
-                var g = sqlToArray($"SELECT kod FROM sCMeny WHERE iD={menaID}");
-                if (g.GetLength(0) > 0)
+                var kodMenyDokladu = sqlToArray($"SELECT kod FROM sCMeny WHERE iD={menaID}");
+                if (kodMenyDokladu.GetLength(0) > 0)
                 {
-                    kodCizi = g[0, 0];
+                    kodCizi = kodMenyDokladu[0, 0];
                 }
 
                 double koefDPH = 1 + sazbyDPH[(SazbaDPH)sazbaDPH];
@@ -2450,7 +2439,7 @@ namespace TorteFen
                 navratBezDPH = (navratBezDPH * (1 - (navratSleva / 100))).MyRound(-VYSLEDNA.Zaokrouhleni);
                 navratSDPH = (navratSDPH * (1 - (navratSleva / 100))).MyRound(-VYSLEDNA.Zaokrouhleni);
 
-                Cena cena = new Cena(jednotkovaCena: VYSLEDNA.Cena,
+                return new Cena(jednotkovaCena: VYSLEDNA.Cena,
                                     sazbaDPH: sazbaDPH,
                                     procentaDPH: sazbyDPH[(SazbaDPH)sazbaDPH] * 100,
                                     sDPH: VYSLEDNA.SDPH,
@@ -2461,17 +2450,16 @@ namespace TorteFen
                                     infoCenaSDPH: navratSDPH,
                                     infoSazbaDPH: infoSazbaDPH,
                                     infoKodCM: kodDomaci,
-                                    sjednotitMeny: Tools.isIN(VYSLEDNA.CenaTyp, 3, 4));
-                return cena;
+                                    jeIndividualniCena: Tools.isIN(VYSLEDNA.CenaTyp, 3, 4));
             }
         }
 
         internal CenaHelper? ZjistiCenuAkce(int SKzID, int ADID, double sazbaDPH, DateTime? datum)
         {
-            CenaHelper? vychozi = null;
-            string s1 = datum != null ? datum.Value.ToDateMSSQL(strictASCII: IsMDB()) : DateTime.Now.ToDateMSSQL(strictASCII: IsMDB());
+            CenaHelper? nejlevnejsiAkce = null;
+            string datumSQL = datum != null ? datum.Value.ToDateMSSQL(strictASCII: IsMDB()) : DateTime.Now.ToDateMSSQL(strictASCII: IsMDB());
             List<int> cislaZaznamuCA = new List<int>();
-            var seznamCA = sqlToArray($"SELECT SkACnPol.ID from SkACn, SkACnPol where SkACnPol.RefAg=SkACn.ID AND  SkACn.Skupina is null AND SkACn.DatOd<={s1} AND (SkACn.DatDo>={s1} OR SkACn.DatDo IS NULL) AND SkACn.ID NOT IN (SELECT RefAg FROM SkACnAD) AND SkACnPol.RefSKz={SKzID}");
+            var seznamCA = sqlToArray($"SELECT SkACnPol.ID from SkACn, SkACnPol where SkACnPol.RefAg=SkACn.ID AND  SkACn.Skupina is null AND SkACn.DatOd<={datumSQL} AND (SkACn.DatDo>={datumSQL} OR SkACn.DatDo IS NULL) AND SkACn.ID NOT IN (SELECT RefAg FROM SkACnAD) AND SkACnPol.RefSKz={SKzID}");
             for (int j = 0; j < seznamCA.GetLength(0); j++)
             {
                 cislaZaznamuCA.Add(Tools.parseInt1(seznamCA[j, 0]));
@@ -2479,7 +2467,7 @@ namespace TorteFen
 
             if (ADID > -1)
             {
-                seznamCA = sqlToArray($"SELECT SkACnPol.ID from SkACn, SkACnAD, SkACnPol where SkACnPol.RefAg=SkACn.ID AND SkACnAD.RefAg=SkACn.ID AND SkACnAD.RefAD={ADID} AND SkACn.DatOd<={s1} AND (SkACn.DatDo>={s1} OR SkACn.DatDo IS NULL) AND SkACnPol.RefSKz={SKzID}");
+                seznamCA = sqlToArray($"SELECT SkACnPol.ID from SkACn, SkACnAD, SkACnPol where SkACnPol.RefAg=SkACn.ID AND SkACnAD.RefAg=SkACn.ID AND SkACnAD.RefAD={ADID} AND SkACn.DatOd<={datumSQL} AND (SkACn.DatDo>={datumSQL} OR SkACn.DatDo IS NULL) AND SkACnPol.RefSKz={SKzID}");
                 for (int j = 0; j < seznamCA.GetLength(0); j++)
                 {
                     cislaZaznamuCA.Add(Tools.parseInt1(seznamCA[j, 0]));
@@ -2488,18 +2476,18 @@ namespace TorteFen
                 var cilovaSkupina_seznam = sqlToArray($"SELECT Skupina FROM AD Where ID={ADID}");
                 if (cilovaSkupina_seznam.GetLength(0) > 0)
                 {
-                    List<string> casList = cilovaSkupina_seznam[0, 0].getCommaListString(',');
-                    if (casList != null)
+                    List<string> skupinyOdberatele = cilovaSkupina_seznam[0, 0].getCommaListString(',');
+                    if (skupinyOdberatele != null)
                     {
-                        seznamCA = sqlToArray($"SELECT SkACnPol.ID, SkACn.Skupina from SkACn, SkACnPol where SkACnPol.RefAg=SkACn.ID AND SkACn.DatOd<={s1} AND (SkACn.DatDo>={s1} OR SkACn.DatDo IS NULL) AND SkACn.Skupina is not null AND SkACnPol.RefSKz={SKzID}");
+                        seznamCA = sqlToArray($"SELECT SkACnPol.ID, SkACn.Skupina from SkACn, SkACnPol where SkACnPol.RefAg=SkACn.ID AND SkACn.DatOd<={datumSQL} AND (SkACn.DatDo>={datumSQL} OR SkACn.DatDo IS NULL) AND SkACn.Skupina is not null AND SkACnPol.RefSKz={SKzID}");
                         for (int j = 0; j < seznamCA.GetLength(0); j++)
                         {
-                            List<string> cs = seznamCA[j, 1].getCommaListString(',');
-                            if (cs == null) continue;
+                            List<string> skupinyAkce = seznamCA[j, 1].getCommaListString(',');
+                            if (skupinyAkce == null) continue;
                             int id = Tools.parseInt1(seznamCA[j, 0]);
-                            foreach (string s in cs)
+                            foreach (string s in skupinyAkce)
                             {
-                                if (casList.Contains(s))
+                                if (skupinyOdberatele.Contains(s))
                                 {
                                     if (!cislaZaznamuCA.Contains(id)) cislaZaznamuCA.Add(id);
                                     break;
@@ -2532,11 +2520,11 @@ namespace TorteFen
                         ZPC = data[i, 6].ParseAsDouble(0).MyRound(-zaokrouhlovat)
                     };
 
-                    if (vychozi == null || cenaAkce.Domaci(sazbaDPH, jeSlovak) < vychozi.Value.Domaci(sazbaDPH, jeSlovak)) vychozi = cenaAkce;
+                    if (nejlevnejsiAkce == null || cenaAkce.Domaci(sazbaDPH, jeSlovak) < nejlevnejsiAkce.Value.Domaci(sazbaDPH, jeSlovak)) nejlevnejsiAkce = cenaAkce;
                 }
             }
 
-            return vychozi;
+            return nejlevnejsiAkce;
         }
 
         public double ZaokrouhliDleZaokrFV(double castka, int ZaokrFV)
@@ -2669,22 +2657,22 @@ namespace TorteFen
                     else
                     {
                         //musí se hledat v dokladoostatnich (pInt) na závazkovém dokladu a zpětně se spojí s výchozím dokladem agendySkladu (OBJ/NAB)
-                        string nasytecniDotaz = string.Empty;
-                        if (menaObjednavky > -1) nasytecniDotaz = "select pIntpol.Cm, pIntpol.CmDPH, pIntpol.sDPH, pINTpol.RelSzDPH, pINTpol.ProcentoDPH from pInt, pIntpol where pInt.ID = pIntpol.RefAg AND pInt.ID = " + uhradaDPC.refDD + " AND pInt.RefCm =" + menaObjednavky + " ORDER BY (CASE WHEN pINTpol.SText like '%zaokrouhlení%' THEN 0 ELSE 1 END), pINTpol.OrderFld";
-                        else nasytecniDotaz = "select pIntpol.Kc, pIntpol.KcDPH, pIntpol.sDPH, pINTpol.RelSzDPH, pINTpol.ProcentoDPH from pInt, pIntpol where pInt.ID = pIntpol.RefAg AND pInt.ID = " + uhradaDPC.refDD + " AND pInt.RefCm is null ORDER BY (CASE WHEN pINTpol.SText like '%zaokrouhlení%' THEN 0 ELSE 1 END), pINTpol.OrderFld";
-                        var nasytecki = sqlToArray(nasytecniDotaz);
-                        if (nasytecki != null)
+                        string dotazDanovehoDokladu = string.Empty;
+                        if (menaObjednavky > -1) dotazDanovehoDokladu = "select pIntpol.Cm, pIntpol.CmDPH, pIntpol.sDPH, pINTpol.RelSzDPH, pINTpol.ProcentoDPH from pInt, pIntpol where pInt.ID = pIntpol.RefAg AND pInt.ID = " + uhradaDPC.refDD + " AND pInt.RefCm =" + menaObjednavky + " ORDER BY (CASE WHEN pINTpol.SText like '%zaokrouhlení%' THEN 0 ELSE 1 END), pINTpol.OrderFld";
+                        else dotazDanovehoDokladu = "select pIntpol.Kc, pIntpol.KcDPH, pIntpol.sDPH, pINTpol.RelSzDPH, pINTpol.ProcentoDPH from pInt, pIntpol where pInt.ID = pIntpol.RefAg AND pInt.ID = " + uhradaDPC.refDD + " AND pInt.RefCm is null ORDER BY (CASE WHEN pINTpol.SText like '%zaokrouhlení%' THEN 0 ELSE 1 END), pINTpol.OrderFld";
+                        var radkyDanovehoDokladu = sqlToArray(dotazDanovehoDokladu);
+                        if (radkyDanovehoDokladu != null)
                         {
-                            for (int i = 0; i < nasytecki.GetLength(0); i++)
+                            for (int i = 0; i < radkyDanovehoDokladu.GetLength(0); i++)
                             {
                                 double vyskaZakladu = 0;
                                 double vyskaDPH = 0;
-                                bool sdphNasytecky = Tools.parseBool(nasytecki[i, 2]);
-                                int sazbaDPHNasytecky = Tools.parseInt1(nasytecki[i, 3]);
+                                bool sdphRadku = Tools.parseBool(radkyDanovehoDokladu[i, 2]);
+                                int sazbaDPHRadku = Tools.parseInt1(radkyDanovehoDokladu[i, 3]);
 
-                                vyskaZakladu = Tools.parseDouble(nasytecki[i, 0]);
-                                vyskaDPH = Tools.parseDouble(nasytecki[i, 1]);
-                                double procentaDPH = Tools.parseDouble(nasytecki[i, 4]);
+                                vyskaZakladu = Tools.parseDouble(radkyDanovehoDokladu[i, 0]);
+                                vyskaDPH = Tools.parseDouble(radkyDanovehoDokladu[i, 1]);
+                                double procentaDPH = Tools.parseDouble(radkyDanovehoDokladu[i, 4]);
 
                                 if (!(maximalniCastka == double.NaN))
                                 {
@@ -2704,7 +2692,7 @@ namespace TorteFen
                                 vyskaDPH = -vyskaDPH;
                                 if (vyskaZakladu == 0) continue;
 
-                                odpoctyZaloh.Add(new Zaloha { zdrojovyDoklad = new IdIdsPair(dokladID, null), ciziMena = new IdIdsPair(menaObjednavky, null), castkaZaklad = vyskaZakladu, castkaDPH = vyskaDPH, sazbaDPH = (SazbaDPH)sazbaDPHNasytecky, sDPH = sdphNasytecky, procentaDPH = procentaDPH });
+                                odpoctyZaloh.Add(new Zaloha { zdrojovyDoklad = new IdIdsPair(dokladID, null), ciziMena = new IdIdsPair(menaObjednavky, null), castkaZaklad = vyskaZakladu, castkaDPH = vyskaDPH, sazbaDPH = (SazbaDPH)sazbaDPHRadku, sDPH = sdphRadku, procentaDPH = procentaDPH });
                             }
                         }
                     }
@@ -2732,7 +2720,7 @@ namespace TorteFen
                 int skzID = Tools.parseInt1(dataPolozek[j, 1]);
                 novaPolozka.SKzID = skzID;
                 int radekIDorig = Tools.parseInt1(dataPolozek[j, 0]);
-                novaPolozka.PolIDorig = Tools.parseInt1(dataPolozek[j, 0]);
+                novaPolozka.PolIDorig = radekIDorig;
                 bool jeZKatalogu = false;
 
                 string[,] zdrojovePolozky = new string[0, 0];
@@ -2868,44 +2856,44 @@ namespace TorteFen
 
         private int NajdiVhodnyMServer(string adresa, List<int> porty, int limit)
         {
-            int vyber = -1;
-            int vyberPort = 0;
-            foreach (int portyA in porty)
+            int nejmeneZpracovava = -1;
+            int nejlepsiPort = 0;
+            foreach (int port in porty)
             {
-                if (nastaveniPohody.typDB != 0 && !validniPortyMServeru.Contains(portyA))
+                if (nastaveniPohody.typDB != 0 && !validniPortyMServeru.Contains(port))
                 {
-                    if (jeValidniPortMserveru(nastaveniPohody.sqlDB, portyA)) validniPortyMServeru.Add(portyA);
+                    if (jeValidniPortMserveru(nastaveniPohody.sqlDB, port)) validniPortyMServeru.Add(port);
                     else continue;
                 }
 
 
                 try
                 {
-                    HttpWebRequest requestNewRD = (HttpWebRequest)WebRequest.Create("http://" + adresa + ":" + portyA + "/status");
-                    requestNewRD.Method = "GET";
-                    requestNewRD.ContentType = "text/xml";
-                    requestNewRD.CachePolicy = new RequestCachePolicy(RequestCacheLevel.NoCacheNoStore);
-                    requestNewRD.KeepAlive = true;
-                    requestNewRD.Timeout = limit;
-                    requestNewRD.ReadWriteTimeout = limit;
-                    requestNewRD.UserAgent = "plusSystem - TorteFen";
-                    using StreamReader srNewRD = new StreamReader(requestNewRD.GetResponse().GetResponseStream());
-                    string odpoved = srNewRD.ReadToEnd();
-                    if (odpoved.Contains("<status>idle</status>")) return portyA;
+                    HttpWebRequest request = (HttpWebRequest)WebRequest.Create("http://" + adresa + ":" + port + "/status");
+                    request.Method = "GET";
+                    request.ContentType = "text/xml";
+                    request.CachePolicy = new RequestCachePolicy(RequestCacheLevel.NoCacheNoStore);
+                    request.KeepAlive = true;
+                    request.Timeout = limit;
+                    request.ReadWriteTimeout = limit;
+                    request.UserAgent = "plusSystem - TorteFen";
+                    using StreamReader reader = new StreamReader(request.GetResponse().GetResponseStream());
+                    string odpoved = reader.ReadToEnd();
+                    if (odpoved.Contains("<status>idle</status>")) return port;
                     if (odpoved.Contains("<status>working</status>"))
                     {
-                        int vtom = odpoved.Substring(odpoved.IndexOf("<processing>") + 12, odpoved.IndexOf("</processing>") - odpoved.IndexOf("<processing>") - 12).ParseAsInt(-1);
-                        if (vyber == -1 || vtom < vyber)
+                        int zpracovava = odpoved.Substring(odpoved.IndexOf("<processing>") + 12, odpoved.IndexOf("</processing>") - odpoved.IndexOf("<processing>") - 12).ParseAsInt(-1);
+                        if (nejmeneZpracovava == -1 || zpracovava < nejmeneZpracovava)
                         {
-                            vyber = vtom;
-                            vyberPort = portyA;
+                            nejmeneZpracovava = zpracovava;
+                            nejlepsiPort = port;
                         }
                     }
                 }
                 catch { continue; }
             }
 
-            return vyberPort;
+            return nejlepsiPort;
         }
 
         public string performXMLimport(string data, string appName, int secToWaitForExit, bool killAfter, string XPathToReturn, bool checkDuplicity = false, string user = null, string pass = null, string dbName = null, string xmlFolder = null)
@@ -2913,8 +2901,6 @@ namespace TorteFen
             logEvent(0, "LOG", "TORTEFEN.PohodaDB.performXMLimport", "start", false);
 
             //ustanoveni uzivatele
-            string userFileIdentifier = DateTime.Now.ToString("yyMMddHHmmssffff");
-
             if (user == null)
             {
                 user = nastaveniPohody.xmlUser;
@@ -2986,13 +2972,13 @@ namespace TorteFen
 
         public int UzivAgendaTest(string nazev, int sloupceAg, int sloupcePol)
         {
-            var req = sqlToOne("SELECT ID FROM sVP WHERE TabMain=" + ("VTb" + nazev).ToStringMSSQL());
+            var idAgendy = sqlToOne("SELECT ID FROM sVP WHERE TabMain=" + ("VTb" + nazev).ToStringMSSQL());
 
-            if (req.valS())
+            if (idAgendy.valS())
             {
-                var poc = sqlToOne("select count (id) from svppol where items=0 and refag=" + req).ParseAsInt(0);
-                var pol = sqlToOne("select count (id) from svppol where items=1 and refag=" + req).ParseAsInt(0);
-                if (poc != sloupceAg || pol != sloupcePol) return 2; //agenda existuje a obsahuje neadekvátní počet sloupců
+                var pocetSloupcuAg = sqlToOne("select count (id) from svppol where items=0 and refag=" + idAgendy).ParseAsInt(0);
+                var pocetSloupcuPol = sqlToOne("select count (id) from svppol where items=1 and refag=" + idAgendy).ParseAsInt(0);
+                if (pocetSloupcuAg != sloupceAg || pocetSloupcuPol != sloupcePol) return 2; //agenda existuje a obsahuje neadekvátní počet sloupců
                 else return 1; //agenda existuje a obsahuje správný počet sloupců
             }
             else return 0; //agenda neexistuje
@@ -3113,20 +3099,17 @@ namespace TorteFen
         {
             int RelAgID = 0;
             string setDir = string.Empty;
-            string nameTab = string.Empty;
             string getNames = string.Empty;
             if (typCiselniku == TypCiselniku.Zasoby)
             {
                 RelAgID = (int)CiselnikyRelAg.CiselnikZasoby;
                 setDir = "Sklady\\Zásoby";
-                nameTab = "SKz";
                 getNames = $"SELECT IDS, Nazev,null,null FROM SKz WHERE ID={idZaznamu}";
             }
             else if (typCiselniku == TypCiselniku.Adresar)
             {
                 RelAgID = (int)CiselnikyRelAg.CiselnikAdresar;
                 setDir = jeSlovak ? "Adresár\\Adresár" : "Adresář\\Adresář";
-                nameTab = "AD";
                 getNames = $"SELECT ICO, Cislo, Firma, Jmeno FROM AD WHERE ID={idZaznamu}";
             }
 
@@ -3137,7 +3120,6 @@ namespace TorteFen
                 if (sqlRows.GetLength(0) == 0) return false;
 
                 string dirParts = string.Empty;
-                string date = string.Empty;
                 for (int i = 0; i < 4; i++)
                 {
                     if (!string.IsNullOrWhiteSpace(sqlRows[0, i]))
@@ -3172,20 +3154,17 @@ namespace TorteFen
         {
             int RelAgID = 0;
             string setDir = string.Empty;
-            string nameTab = string.Empty;
             string getNames = string.Empty;
             if (typCiselniku == TypCiselniku.Zasoby)
             {
                 RelAgID = (int)CiselnikyRelAg.CiselnikZasoby;
                 setDir = "Sklady\\Zásoby";
-                nameTab = "SKz";
                 getNames = $"SELECT IDS, Nazev,null,null FROM SKz WHERE ID={idZaznamu}";
             }
             else if (typCiselniku == TypCiselniku.Adresar)
             {
                 RelAgID = (int)CiselnikyRelAg.CiselnikAdresar;
                 setDir = jeSlovak ? "Adresár\\Adresár" : "Adresář\\Adresář";
-                nameTab = "AD";
                 getNames = $"SELECT ICO, Cislo, Firma, Jmeno FROM AD WHERE ID={idZaznamu}";
             }
 
@@ -3196,7 +3175,6 @@ namespace TorteFen
                 if (sqlRows.GetLength(0) == 0) return false;
 
                 string dirParts = string.Empty;
-                string date = string.Empty;
                 for (int i = 0; i < 4; i++)
                 {
                     if (!string.IsNullOrWhiteSpace(sqlRows[0, i]))
@@ -3275,14 +3253,14 @@ namespace TorteFen
                 {
                     if (documents) pathRemote = Path.Combine(nastaveniPohody.cestaDocu, pathRemote);
                     if (!Directory.Exists(pathRemote)) return null;
-                    var ret = Directory.GetFiles(pathRemote, mask, topDirOnly ? SearchOption.TopDirectoryOnly : SearchOption.AllDirectories);
+                    var soubory = Directory.GetFiles(pathRemote, mask, topDirOnly ? SearchOption.TopDirectoryOnly : SearchOption.AllDirectories);
                     List<ListFileInfo> files = new List<ListFileInfo>();
-                    foreach (var v in ret)
+                    foreach (var soubor in soubory)
                     {
                         files.Add(new ListFileInfo
                         {
-                            Name = v.Replace(pathRemote, "").TrimStart('\\'),
-                            Size = new FileInfo(v).Length
+                            Name = soubor.Replace(pathRemote, "").TrimStart('\\'),
+                            Size = new FileInfo(soubor).Length
                         });
                     }
                     return files;
@@ -3298,13 +3276,13 @@ namespace TorteFen
         public alnenexXmlDictionary<string, string> GetGlobalSettings()
         {
             var dict = new alnenexXmlDictionary<string, string>();
-            if (sqlToDataTable($"SELECT top 1 SETTINGS FROM SKONFIG", out DataTable tbl) && tbl?.Rows?.Count == 1)
+            if (sqlToDataTable("SELECT top 1 SETTINGS FROM SKONFIG", out DataTable tbl) && tbl?.Rows?.Count == 1)
             {
                 byte[] blob = (byte[])tbl.Rows[0][0];
-                string nf = String.Empty; bool loop = false;
+                string nf = String.Empty; bool konec = false;
                 for (int i = 0; i < blob.Length; i++) nf += ((char)blob[i]).ToString();
                 int pos = 10;
-                while (!loop)
+                while (!konec)
                 {
                     if (pos < nf.Length)
                     {
@@ -3324,7 +3302,7 @@ namespace TorteFen
                         }
                         pos += charCount + 1;
                     }
-                    else loop = true;
+                    else konec = true;
                 }
             }
             return dict;
