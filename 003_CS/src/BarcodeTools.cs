@@ -447,22 +447,21 @@ namespace TorteFen
                 try
                 {
                     data = data.Trim();
-                    string[] xxx;
+                    string[] segmenty;
                     if (splitOnlyFNC1)
-                        xxx = data.Split(new char[] { (char)29 });
+                        segmenty = data.Split(new char[] { (char)29 });
                     else
-                        xxx = data.Split(new char[] { '%', '(', (char)29 });
-                    foreach (string zzz in xxx)
+                        segmenty = data.Split(new char[] { '%', '(', (char)29 });
+                    foreach (string segment in segmenty)
                     {
-                        string Tstr = zzz;
-                        while (Tstr.Length > 0)
+                        string zbytek = segment;
+                        while (zbytek.Length > 0)
                         {
-                            if (Tstr.Contains(")"))
+                            if (zbytek.Contains(")"))
                             {
-                                Tstr = Tstr.Replace(")", "").Replace("(", "");
+                                zbytek = zbytek.Replace(")", "").Replace("(", "");
                             }
-                            bool Vval = vytez(Tstr, out Tstr, ref info, ignoreBadExp);
-                            if (Vval == false)
+                            if (!vytez(zbytek, out zbytek, ref info, ignoreBadExp))
                                 return null;
                         }
                     }
@@ -507,11 +506,10 @@ namespace TorteFen
                 info.typKodu = TypKodu.PPN;
                 try
                 {
-                    string[] xxx = data.Split(new char[] { (char)29, (char)30 });
-                    foreach (string zzz in xxx)
+                    string[] segmenty = data.Split(new char[] { (char)29, (char)30 });
+                    foreach (string segment in segmenty)
                     {
-                        bool Vval = vytezPPN(zzz, info);
-                        if (Vval == false)
+                        if (!vytezPPN(segment, info))
                             return null;
                     }
 
@@ -551,8 +549,7 @@ namespace TorteFen
                 try
                 {
                     data = data.Substring(1); //skarpneme první oddělovač
-                    string temp;
-                    info.GTINcontained = info.GTIN = temp = data.Substring(0, data.IndexOf(interniOddelovac));
+                    info.GTINcontained = info.GTIN = data.Substring(0, data.IndexOf(interniOddelovac));
                     data = data.Substring(data.IndexOf(interniOddelovac) + 1);
 
                     if (data.Contains(interniOddelovac))
@@ -569,7 +566,7 @@ namespace TorteFen
                     info.count = info.netto;
                     info.length = info.netto;
                     if (!string.IsNullOrWhiteSpace(data))
-                        info.serial = info.batch = temp = data;
+                        info.serial = info.batch = data;
                     else
                         info.serial = info.batch = null;
 
@@ -590,12 +587,12 @@ namespace TorteFen
             if (!data.StartsWith("2"))
                 return null;
 
-            Info128 i = new Info128();
-            i.typKodu = TypKodu.VazenyEAN13;
-            i.netto = Tools.parseDouble(data.Substring(7, 5)) / Math.Pow(10, numDecimal);
-            i.GTIN = data.Substring(0, 6) + "xH";
+            Info128 info = new Info128();
+            info.typKodu = TypKodu.VazenyEAN13;
+            info.netto = Tools.parseDouble(data.Substring(7, 5)) / Math.Pow(10, numDecimal);
+            info.GTIN = data.Substring(0, 6) + "xH";
 
-            return i;
+            return info;
         }
 
         public static int getChecksumEAN13(string data)
@@ -609,17 +606,17 @@ namespace TorteFen
                     if (data[i] < '0' || data[i] > '9')
                         return -1;
                 }
-                int s = 0;
+                int suma = 0;
                 for (int i = 11; i >= 0; i--)
                 {
-                    int num = data[i] - '0';
+                    int cislice = data[i] - '0';
                     if ((i % 2) == 0)
-                        s += num;
+                        suma += cislice;
                     else
-                        s += num * 3;
+                        suma += cislice * 3;
                 }
 
-                int mod = s % 10;
+                int mod = suma % 10;
                 return mod == 0 ? 0 : 10 - mod;
             }
         }
@@ -635,17 +632,17 @@ namespace TorteFen
                     if (data[i] < '0' || data[i] > '9')
                         return -1;
                 }
-                int s = 0;
+                int suma = 0;
                 for (int i = 6; i >= 0; i--)
                 {
-                    int num = data[i] - '0';
+                    int cislice = data[i] - '0';
                     if ((i % 2) == 1)
-                        s += num;
+                        suma += cislice;
                     else
-                        s += num * 3;
+                        suma += cislice * 3;
                 }
 
-                int mod = s % 10;
+                int mod = suma % 10;
                 return mod == 0 ? 0 : 10 - mod;
             }
         }
@@ -667,13 +664,13 @@ namespace TorteFen
         {
             if (seq.StartsWith("422"))
             {
-                int ziskane;
-                if ((ziskane = ((string)seq.Substring(3, 3)).ParseAsInt(-1)) > 0 && (CiselnikZemiPuvodu.ContainsKey(ziskane) || VlastniZemePuvodu.ContainsKey(ziskane)))
+                int kodZeme;
+                if ((kodZeme = seq.Substring(3, 3).ParseAsInt(-1)) > 0 && (CiselnikZemiPuvodu.ContainsKey(kodZeme) || VlastniZemePuvodu.ContainsKey(kodZeme)))
                 {
-                    if (CiselnikZemiPuvodu.ContainsKey(ziskane))
-                        info.countryOfOrigin = new IdIdsPair(ziskane, CiselnikZemiPuvodu[ziskane]);
-                    else if (VlastniZemePuvodu.ContainsKey(ziskane))
-                        info.countryOfOrigin = new IdIdsPair(ziskane, VlastniZemePuvodu[ziskane]);
+                    if (CiselnikZemiPuvodu.ContainsKey(kodZeme))
+                        info.countryOfOrigin = new IdIdsPair(kodZeme, CiselnikZemiPuvodu[kodZeme]);
+                    else if (VlastniZemePuvodu.ContainsKey(kodZeme))
+                        info.countryOfOrigin = new IdIdsPair(kodZeme, VlastniZemePuvodu[kodZeme]);
                     seqOut = seq.Substring(3 + 3);
                     return true;
                 }
@@ -722,9 +719,9 @@ namespace TorteFen
             else if (seq.StartsWith("92"))
             {
                 if (seq.Length > 2 + 30)
-                    info.x92 = seq.Substring(2, 30);
+                    info.ai92 = seq.Substring(2, 30);
                 else
-                    info.x92 = seq.Substring(2, seq.Length - 2);
+                    info.ai92 = seq.Substring(2, seq.Length - 2);
                 if (seq.Length > 2 + 30)
                     seqOut = seq.Substring(2 + 30);
                 else
@@ -917,12 +914,12 @@ namespace TorteFen
             }
             else
             {
-                foreach (KeyValuePair<string, int> entre in EAN128prefixes)
+                foreach (KeyValuePair<string, int> prefix in EAN128prefixes)
                 {
-                    if (seq.StartsWith(entre.Key))
+                    if (seq.StartsWith(prefix.Key))
                     {
-                        if (seq.Length > entre.Value)
-                            seqOut = seq.Substring(entre.Value);
+                        if (seq.Length > prefix.Value)
+                            seqOut = seq.Substring(prefix.Value);
                         else
                             seqOut = "";
                         return true;
@@ -991,10 +988,9 @@ namespace TorteFen
             seqOut = "";
             //GTIN
             //+A123BJC36L2
-            double pom;
             if (seq.StartsWith("Q"))
             {
-                info.countContained = info.count = pom = Tools.parseInt0(seq.Substring(1));
+                info.countContained = info.count = Tools.parseInt0(seq.Substring(1));
                 return true;
             }
             // multipack
@@ -1073,14 +1069,14 @@ namespace TorteFen
             // 99918581102071109540198513151YYRK02
             else if (seq.StartsWith("$$8"))
             {
-                info.countContained = info.count = pom = seq.Substring(3, 2).ParseAsInt(-1);
+                info.countContained = info.count = seq.Substring(3, 2).ParseAsInt(-1);
                 if (seq.Length == 5)
                 {
                 }
-                else if (Tools.isIN(seq[5], new object[] { '0', '1' }))
+                else if (Tools.isIN(seq[5], '0', '1'))
                 {
-                    string pns = seq.Substring(5, 4) + "01";
-                    var x = DateTime.ParseExact(pns, "MMyydd", clonedInvariantCulture);
+                    string datumText = seq.Substring(5, 4) + "01";
+                    var x = DateTime.ParseExact(datumText, "MMyydd", clonedInvariantCulture);
                     info.expiration = new DateTime(x.Year, x.Month, DateTime.DaysInMonth(x.Year, x.Month));
                     info.batch = seq.Substring(5 + 4);
                 }
@@ -1134,14 +1130,14 @@ namespace TorteFen
             // 999191152071109540198513151YYRK02
             else if (seq.StartsWith("$$9"))
             {
-                info.countContained = info.count = pom = seq.Substring(3, 5).ParseAsInt(-1);
+                info.countContained = info.count = seq.Substring(3, 5).ParseAsInt(-1);
                 if (seq.Length == 8)
                 {
                 }
-                else if (Tools.isIN(seq[8], new object[] { '0', '1' }))
+                else if (Tools.isIN(seq[8], '0', '1'))
                 {
-                    string pns = seq.Substring(8, 4) + "01";
-                    var x = DateTime.ParseExact(pns, "MMyydd", clonedInvariantCulture);
+                    string datumText = seq.Substring(8, 4) + "01";
+                    var x = DateTime.ParseExact(datumText, "MMyydd", clonedInvariantCulture);
                     info.expiration = new DateTime(x.Year, x.Month, DateTime.DaysInMonth(x.Year, x.Month));
                     info.batch = seq.Substring(8 + 4);
                 }
@@ -1322,14 +1318,13 @@ namespace TorteFen
                 info.typKodu = TypKodu.HIBC;
                 try
                 {
-                    string[] xxx = data.Split(new char[] { '/' });
-                    foreach (string zzz in xxx)
+                    string[] segmenty = data.Split(new char[] { '/' });
+                    foreach (string segment in segmenty)
                     {
-                        string Tstr = zzz;
-                        while (Tstr.Length > 0)
+                        string zbytek = segment;
+                        while (zbytek.Length > 0)
                         {
-                            bool Vval = vytezHIBC(Tstr, out Tstr, ref info);
-                            if (Vval == false)
+                            if (!vytezHIBC(zbytek, out zbytek, ref info))
                                 return null;
                         }
                     }

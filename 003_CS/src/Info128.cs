@@ -14,7 +14,7 @@ namespace TorteFen
         public string serial;
         public string note;
         public string ai91;
-        public string x92;
+        public string ai92;
         public string customerOrderNumber;
         /// <summary>Expirace tak, jak byla v kódu přečtena (text).</summary>
         public string expRead;

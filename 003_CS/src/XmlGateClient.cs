@@ -67,9 +67,9 @@ namespace TorteFen
             {
                 try
                 {
-                    IPHostEntry alnenexAppAddress = Dns.GetHostEntry(serverIP);
-                    if ((alnenexAppAddress != null) && (alnenexAppAddress.AddressList.Length != 0))
-                        this.serverIP = alnenexAppAddress.AddressList[0];
+                    IPHostEntry hostEntry = Dns.GetHostEntry(serverIP);
+                    if ((hostEntry != null) && (hostEntry.AddressList.Length != 0))
+                        this.serverIP = hostEntry.AddressList[0];
                 }
                 catch { }
             }
@@ -82,30 +82,30 @@ namespace TorteFen
                 if (encrypt)
                     command = Tools.Encrypt(command, key);
 
-                using Socket tcpClient = new Socket(serverIP.AddressFamily, SocketType.Stream, ProtocolType.Tcp);
+                using Socket socket = new Socket(serverIP.AddressFamily, SocketType.Stream, ProtocolType.Tcp);
 
-                IAsyncResult iar = tcpClient.BeginConnect(serverIP, serverPort, null, null);
+                IAsyncResult iar = socket.BeginConnect(serverIP, serverPort, null, null);
                 iar.AsyncWaitHandle.WaitOne(5000, true);
 
-                if (!tcpClient.Connected)
+                if (!socket.Connected)
                     return null;
 
-                byte[] outStream = System.Text.Encoding.GetEncoding(1250).GetBytes(command);
-                tcpClient.Send(outStream);
+                byte[] requestBytes = System.Text.Encoding.GetEncoding(1250).GetBytes(command);
+                socket.Send(requestBytes);
                 
                 byte[] buffer = new byte[262144];
-                int bytes = tcpClient.Receive(buffer);
+                int bytes = socket.Receive(buffer);
                 StringBuilder sb = new StringBuilder();
                 sb.Append(Encoding.GetEncoding(1250).GetString(buffer, 0, bytes));
                 int waitCounter = 0;
                 while (!sb.ToString().Trim().EndsWith("</RESPONSE>") && waitCounter++ < 100)
                 {
-                    bytes = tcpClient.Receive(buffer);
+                    bytes = socket.Receive(buffer);
                     if (bytes == 0) Thread.Sleep(10); else waitCounter = 0;
                     sb.Append(System.Text.Encoding.GetEncoding(1250).GetString(buffer, 0, bytes));
                 }
-                tcpClient.Shutdown(SocketShutdown.Both);
-                tcpClient.Close();
+                socket.Shutdown(SocketShutdown.Both);
+                socket.Close();
                 command = sb.ToString();
                 if (!command.Trim().EndsWith("</RESPONSE>")) return null;
                 if (encrypt)
@@ -136,11 +136,10 @@ namespace TorteFen
             command = getResponse(command);
             if (command == null) return new string[,] { };
             int from = command.IndexOf('>', command.IndexOf("<RESPONSE")) + 1;
-            int len = command.LastIndexOf('<');
-            command = command.Substring(from, len - from);
+            int to = command.LastIndexOf('<');
+            command = command.Substring(from, to - from);
             command = Tools.Decompress(command);
-            string[,] result = Newtonsoft.Json.JsonConvert.DeserializeObject<string[,]>(command);
-            return result;
+            return Newtonsoft.Json.JsonConvert.DeserializeObject<string[,]>(command);
         }
 
         public List<String> nactiDostupneTiskarny()
@@ -154,11 +153,10 @@ namespace TorteFen
             command = getResponse(command);
             if (command == null) return null;
             int from = command.IndexOf('>', command.IndexOf("<RESPONSE")) + 1;
-            int len = command.LastIndexOf('<');
-            command = command.Substring(from, len - from);
+            int to = command.LastIndexOf('<');
+            command = command.Substring(from, to - from);
             command = Tools.Decompress(command);
-            List<string> result = Newtonsoft.Json.JsonConvert.DeserializeObject<List<string>>(command);
-            return result;
+            return Newtonsoft.Json.JsonConvert.DeserializeObject<List<string>>(command);
         }
 
         public bool GetValueString(string ACommand, out string Value, bool APrazdnyOK = false)
@@ -174,8 +172,8 @@ namespace TorteFen
             command = getResponse(command);
             if (command == null) return false;
             int from = command.IndexOf('>', command.IndexOf("<RESPONSE")) + 1;
-            int len = command.LastIndexOf('<');
-            command = command.Substring(from, len - from);
+            int to = command.LastIndexOf('<');
+            command = command.Substring(from, to - from);
             command = Tools.Decompress(command);
             string[,] result = Newtonsoft.Json.JsonConvert.DeserializeObject<string[,]>(command);
             if (result.Length > 0)
@@ -189,9 +187,9 @@ namespace TorteFen
 
         public string GetValueString(string ACommand)
         {
-            string PomStr = "";
-            GetValueString(ACommand, out PomStr, false);
-            return PomStr.ToStringDef("");
+            string value = "";
+            GetValueString(ACommand, out value, false);
+            return value.ToStringDef("");
         }
 
         public bool GetValueInt(string ACommand, out int Value, bool APrazdnyOK = false)
@@ -207,8 +205,8 @@ namespace TorteFen
             command = getResponse(command);
             if (command == null) return false;
             int from = command.IndexOf('>', command.IndexOf("<RESPONSE")) + 1;
-            int len = command.LastIndexOf('<');
-            command = command.Substring(from, len - from);
+            int to = command.LastIndexOf('<');
+            command = command.Substring(from, to - from);
             command = Tools.Decompress(command);
             string[,] result = Newtonsoft.Json.JsonConvert.DeserializeObject<string[,]>(command);
             int IntRes;
@@ -233,8 +231,8 @@ namespace TorteFen
             command = getResponse(command);
             if (command == null) return 0;
             int from = command.IndexOf('>', command.IndexOf("<RESPONSE")) + 1;
-            int len = command.LastIndexOf('<');
-            command = command.Substring(from, len - from);
+            int to = command.LastIndexOf('<');
+            command = command.Substring(from, to - from);
             command = Tools.Decompress(command);
             string[,] result = Newtonsoft.Json.JsonConvert.DeserializeObject<string[,]>(command);
             if (result.Length > 0)
@@ -261,15 +259,15 @@ namespace TorteFen
             command = getResponse(command);
             if (command == null) return 0;
             int from = command.IndexOf('>', command.IndexOf("<RESPONSE")) + 1;
-            int len = command.LastIndexOf('<');
-            command = command.Substring(from, len - from);
+            int to = command.LastIndexOf('<');
+            command = command.Substring(from, to - from);
             command = Tools.Decompress(command);
             string[,] result = Newtonsoft.Json.JsonConvert.DeserializeObject<string[,]>(command);
             if (result.Length > 0)
             {
-                double IntRes;
-                if (double.TryParse(result[0, 0], out IntRes))
-                    return IntRes;
+                double DoubleRes;
+                if (double.TryParse(result[0, 0], out DoubleRes))
+                    return DoubleRes;
                 else
                     return 0;
             }
@@ -291,8 +289,8 @@ namespace TorteFen
             command = getResponse(command);
             if (command == null) return false;
             int from = command.IndexOf('>', command.IndexOf("<RESPONSE")) + 1;
-            int len = command.LastIndexOf('<');
-            command = command.Substring(from, len - from);
+            int to = command.LastIndexOf('<');
+            command = command.Substring(from, to - from);
             command = Tools.Decompress(command);
             string[,] result = Newtonsoft.Json.JsonConvert.DeserializeObject<string[,]>(command);
             DateTime DTRes;
@@ -317,8 +315,8 @@ namespace TorteFen
             command = getResponse(command);
             if (command == null) return null;
             int from = command.IndexOf('>', command.IndexOf("<RESPONSE")) + 1;
-            int len = command.LastIndexOf('<');
-            command = command.Substring(from, len - from);
+            int to = command.LastIndexOf('<');
+            command = command.Substring(from, to - from);
             command = Tools.Decompress(command);
             if (command == "") return null;
             MemoryStream ms = new MemoryStream();
@@ -332,14 +330,14 @@ namespace TorteFen
                 else
                     if (PrimaryKey.Contains(";"))
                 {
-                    string[] cond = PrimaryKey.Split(new char[] { ';' });
-                    if (cond.Length > 0)
+                    string[] columnNames = PrimaryKey.Split(new char[] { ';' });
+                    if (columnNames.Length > 0)
                     {
-                        DataColumn[] keys = new DataColumn[cond.Length + 1];
+                        DataColumn[] keys = new DataColumn[columnNames.Length + 1];
                         int i = 0;
-                        foreach (string x in cond)
+                        foreach (string columnName in columnNames)
                         {
-                            keys[i++] = result.Columns[x];
+                            keys[i++] = result.Columns[columnName];
                         }
                         result.PrimaryKey = keys;
                     }
@@ -366,8 +364,8 @@ namespace TorteFen
                 command = getResponse(command);
                 if (command == null) return false;
                 int from = command.IndexOf('>', command.IndexOf("<RESPONSE")) + 1;
-                int len = command.LastIndexOf('<');
-                command = command.Substring(from, len - from);
+                int to = command.LastIndexOf('<');
+                command = command.Substring(from, to - from);
                 command = Tools.Decompress(command);
                 if (command == "") return APrazdnyOK;
                 MemoryStream ms = new MemoryStream();
@@ -383,14 +381,14 @@ namespace TorteFen
                     else
                         if (PrimaryKey.Contains(";"))
                     {
-                        string[] cond = PrimaryKey.Split(new char[] { ';' });
-                        if (cond.Length > 0)
+                        string[] columnNames = PrimaryKey.Split(new char[] { ';' });
+                        if (columnNames.Length > 0)
                         {
-                            DataColumn[] keys = new DataColumn[cond.Length + 1];
+                            DataColumn[] keys = new DataColumn[columnNames.Length + 1];
                             int i = 0;
-                            foreach (string x in cond)
+                            foreach (string columnName in columnNames)
                             {
-                                keys[i++] = dtRes.Columns[x];
+                                keys[i++] = dtRes.Columns[columnName];
                             }
                             dtRes.PrimaryKey = keys;
                         }
@@ -477,17 +475,17 @@ namespace TorteFen
             XmlDocument doc = new XmlDocument();
             doc.XmlResolver = null;
             doc.LoadXml(response);
-            XmlNodeList x = doc.GetElementsByTagName("STATE");
-            if (x.Count > 0) return null;
-            x = doc.GetElementsByTagName("FILE");
-            List<ListFileInfo> fi = new List<ListFileInfo>();
-            foreach (XmlNode n in x)
+            XmlNodeList nodes = doc.GetElementsByTagName("STATE");
+            if (nodes.Count > 0) return null;
+            nodes = doc.GetElementsByTagName("FILE");
+            List<ListFileInfo> files = new List<ListFileInfo>();
+            foreach (XmlNode fileNode in nodes)
             {
-                string name = n.Attributes["NAME"].Value;
-                long fileSize = Tools.parseLong1(n.Attributes["SIZE"].Value);
-                fi.Add(new ListFileInfo() { Name = name, Size = fileSize });
+                string name = fileNode.Attributes["NAME"].Value;
+                long fileSize = Tools.parseLong1(fileNode.Attributes["SIZE"].Value);
+                files.Add(new ListFileInfo() { Name = name, Size = fileSize });
             }
-            return fi;
+            return files;
         }
 
         public int updSql(string command)
@@ -574,13 +572,13 @@ namespace TorteFen
                 }
                 string command = sb.ToString();
                 command = getResponse(command);
-                XmlDocument docs = new XmlDocument();
-                docs.XmlResolver = null;
-                docs.LoadXml(command);
-                XmlNode nodes = docs.GetElementsByTagName("RESPONSE")[0];
-                if (nodes.InnerText.ToStringDef("") == "")
+                XmlDocument doc = new XmlDocument();
+                doc.XmlResolver = null;
+                doc.LoadXml(command);
+                XmlNode node = doc.GetElementsByTagName("RESPONSE")[0];
+                if (node.InnerText.ToStringDef("") == "")
                     throw new Exception("Prázdné tělo odpovědi XML Gate! Data odpovědi: " + command);
-                command = Tools.Decompress(nodes.InnerText);
+                command = Tools.Decompress(node.InnerText);
                 serializer = new System.Xml.Serialization.XmlSerializer(typeof(StavImportuDokladu));
                 return (StavImportuDokladu)serializer.Deserialize(new StringReader(command));
             }
@@ -613,11 +611,11 @@ namespace TorteFen
             }
             string command = sb.ToString();
             command = getResponse(command);
-            XmlDocument docs = new XmlDocument();
-            docs.XmlResolver = null;
-            docs.LoadXml(command);
-            XmlNode nodes = docs.GetElementsByTagName("RESPONSE")[0];
-            command = Tools.Decompress(nodes.InnerText);
+            XmlDocument doc = new XmlDocument();
+            doc.XmlResolver = null;
+            doc.LoadXml(command);
+            XmlNode node = doc.GetElementsByTagName("RESPONSE")[0];
+            command = Tools.Decompress(node.InnerText);
             serializer = new System.Xml.Serialization.XmlSerializer(typeof(StavImportuDokladu));
         }
 
@@ -643,13 +641,13 @@ namespace TorteFen
             string command = sb.ToString();
             command = getResponse(command);
             if (command == null) return false;
-            XmlDocument docs = new XmlDocument();
-            docs.XmlResolver = null;
-            docs.LoadXml(command);
-            XmlNode nodes = docs.GetElementsByTagName("RESPONSE")[0];
-            if (nodes.Attributes["STATE"] != null)
+            XmlDocument doc = new XmlDocument();
+            doc.XmlResolver = null;
+            doc.LoadXml(command);
+            XmlNode node = doc.GetElementsByTagName("RESPONSE")[0];
+            if (node.Attributes["STATE"] != null)
             {
-                return nodes.Attributes["STATE"].Value == "OK";
+                return node.Attributes["STATE"].Value == "OK";
             }
             else
             {
@@ -674,13 +672,13 @@ namespace TorteFen
             string command = sb.ToString();
             command = getResponse(command);
             if (command == null) return false;
-            XmlDocument docs = new XmlDocument();
-            docs.XmlResolver = null;
-            docs.LoadXml(command);
-            XmlNode nodes = docs.DocumentElement;
-            if (nodes.Attributes["STATE"] != null)
+            XmlDocument doc = new XmlDocument();
+            doc.XmlResolver = null;
+            doc.LoadXml(command);
+            XmlNode node = doc.DocumentElement;
+            if (node.Attributes["STATE"] != null)
             {
-                return nodes.Attributes["STATE"].Value == "OK";
+                return node.Attributes["STATE"].Value == "OK";
             }
             else
             {
@@ -700,13 +698,13 @@ namespace TorteFen
             string command = sb.ToString();
             command = getResponse(command);
             if (command == null) return false;
-            XmlDocument docs = new XmlDocument();
-            docs.XmlResolver = null;
-            docs.LoadXml(command);
-            XmlNode nodes = docs.DocumentElement;
-            if (nodes.Attributes["STATE"] != null)
+            XmlDocument doc = new XmlDocument();
+            doc.XmlResolver = null;
+            doc.LoadXml(command);
+            XmlNode node = doc.DocumentElement;
+            if (node.Attributes["STATE"] != null)
             {
-                return nodes.Attributes["STATE"].Value == "OK";
+                return node.Attributes["STATE"].Value == "OK";
             }
             else
             {
@@ -734,13 +732,13 @@ namespace TorteFen
             string command = sb.ToString();
             command = getResponse(command);
             if (command == null) return false;
-            XmlDocument docs = new XmlDocument();
-            docs.XmlResolver = null;
-            docs.LoadXml(command);
-            XmlNode nodes = docs.DocumentElement;
-            if (nodes.Attributes["STATE"] != null)
+            XmlDocument doc = new XmlDocument();
+            doc.XmlResolver = null;
+            doc.LoadXml(command);
+            XmlNode node = doc.DocumentElement;
+            if (node.Attributes["STATE"] != null)
             {
-                return nodes.Attributes["STATE"].Value == "OK";
+                return node.Attributes["STATE"].Value == "OK";
             }
             else
             {
@@ -773,11 +771,11 @@ namespace TorteFen
             string command = sb.ToString();
             command = getResponse(command);
             if (command == null) return null;
-            XmlDocument docs = new XmlDocument();
-            docs.XmlResolver = null;
-            docs.LoadXml(command);
-            XmlNode nodes = docs.DocumentElement;
-            string ret = Tools.Decompress(nodes.InnerText);
+            XmlDocument doc = new XmlDocument();
+            doc.XmlResolver = null;
+            doc.LoadXml(command);
+            XmlNode node = doc.DocumentElement;
+            string ret = Tools.Decompress(node.InnerText);
             try
             {
                 return Newtonsoft.Json.JsonConvert.DeserializeObject<PrihlasenyUzivatel>(ret);
@@ -812,13 +810,13 @@ namespace TorteFen
             try
             {
                 command = getResponse(command);
-                XmlDocument docs = new XmlDocument();
-                docs.XmlResolver = null;
-                docs.LoadXml(command);
-                XmlNode nodes = docs.DocumentElement;
-                if (nodes.Attributes["STATE"] != null)
+                XmlDocument doc = new XmlDocument();
+                doc.XmlResolver = null;
+                doc.LoadXml(command);
+                XmlNode node = doc.DocumentElement;
+                if (node.Attributes["STATE"] != null)
                 {
-                    return nodes.Attributes["STATE"].Value == "OK";
+                    return node.Attributes["STATE"].Value == "OK";
                 }
                 else
                 {
@@ -855,13 +853,13 @@ namespace TorteFen
             try
             {
                 command = getResponse(command);
-                XmlDocument docs = new XmlDocument();
-                docs.XmlResolver = null;
-                docs.LoadXml(command);
-                XmlNode nodes = docs.DocumentElement;
-                if (nodes.Attributes["STATE"] != null)
+                XmlDocument doc = new XmlDocument();
+                doc.XmlResolver = null;
+                doc.LoadXml(command);
+                XmlNode node = doc.DocumentElement;
+                if (node.Attributes["STATE"] != null)
                 {
-                    return nodes.Attributes["STATE"].Value == "OK";
+                    return node.Attributes["STATE"].Value == "OK";
                 }
                 else
                 {
@@ -889,11 +887,11 @@ namespace TorteFen
             command = getResponse(command);
             try
             {
-                XmlDocument docs = new XmlDocument();
-                docs.XmlResolver = null;
-                docs.LoadXml(command);
-                XmlNode nodes = docs.DocumentElement;
-                return int.Parse(nodes.Attributes["COUNT"].Value);
+                XmlDocument doc = new XmlDocument();
+                doc.XmlResolver = null;
+                doc.LoadXml(command);
+                XmlNode node = doc.DocumentElement;
+                return int.Parse(node.Attributes["COUNT"].Value);
             }
             catch { return 0; }
         }
@@ -918,12 +916,12 @@ namespace TorteFen
             string command = sb.ToString();
             command = getResponse(command);
             if (command == null) return null;
-            XmlDocument docs = new XmlDocument();
-            docs.XmlResolver = null;
-            docs.LoadXml(command);
-            XmlNode nodes = docs.DocumentElement;
-            if ((nodes.Attributes["STATE"] == null) || (nodes.Attributes["STATE"].Value != "OK")) return null;
-            return new MyBitmap { Tag = Encoding.GetEncoding(437).GetBytes(Tools.Decompress(nodes.InnerText)) };
+            XmlDocument doc = new XmlDocument();
+            doc.XmlResolver = null;
+            doc.LoadXml(command);
+            XmlNode node = doc.DocumentElement;
+            if ((node.Attributes["STATE"] == null) || (node.Attributes["STATE"].Value != "OK")) return null;
+            return new MyBitmap { Tag = Encoding.GetEncoding(437).GetBytes(Tools.Decompress(node.InnerText)) };
         }
 
         public struct MyBitmap
@@ -945,7 +943,7 @@ namespace TorteFen
             {
                 sb.Append(" DATABASE=\"" + databaseName + "\"");
             }
-            if (((applicationName != null) && (applicationName != "")))
+            if ((applicationName != null) && (applicationName != ""))
             {
                 sb.Append(" APPNAME=\"" + applicationName + "\"");
             }
@@ -970,7 +968,7 @@ namespace TorteFen
             XmlNode node = doc.GetElementsByTagName("RESPONSE")[0];
             command = Tools.Decompress(node.InnerText);
             string PDFfile = System.IO.Path.Combine(System.IO.Path.GetTempPath(), System.IO.Path.GetRandomFileName() + ".pdf");
-            System.IO.File.WriteAllText(PDFfile, Tools.Decompress(node.InnerText), Encoding.GetEncoding(437));
+            System.IO.File.WriteAllText(PDFfile, command, Encoding.GetEncoding(437));
             return PDFfile;
         }
 
@@ -995,7 +993,7 @@ namespace TorteFen
             doc.XmlResolver = null;
             doc.LoadXml(command);
             XmlNode node = doc.GetElementsByTagName("RESPONSE")[0];
-            return Tools.parseDouble(node.Attributes["SIZE"].Value.ToString());
+            return Tools.parseDouble(node.Attributes["SIZE"].Value);
         }
 
 
@@ -1020,9 +1018,9 @@ namespace TorteFen
             doc.LoadXml(command);
             XmlNode node = doc.GetElementsByTagName("RESPONSE")[0];
             command = Tools.Decompress(node.InnerText);
-            string offineFile = System.IO.Path.GetTempFileName() + ".sdf";
-            System.IO.File.WriteAllText(offineFile, Tools.Decompress(node.InnerText), Encoding.GetEncoding(437));
-            return offineFile;
+            string offlineFile = System.IO.Path.GetTempFileName() + ".sdf";
+            System.IO.File.WriteAllText(offlineFile, command, Encoding.GetEncoding(437));
+            return offlineFile;
         }
 
 

@@ -282,11 +282,11 @@ namespace TorteFen
         /// Nastaví a aplikuje nalezené vlastnosti
         /// </summary>
         /// <param name="AObject"></param>
-        /// <param name="AProperies"></param>
-        public static void SetProperties(object AObject, alnenexXmlDictionary<string, object> AProperies, bool ARecursive = true)
+        /// <param name="AProperties"></param>
+        public static void SetProperties(object AObject, alnenexXmlDictionary<string, object> AProperties, bool ARecursive = true)
         {
-            if ((AObject != null) && (AProperies != null) && (AProperies.Count > 0))
-                foreach (System.Reflection.PropertyInfo prInfo in AObject.GetType().GetPropertiesRecursive(System.Reflection.BindingFlags.FlattenHierarchy | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance).Where(x => AProperies.ContainsKey(x.Name) && (!x.GetCustomAttributes(true).Any(y => y is Newtonsoft.Json.JsonIgnoreAttribute))))
+            if ((AObject != null) && (AProperties != null) && (AProperties.Count > 0))
+                foreach (System.Reflection.PropertyInfo prInfo in AObject.GetType().GetPropertiesRecursive(System.Reflection.BindingFlags.FlattenHierarchy | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance).Where(x => AProperties.ContainsKey(x.Name) && (!x.GetCustomAttributes(true).Any(y => y is Newtonsoft.Json.JsonIgnoreAttribute))))
                     try
                     {
                         if (prInfo.CanWrite && ((prInfo.PropertyType == typeof(string)) || (prInfo.PropertyType.IsGenericType && prInfo.PropertyType.GetGenericTypeDefinition() == typeof(Nullable<>) && prInfo.PropertyType.GetGenericArguments()[0].IsPrimitive) || (prInfo.PropertyType.IsNumericType()) || (prInfo.PropertyType.IsPrimitive) || (prInfo.PropertyType.IsArray) || (prInfo.PropertyType.IsEnum) || (!ARecursive)))
@@ -295,36 +295,36 @@ namespace TorteFen
                             if (prInfo.PropertyType.IsGenericType && prInfo.PropertyType.GetGenericTypeDefinition() == typeof(Nullable<>))
                                 propCoreType = prInfo.PropertyType.GetGenericArguments()[0];
 
-                            if (AProperies[prInfo.Name] == null)
+                            if (AProperties[prInfo.Name] == null)
                                 prInfo.SetValue(AObject, null);
                             else
                             if (propCoreType.IsEnum)
-                                prInfo.SetValue(AObject, Enum.ToObject(propCoreType, AProperies[prInfo.Name]));
+                                prInfo.SetValue(AObject, Enum.ToObject(propCoreType, AProperties[prInfo.Name]));
                             else
                             if (propCoreType == typeof(long))
-                                prInfo.SetValue(AObject, AProperies[prInfo.Name].ParseAsLong(-1));
+                                prInfo.SetValue(AObject, AProperties[prInfo.Name].ParseAsLong(-1));
                             else
                             if (propCoreType == typeof(int))
-                                prInfo.SetValue(AObject, AProperies[prInfo.Name].ParseAsInt(-1));
+                                prInfo.SetValue(AObject, AProperties[prInfo.Name].ParseAsInt(-1));
                             else
                             if (propCoreType == typeof(short))
-                                prInfo.SetValue(AObject, (short)AProperies[prInfo.Name]);
+                                prInfo.SetValue(AObject, (short)AProperties[prInfo.Name]);
                             else
                             if (propCoreType == typeof(decimal))
-                                prInfo.SetValue(AObject, AProperies[prInfo.Name].ParseAsDecimal(0));
+                                prInfo.SetValue(AObject, AProperties[prInfo.Name].ParseAsDecimal(0));
                             else
                             if (propCoreType == typeof(float))
-                                prInfo.SetValue(AObject, AProperies[prInfo.Name].ParseAsFloat(0));
+                                prInfo.SetValue(AObject, AProperties[prInfo.Name].ParseAsFloat(0));
                             else
                             if (propCoreType == typeof(double))
-                                prInfo.SetValue(AObject, AProperies[prInfo.Name].ParseAsDouble(0));
+                                prInfo.SetValue(AObject, AProperties[prInfo.Name].ParseAsDouble(0));
                             else
-                                prInfo.SetValue(AObject, AProperies[prInfo.Name]);
+                                prInfo.SetValue(AObject, AProperties[prInfo.Name]);
                         }
                         else
                         if (prInfo.PropertyType.InheritsFrom(typeof(System.Collections.IList)))
                         {
-                            alnenexXmlDictionary<string, object>[] propValues = (alnenexXmlDictionary<string, object>[])AProperies[prInfo.Name];
+                            alnenexXmlDictionary<string, object>[] propValues = (alnenexXmlDictionary<string, object>[])AProperties[prInfo.Name];
                             if ((propValues?.Length ?? 0) > 0)
                             {
                                 System.Collections.IList values = (System.Collections.IList)prInfo.PropertyType.GetConstructor(new Type[0]).Invoke(new object[0]);
@@ -341,10 +341,10 @@ namespace TorteFen
                             }
                         }
                         else
-                        if (prInfo.CanWrite && (prInfo.PropertyType == typeof(System.Text.Encoding)) && (AProperies[prInfo.Name] != null))
-                            prInfo.SetValue(AObject, System.Text.Encoding.GetEncoding(AProperies[prInfo.Name].ToString()));
+                        if (prInfo.CanWrite && (prInfo.PropertyType == typeof(System.Text.Encoding)) && (AProperties[prInfo.Name] != null))
+                            prInfo.SetValue(AObject, System.Text.Encoding.GetEncoding(AProperties[prInfo.Name].ToString()));
                         else
-                        if (AProperies[prInfo.Name] is alnenexXmlDictionary<string, object>)
+                        if (AProperties[prInfo.Name] is alnenexXmlDictionary<string, object>)
                         {
                             if (prInfo.CanWrite && (prInfo.GetValue(AObject) == null))
                                 prInfo.SetValue(AObject, prInfo.PropertyType.GetConstructor(new Type[0]).Invoke(new object[0]));
@@ -352,7 +352,7 @@ namespace TorteFen
                             if (prInfo.GetValue(AObject) == null)
                                 continue;
 
-                            Tools.SetProperties(prInfo.GetValue(AObject), (alnenexXmlDictionary<string, object>)AProperies[prInfo.Name]);
+                            Tools.SetProperties(prInfo.GetValue(AObject), (alnenexXmlDictionary<string, object>)AProperties[prInfo.Name]);
                         }
                     }
                     catch
@@ -615,11 +615,11 @@ namespace TorteFen
         public static string GetTempFileName(string AExt = "tmp")
         {
             bool valid = false;
-            int number = 0;
+            int pokus = 0;
             string result = "";
 
             // Test: 30 generování má být víc než dost
-            while (!valid && (number < 30))
+            while (!valid && (pokus < 30))
             {
                 result = System.IO.Path.GetTempPath() + System.IO.Path.GetRandomFileName().Substring(0, 7) + (AExt == "" ? "" : "." + AExt);
 
@@ -636,7 +636,7 @@ namespace TorteFen
                     valid = !System.IO.File.Exists(result);
                 }
 
-                ++number;
+                ++pokus;
             }
 
             if (valid)
@@ -1018,8 +1018,7 @@ namespace TorteFen
         {
             IFormatter formatter = new BinaryFormatter();
             stream.Seek(0, SeekOrigin.Begin);
-            object o = formatter.Deserialize(stream);
-            return o;
+            return formatter.Deserialize(stream);
         }
 
         /// <summary>
@@ -1165,8 +1164,8 @@ namespace TorteFen
 
         public static object DeserializeXmlString(string AValue, Type AObjectType)
         {
-            using (StringReader a = new StringReader(AValue))
-                return new XmlSerializer(AObjectType).Deserialize(a);
+            using (StringReader reader = new StringReader(AValue))
+                return new XmlSerializer(AObjectType).Deserialize(reader);
         }
         #endregion
 
